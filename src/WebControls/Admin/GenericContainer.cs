@@ -1,0 +1,32 @@
+using System;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using Telerik.Cms.Engine.Streaming;
+using Telerik.Cms.Engine.WebControls.Tags;
+using Telerik.Cms.Engine.WebControls.Categories;
+
+namespace Telerik.Cms.Engine.WebControls.Admin
+{
+	#region Unsorted members declarations
+	/// <summary>
+	/// Tag editor that raises Changed when its tags change.
+	/// </summary>
+	public interface IContentTagEditor
+	{
+		string ProviderName { get; set; }
+		Guid ContentId { get; set; }
+		event ContentTagEditor.ChangedEventHandler Changed;
+	}
+
+	/// <summary>
+	/// Host that gives generic content controls their manager and their view-mode routing keys.
+	/// </summary>
+	public interface IGenericContentHost
+	{
+		ContentManager Manager { get; }
+		string ViewModeKey { get; }
+		string ParameterKey { get; }
+		Type ViewModeType { get; }
+	}
+	#endregion
+}
