@@ -8,10 +8,8 @@ using System.ComponentModel;
 using System.Globalization;
 
 using Telerik.Web;
-using Telerik.Framework.Resources;
 using Telerik.Framework.Search;
 using Telerik.Framework.Utilities;
-using Telerik.Framework.Web.UI;
 using Telerik.Cms;
 using Telerik.Cms.Engine.Resources;
 using Telerik.Cms.Engine;

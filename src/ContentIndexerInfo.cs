@@ -8,10 +8,8 @@ using System.Web.Services;
 
 using Telerik.Web;
 using Telerik.Utilities;
-using Telerik.Utilities.Serialization;
 using Telerik.Framework.Search;
 using Telerik.Framework.Utilities;
-using Telerik.Framework.Resources;
 using Telerik.Cms.Engine;
 using Telerik.Cms.Engine.Resources;
 using Telerik.Cms.Engine.Configuration;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using Telerik.Cms;
 using Telerik.Cms.Engine;
 using Telerik.Framework;
-using Telerik.Web.Data;
 
 namespace Telerik.Cms.Engine
 {

@@ -20,7 +20,6 @@ using Telerik.Personalization;
 using Telerik.Web;
 using Telerik.Cms.Web;
 using System.Globalization;
-using Telerik.Cms.Engine.Utilities;
 using System.Text.RegularExpressions;
 using Telerik.Cms.Engine.Caching;
 using Telerik.Cms.Engine.Streaming;

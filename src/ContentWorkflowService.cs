@@ -1,7 +1,5 @@
 using System;
-using Telerik.Data.Common;
 using Telerik.Workflow;
-using Telerik.Workflow.Design;
 using Telerik.Cms.Engine.Security;
 
 namespace Telerik.Cms.Engine

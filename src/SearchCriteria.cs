@@ -9,7 +9,8 @@ namespace Telerik.Cms.Engine
 		/// </summary>
 		And = 0,
 		Or = 1,
-		In = 2
+		In = 2,
+		None = 3
 	}
 
 	public enum SearchCondition

@@ -41,7 +41,7 @@ namespace Telerik.Cms.Engine
                 this.isDisabled = GetIsDisabled(currState);
                 // A lock takes precedence over workflow, draft and published status.
                 if (this.isLocked)
-                    status = String.Format(Resources.LockedBy, currState.Modifier);
+                    status = String.Format(Resources.Messages.LockedBy, currState.Modifier);
                 else
                 {
                     // For providers without workflow, an unlocked item always shows the published
@@ -61,10 +61,10 @@ namespace Telerik.Cms.Engine
                             switch (currState.Status)
                             {
                                 case ContentStatus.Draft:
-                                    status = Resources.Draft;
+                                    status = Resources.Messages.Draft;
                                     break;
                                 case ContentStatus.Published:
-                                    status = Resources.Published;
+                                    status = Resources.Messages.Published;
                                     break;
                                 default:
                                     status = currState.Status.ToString();
@@ -73,7 +73,7 @@ namespace Telerik.Cms.Engine
                         }
                     }
                     else
-                        status = Resources.Published;
+                        status = Resources.Messages.Published;
                 }
             }
             else

@@ -4,10 +4,8 @@ using System.Collections;
 using System.Configuration.Provider;
 
 using Telerik.Security;
-using Telerik.ContentEditing;
 using Telerik.Versioning;
 using Telerik.Security.Permissions;
-using Telerik.Data;
 
 namespace Telerik.Cms.Engine
 {

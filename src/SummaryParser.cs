@@ -21,7 +21,7 @@ namespace Telerik.Cms.Engine
 
         public static string GetSummary(string text, SummarySettings settings)
         {
-            if (String.IsNullOrEmpty(text) || settings.Mode == SummaryMode.None)
+            if (String.IsNullOrEmpty(text) || settings.Mode == SummarySettings.SummaryMode.None)
                 return text;
 
             lock (syncRoot)

@@ -77,7 +77,7 @@ namespace Telerik.Cms.Engine.ContentViewFiltering
         {
             this.supportedLeftOperands = new Dictionary<string,ContentFilter.SupportedFilterTypes>();
             ContentManager manager = new ContentManager(this.filterableControl.ProviderName);
-            Dictionary<string, IMetaInfo> metaValues = manager.MetaKeys;
+            IDictionary<string, IMetaInfo> metaValues = manager.MetaKeys;
             foreach(KeyValuePair<string, IMetaInfo> pair in metaValues)
             {
                 supportedLeftOperands.Add(pair.Key, ContentFilter.SupportedFilterTypes.MetaFilter);
@@ -462,7 +462,7 @@ namespace Telerik.Cms.Engine.ContentViewFiltering
         public virtual IMetaSearchInfo[] ParseMetaFieldsFilter()
         {
             ContentManager manager = new ContentManager(this.filterableControl.ProviderName);
-            Dictionary<string, IMetaInfo> metaValues = manager.MetaKeys;
+            IDictionary<string, IMetaInfo> metaValues = manager.MetaKeys;
             List<IMetaSearchInfo> searchInfos = new List<IMetaSearchInfo>();
             List<IContentFilterStatement> statements = this.ParseInternal(true);
             foreach (IContentFilterStatement statement in statements)

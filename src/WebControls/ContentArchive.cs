@@ -1080,7 +1080,7 @@ namespace Telerik.Cms.Engine.WebControls
 			}
 			// Any earlier one-, two- or three-year limit is removed before the new one is added,
 			// so switching spans leaves exactly one publication-date lower bound.
-			if (ArchiveSpan != DisplaySpan.AllItems)
+			if (ArchiveSpan != DisplaySpan.All)
 			{
 				// Each span counts back whole years from today, e.g. OneYear on today's date gives
 				// the same day one year earlier as the inclusive lower bound.

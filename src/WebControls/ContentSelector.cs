@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Telerik.Cms.Web.UI;
-using Telerik.Framework.Workflow;
 using Telerik.Framework.Web;
 using Telerik.Cms.Engine.Resources;
 

@@ -1,26 +1,19 @@
-using Telerik.Framework.Web.Rendering.ContentListing;
 using Telerik.Cms.Engine.Resources;
 using Telerik.Cms.Engine.WebControls.Design;
 using System.ComponentModel;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Telerik.Framework.Web.Design;
-using Telerik.Framework.Web.Events;
 using Telerik.Framework.Web;
 using System.Xml.Serialization;
 using Telerik.Framework.Search;
 using Telerik.Localization.WebControls;
 using Telerik.Cms.Web.UI;
-using Telerik.Cms.Web.UI.ContentProviders;
 using Telerik.Cms.Engine.Design;
 using Telerik.Cms.Engine.ContentViewFiltering;
-using Telerik.Cms.Configuration;
 using Telerik.Versioning;
-using Telerik.Framework.Common.Action;
-using Telerik.Framework.Common.Nodes;
 using System.Security.Permissions;
 using Telerik.Security;
-using Telerik.Cms.Web.UI.ClientInterfaceFramework;
 
 
 namespace Telerik.Cms.Engine.WebControls

@@ -10,7 +10,6 @@ using Telerik.Cms;
 using System.ComponentModel;
 using Telerik.Framework;
 using Telerik.Workflow;
-using Telerik.Cms.Data.Providers;
 using System.Web;
 using Telerik.Cms.Engine.Resources;
 using Telerik.Utilities.Reflection;
@@ -19,7 +18,6 @@ using Telerik.Cms.Web.UI;
 using Telerik.Localization;
 using Telerik.Versioning;
 using Telerik.Framework.Web.Design;
-using Telerik.Cms.Versioning;
 using Telerik.Web;
 
 namespace Telerik.Cms.Engine.WebControls

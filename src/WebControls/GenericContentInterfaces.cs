@@ -44,7 +44,8 @@ namespace Telerik.Cms.Engine.WebControls
 	public enum DisplayMode
 	{
 		List,
-		DropDownList
+		DropDownList,
+		Hierarchical = List
 	}
 	#endregion
 }

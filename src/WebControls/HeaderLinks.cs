@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using Telerik.Cms.Engine;
 using Telerik.Cms.Web;
 using Telerik.Cms.Web.UI;
-using Telerik.Framework.Templates;
 using Telerik.Workflow;
 using Telerik.Security;
 using Telerik.Web;

@@ -10,7 +10,6 @@ using Telerik.Cms.Engine.Security;
 using Telerik.Security.Permissions;
 using Telerik.Cms.Engine.Design;
 using Telerik.Framework.Web;
-using Telerik.Framework.Security;
 using Telerik.Cms.Web.UI;
 
 namespace Telerik.Cms.Engine.WebControls

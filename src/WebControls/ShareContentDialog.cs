@@ -4,8 +4,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Telerik.Cms.Web.UI;
-using Telerik.Framework.Configuration;
-using Telerik.Framework.Modules;
 using Telerik.Framework.Web;
 
 namespace Telerik.Cms.Engine.WebControls

@@ -1,6 +1,5 @@
 using System;
 using System.Web.UI;
-using Telerik.Framework.Configuration;
 using Telerik.Framework.Web;
 
 using System.ComponentModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 
 using Telerik.Cms.Engine;
-using Telerik.Cms.Engine.Web;
 
 namespace Telerik.Cms.Engine.Importers.Feed
 {

@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 
-using Telerik.Cms.Common;
 using Telerik.Cms.Engine.Configuration;
 using Telerik.Cms.Engine.Security;
 using Telerik.Cms.Engine.WebControls.Admin;
@@ -280,10 +279,10 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             {
                 // These modes all belong to the content view, so its button starts out marked as
                 // selected.
-                if (cp.Mode == ControlPanel.Modes.Unspecified ||
-                    cp.Mode == ControlPanel.Modes.View ||
-                    cp.Mode == ControlPanel.Modes.Edit ||
-                    cp.Mode == ControlPanel.Modes.History)
+                if (cp.Mode == Admin.ControlPanel.Modes.Unspecified ||
+                    cp.Mode == Admin.ControlPanel.Modes.View ||
+                    cp.Mode == Admin.ControlPanel.Modes.Edit ||
+                    cp.Mode == Admin.ControlPanel.Modes.History)
                 {
                     ((LinkButton)this.container.ContentViewButton).CssClass = "sel";
                 }
@@ -333,19 +332,19 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             switch (e.CommandName)
             {
                 case "ContentView":
-                    cp.Mode = ControlPanel.Modes.List;
+                    cp.Mode = Admin.ControlPanel.Modes.List;
                     break;
                 case "PermissionsView":
-                    cp.Mode = ControlPanel.Modes.Permissions;
+                    cp.Mode = Admin.ControlPanel.Modes.Permissions;
                     break;
                 case "CommentsView":
-                    cp.Mode = ControlPanel.Modes.CommentsView;
+                    cp.Mode = Admin.ControlPanel.Modes.CommentsView;
                     break;
                 case "TagsView":
-                    cp.Mode = ControlPanel.Modes.Tags;
+                    cp.Mode = Admin.ControlPanel.Modes.Tags;
                     break;
                 case "CategoriesView":
-                    cp.Mode = ControlPanel.Modes.Categories;
+                    cp.Mode = Admin.ControlPanel.Modes.Categories;
                     break;
             }
 

@@ -505,7 +505,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             e.InputParameters["filterExp"] = commentsFilterExp;
         }
 
-        private void commentsSource_ObjectCreating(object sender, ObjectDataSourceEventArgs e)
+        private void commentsSource_ObjectCreating(object sender, System.Web.UI.WebControls.ObjectDataSourceEventArgs e)
         {
             e.ObjectInstance = Host.Manager;
         }

@@ -6,7 +6,6 @@ using Telerik.Cms;
 using Telerik.Cms.Engine;
 using Telerik.Cms.Engine.Resources;
 using Telerik.Cms.Web.UI;
-using Telerik.Cms.Web.UI.MetaData;
 
 using RadComboBox=Telerik.Web.UI.RadComboBox;
 using RadComboBoxItem=Telerik.Web.UI.RadComboBoxItem;

@@ -5,9 +5,6 @@ using System.Web;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI;
-using Telerik.Framework.Localization;
-using Telerik.Framework.Web.UI.Extenders;
-using Telerik.Framework.Web.UI.WebControls;
 using Telerik.Localization;
 using Telerik.Localization.WebControls;
 using Telerik.Security;
@@ -19,7 +16,6 @@ using Telerik.Workflow.WebControls;
 using Telerik.Cms.Web.UI;
 using Telerik.Cms.Engine.WebControls.Admin;
 using Telerik.Cms.Web;
-using Telerik.Cms.Manager;
 using Telerik.Personalization;
 
 

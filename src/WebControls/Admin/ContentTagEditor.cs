@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI;
 using Telerik.Security;
 
-using Telerik.Cms.Manager;
 using Telerik.Cms.Web.UI;
 
 namespace Telerik.Cms.Engine.WebControls.Admin

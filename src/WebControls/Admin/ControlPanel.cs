@@ -90,7 +90,12 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             /// <summary>
             /// Categories view mode
             /// </summary>
-            Categories
+            Categories,
+
+            /// <summary>
+            /// No mode chosen
+            /// </summary>
+            Unspecified
         }
 
         #endregion

@@ -28,5 +28,24 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 		string ParameterKey { get; }
 		Type ViewModeType { get; }
 	}
+
+	/// <summary>
+	/// Field that selects the category of a content item.
+	/// </summary>
+	public interface IContentCategoriesField
+	{
+		string ProviderName { get; set; }
+		Guid ContentId { get; set; }
+	}
+
+	/// <summary>
+	/// Indexes of the tabs of the item views: preview, edit and history.
+	/// </summary>
+	public enum ContentItemTabs
+	{
+		Preview = 0,
+		Edit = 1,
+		History = 2
+	}
 	#endregion
 }

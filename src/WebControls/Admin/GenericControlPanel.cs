@@ -14,8 +14,6 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 	using Telerik.Cms.Web.UI.Backend;
 	using Telerik.Framework.Web;
 	using Telerik.Localization;
-	using Telerik.Localization.Data;
-	using Telerik.Localization.Localizers;
 	using Telerik.Personalization;
 	using Telerik.Security.Permissions;
 	using Telerik.Security.WebControls;

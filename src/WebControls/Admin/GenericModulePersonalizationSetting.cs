@@ -13,7 +13,6 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 	using Telerik.Cms.Web.UI;
 	using Telerik.Framework.Web;
 	using Telerik.Personalization;
-	using Telerik.Personalization.Modules.Resources;
 	using Telerik.Security.Permissions;
 	using Telerik.Utilities;
 

@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Telerik.Cms.Web.UI;
-using Telerik.Cms.Web.UI.Design;
 using Telerik.Framework.Web;
 
 namespace Telerik.Cms.Engine.WebControls.Categories

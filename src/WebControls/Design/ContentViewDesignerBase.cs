@@ -7,12 +7,10 @@ using System.Web.UI.Design.WebControls;
 using Telerik.Framework.Web;
 using Telerik.Framework.Web.Design;
 using Telerik.Cms.Engine.WebControls.Design.Selectors;
-using Telerik.Cms.Cache;
 using Telerik.Cms.Web.UI;
 using Telerik.Cms.Engine.WebControls.Design.Settings;
 using Telerik.Cms.Engine.Resources;
 using Telerik.Cms.Engine.Design;
-using Telerik.Cms.Engine.ModuleDesign;
 using Telerik.Cms.Engine.ContentViewFiltering;
 
 namespace Telerik.Cms.Engine.WebControls.Design
@@ -186,7 +184,7 @@ namespace Telerik.Cms.Engine.WebControls.Design
         {
             // Auto mode clears the detail page URL, so an old URL is not kept after the control
             // switches back to Auto.
-            if (behaviorSetting.UserMode == Telerik.Cms.Engine.WebControls.Design.Settings.BehaviorSetting.UserModes.Auto)
+            if (behaviorSetting.UserMode == (int)Telerik.Cms.Engine.WebControls.Design.Settings.BehaviorSetting.UserModes.Auto)
             {
                 cv.BehaviorMode = ContentView.BehaviorModes.Auto;
                 cv.SingleItemUrl = string.Empty;

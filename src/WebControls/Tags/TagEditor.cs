@@ -17,10 +17,6 @@ using Telerik.Cms.Web.UI;
 using Telerik.Cms.Engine.Resources;
 using Telerik.Security;
 
-using Telerik.Framework.Web.UI;
-using Telerik.Framework.Web.UI.Design;
-using Telerik.Framework.Data;
-using Telerik.Framework.Configuration;
 
 #endregion
 

@@ -10,7 +10,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Telerik.Cms.Engine.Resources;
 using Telerik.Cms.Web.UI;
-using Telerik.Framework.Security.Permissions;
 using Telerik.Personalization;
 using Telerik.Security;
 using Telerik.Web.UI;

@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Telerik.Cms;
-using Telerik.Cms.Data;
 using Telerik.Cms.Engine;
 using Telerik.Cms.Engine.Resources;
 

@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Telerik.Cms.Web.UI;
-using Telerik.Cms.Web.UI.Design;
 using Telerik.Framework.Web;
 
 namespace Telerik.Cms.Engine.WebControls.Design.Settings

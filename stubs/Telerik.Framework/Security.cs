@@ -1,0 +1,257 @@
+// Stand-in for the host: users, roles and rights (Telerik.Security, Telerik.Security.Permissions).
+using System;
+using System.Collections.Generic;
+using System.Security;
+using System.Web;
+using System.Web.Security;
+using Telerik.Security.Permissions;
+
+namespace Telerik.Security
+{
+    /// <summary>Implemented by items that have an owner.</summary>
+    public interface IOwnership
+    {
+        string Owner { get; set; }
+    }
+
+    /// <summary>
+    /// The current user and the rights stored for secured objects, per role provider and role.
+    /// Users and roles come from ASP.NET (forms authentication and the role manager of the site).
+    /// </summary>
+    public class SecurityManager
+    {
+        /// <summary>Members of this role pass every demand.</summary>
+        public const string UnrestrictedRole = "administrators";
+
+        private static readonly Dictionary<string, int[]> store = new Dictionary<string, int[]>(StringComparer.OrdinalIgnoreCase);
+        private readonly string providerName;
+
+        public SecurityManager(string providerName)
+        {
+            this.providerName = providerName;
+        }
+
+        public string ProviderName
+        {
+            get { return providerName; }
+        }
+
+        public static string GetCurrentUserName()
+        {
+            HttpContext context = HttpContext.Current;
+            if (context != null && context.User != null && context.User.Identity.IsAuthenticated)
+                return context.User.Identity.Name;
+            return string.Empty;
+        }
+
+        public static bool IsCurrentUserUnrestricted()
+        {
+            HttpContext context = HttpContext.Current;
+            return context != null && context.User != null && context.User.Identity.IsAuthenticated
+                && context.User.IsInRole(UnrestrictedRole);
+        }
+
+        /// <summary>The roles of the current user.</summary>
+        public static string[] GetCurrentUserRoles()
+        {
+            HttpContext context = HttpContext.Current;
+            if (context == null || context.User == null || !context.User.Identity.IsAuthenticated || !Roles.Enabled)
+                return new string[0];
+            return Roles.GetRolesForUser(context.User.Identity.Name);
+        }
+
+        private static string Key(Guid securedId, string roleProvider, string role)
+        {
+            return securedId.ToString() + "|" + roleProvider + "|" + role;
+        }
+
+        /// <summary>Grant and deny of a role on a secured object, or null when none are stored.</summary>
+        public int[] GetRights(Guid securedId, string roleProvider, string role)
+        {
+            lock (store)
+            {
+                int[] value;
+                return store.TryGetValue(Key(securedId, roleProvider, role), out value) ? (int[])value.Clone() : null;
+            }
+        }
+
+        public void SetRights(Guid securedId, string roleProvider, string role, int grant, int deny)
+        {
+            lock (store)
+                store[Key(securedId, roleProvider, role)] = new int[] { grant, deny };
+        }
+    }
+
+    /// <summary>The users of the site.</summary>
+    public static class UserManager
+    {
+        public static string GetCurrentUserName()
+        {
+            return SecurityManager.GetCurrentUserName();
+        }
+
+        public static string GetCurrentRoleProviderName()
+        {
+            return Roles.Enabled ? Roles.Provider.Name : string.Empty;
+        }
+    }
+}
+
+namespace Telerik.Security.Permissions
+{
+    /// <summary>A set of named rights, each a bit of an integer mask.</summary>
+    public class Rights
+    {
+        protected List<string> keys = new List<string>();
+
+        public IList<string> Keys
+        {
+            get { return keys; }
+        }
+
+        public object GetValue(string key)
+        {
+            int index = keys.IndexOf(key);
+            if (index < 0)
+                throw new ArgumentOutOfRangeException("key", key);
+            return 1 << index;
+        }
+
+        /// <summary>The mask of all rights of the set.</summary>
+        public int All
+        {
+            get { return (1 << keys.Count) - 1; }
+        }
+    }
+
+    /// <summary>View, create, modify, delete and change permissions.</summary>
+    public class CrudRights : Rights
+    {
+        private static readonly CrudRights instance = new CrudRights();
+
+        protected CrudRights()
+        {
+            keys.Add("View");
+            keys.Add("Create");
+            keys.Add("Modify");
+            keys.Add("Delete");
+            keys.Add("ChangePermissions");
+        }
+
+        public static CrudRights Instance { get { return instance; } }
+        public static int View { get { return (int)instance.GetValue("View"); } }
+        public static int Create { get { return (int)instance.GetValue("Create"); } }
+        public static int Modify { get { return (int)instance.GetValue("Modify"); } }
+        public static int Delete { get { return (int)instance.GetValue("Delete"); } }
+        public static int ChangePermissions { get { return (int)instance.GetValue("ChangePermissions"); } }
+    }
+
+    /// <summary>An object on which rights are granted to roles.</summary>
+    public interface ISecured
+    {
+        Guid ID { get; }
+        Rights GetRights();
+        IDictionary<string, ApplicationPermission> GetPermissions(string roleProvider);
+        void SetPermissions(int grant, int deny, string roleProvider, string role);
+        SecurityManager SecurityManager { get; }
+    }
+
+    /// <summary>Base of the secured objects: the rights they know and where their grants are kept.</summary>
+    public abstract class SecuredBase : ISecured
+    {
+        protected Rights rights = CrudRights.Instance;
+        protected SecurityManager securityManager = new SecurityManager(string.Empty);
+
+        public abstract Guid ID { get; }
+
+        public Rights GetRights()
+        {
+            return rights;
+        }
+
+        public SecurityManager SecurityManager
+        {
+            get { return securityManager; }
+        }
+
+        /// <summary>The permissions stored for each role of the role provider.</summary>
+        public IDictionary<string, ApplicationPermission> GetPermissions(string roleProvider)
+        {
+            Dictionary<string, ApplicationPermission> result = new Dictionary<string, ApplicationPermission>(StringComparer.OrdinalIgnoreCase);
+            if (!Roles.Enabled)
+                return result;
+            foreach (string role in Roles.GetAllRoles())
+            {
+                int[] stored = securityManager.GetRights(ID, roleProvider, role);
+                if (stored != null)
+                    result[role] = new ApplicationPermission(this, 0, stored[0], stored[1]);
+            }
+            return result;
+        }
+
+        public void SetPermissions(int grant, int deny, string roleProvider, string role)
+        {
+            securityManager.SetRights(ID, roleProvider, role, grant, deny);
+        }
+    }
+
+    /// <summary>A demand of rights on a secured object, checked against the current user's roles.</summary>
+    public class ApplicationPermission
+    {
+        /// <summary>The rights an owner has on what he owns.</summary>
+        public static readonly int DefaultOwnerRights = CrudRights.View | CrudRights.Modify | CrudRights.Delete;
+
+        private readonly ISecured secured;
+        private readonly int requestedRights;
+        private readonly int grant;
+        private readonly int deny;
+
+        public ApplicationPermission(ISecured secured, int requestedRights)
+        {
+            this.secured = secured;
+            this.requestedRights = requestedRights;
+        }
+
+        internal ApplicationPermission(ISecured secured, int requestedRights, int grant, int deny)
+            : this(secured, requestedRights)
+        {
+            this.grant = grant;
+            this.deny = deny;
+        }
+
+        public ISecured Secured { get { return secured; } }
+        public int RequestedRights { get { return requestedRights; } }
+        public int Grant { get { return grant; } }
+        public int Deny { get { return deny; } }
+
+        public virtual bool CheckDemand()
+        {
+            return CheckDemand(requestedRights);
+        }
+
+        /// <summary>True when the current user's roles grant every requested right and deny none.</summary>
+        public virtual bool CheckDemand(int rights)
+        {
+            if (SecurityManager.IsCurrentUserUnrestricted())
+                return true;
+            int granted = 0, denied = 0;
+            string provider = UserManager.GetCurrentRoleProviderName();
+            foreach (string role in SecurityManager.GetCurrentUserRoles())
+            {
+                int[] stored = secured.SecurityManager.GetRights(secured.ID, provider, role);
+                if (stored == null)
+                    continue;
+                granted |= stored[0];
+                denied |= stored[1];
+            }
+            granted &= ~denied;
+            return (granted & rights) == rights;
+        }
+
+        public void Demand()
+        {
+            if (!CheckDemand())
+                throw new SecurityException("The current user lacks the rights that this operation needs.");
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using Telerik.Cms.Engine.Importers.Feed;
+using Xunit;
+
+namespace Telerik.Cms.Engine.Tests
+{
+    public class FeedImportTests
+    {
+        private static FeedChannel Parse(string file, string filter = null)
+        {
+            using (Stream stream = File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file)))
+            {
+                FeedQuery query = new FeedQuery(stream);
+                return filter == null ? query.Parse() : query.Parse(filter);
+            }
+        }
+
+        [Fact]
+        public void ReadsTheItemsOfAnRssFeed()
+        {
+            FeedChannel channel = Parse("news.rss");
+
+            Assert.Equal("Harbour News", channel.Title);
+            Assert.Equal(2, channel.Feeds.Count);
+            Assert.Equal("New ferry line opens", channel.Feeds[0].Title);
+            Assert.Equal("http://news.example/ferry", channel.Feeds[0].Link);
+            Assert.Equal(new DateTime(2009, 3, 3, 10, 30, 0), channel.Feeds[0].PublishDate);
+            Assert.Contains("Trade", channel.Feeds[1].Categories);
+        }
+
+        [Fact]
+        public void ReadsTheEntriesOfAnAtomFeed()
+        {
+            FeedChannel channel = Parse("notes.atom");
+
+            Assert.Equal("Field Notes", channel.Title);
+            FeedItem entry = Assert.Single(channel.Feeds);
+            Assert.Equal("Spring count of birds", entry.Title);
+            Assert.Equal("http://notes.example/birds", entry.Link);
+            Assert.Equal(new DateTime(2009, 4, 1, 12, 0, 0), entry.PublishDate);
+        }
+
+        [Fact]
+        public void KeepsOnlyItemsWithEveryKeyword()
+        {
+            Assert.Equal("Fish market moves", Assert.Single(Parse("news.rss", "market; pier").Feeds).Title);
+            Assert.Empty(Parse("news.rss", "ferry market").Feeds);
+            Assert.Equal(2, Parse("news.rss", " ; ").Feeds.Count);
+        }
+    }
+}
