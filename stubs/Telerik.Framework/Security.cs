@@ -82,6 +82,87 @@ namespace Telerik.Security
         }
     }
 
+    /// <summary>
+    /// The site's roles, from the provider's "roles" attribute in web.config:
+    /// "role:user,user;role:user" (for example "administrators:admin;editors:editor").
+    /// </summary>
+    public class ConfigRoleProvider : RoleProvider
+    {
+        private readonly Dictionary<string, List<string>> members = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+
+        public override string ApplicationName { get; set; }
+
+        public override void Initialize(string name, System.Collections.Specialized.NameValueCollection config)
+        {
+            base.Initialize(name, config);
+            foreach (string entry in (config["roles"] ?? string.Empty).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = entry.Split(':');
+                List<string> users = new List<string>();
+                if (parts.Length > 1)
+                    foreach (string user in parts[1].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                        users.Add(user.Trim());
+                members[parts[0].Trim()] = users;
+            }
+        }
+
+        public override string[] GetAllRoles()
+        {
+            return new List<string>(members.Keys).ToArray();
+        }
+
+        public override bool RoleExists(string roleName)
+        {
+            return members.ContainsKey(roleName);
+        }
+
+        public override string[] GetUsersInRole(string roleName)
+        {
+            List<string> users;
+            return members.TryGetValue(roleName, out users) ? users.ToArray() : new string[0];
+        }
+
+        public override bool IsUserInRole(string username, string roleName)
+        {
+            List<string> users;
+            return members.TryGetValue(roleName, out users) && users.Exists(delegate(string u) { return string.Equals(u, username, StringComparison.OrdinalIgnoreCase); });
+        }
+
+        public override string[] GetRolesForUser(string username)
+        {
+            List<string> roles = new List<string>();
+            foreach (string role in members.Keys)
+                if (IsUserInRole(username, role))
+                    roles.Add(role);
+            return roles.ToArray();
+        }
+
+        public override string[] FindUsersInRole(string roleName, string usernameToMatch)
+        {
+            return Array.FindAll(GetUsersInRole(roleName), delegate(string u) { return u.IndexOf(usernameToMatch, StringComparison.OrdinalIgnoreCase) >= 0; });
+        }
+
+        public override void CreateRole(string roleName)
+        {
+            throw new NotSupportedException("The roles are set in web.config.");
+        }
+
+        public override bool DeleteRole(string roleName, bool throwOnPopulatedRole)
+        {
+            throw new NotSupportedException("The roles are set in web.config.");
+        }
+
+        public override void AddUsersToRoles(string[] usernames, string[] roleNames)
+        {
+            throw new NotSupportedException("The roles are set in web.config.");
+        }
+
+        public override void RemoveUsersFromRoles(string[] usernames, string[] roleNames)
+        {
+            throw new NotSupportedException("The roles are set in web.config.");
+        }
+    }
+
     /// <summary>The users of the site.</summary>
     public static class UserManager
     {

@@ -50,3 +50,42 @@ namespace Telerik.Framework
         public abstract IDictionary<string, ISecured> SecurityRoots { get; }
     }
 }
+
+namespace Telerik.Framework
+{
+    using System.Configuration;
+
+    /// <summary>
+    /// The modules of the site: the types named in the application setting "Telerik.Modules"
+    /// (assembly-qualified type names separated by semicolons), created once.
+    /// </summary>
+    public static class ModuleManager
+    {
+        private static List<SecuredModule> modules;
+
+        public static IList<SecuredModule> Modules
+        {
+            get
+            {
+                if (modules == null)
+                {
+                    List<SecuredModule> list = new List<SecuredModule>();
+                    string types = ConfigurationManager.AppSettings["Telerik.Modules"] ?? string.Empty;
+                    foreach (string typeName in types.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                        list.Add((SecuredModule)Activator.CreateInstance(Type.GetType(typeName.Trim(), true)));
+                    modules = list;
+                }
+                return modules;
+            }
+        }
+
+        /// <summary>The module with the name, or null.</summary>
+        public static SecuredModule GetModule(string name)
+        {
+            foreach (SecuredModule module in Modules)
+                if (string.Equals(module.Name, name, StringComparison.OrdinalIgnoreCase))
+                    return module;
+            return null;
+        }
+    }
+}

@@ -47,6 +47,8 @@ namespace Telerik
     public abstract class ManagerBase<T> where T : ProviderBase
     {
         private static Dictionary<string, T> providers;
+        private static bool initializing;
+        private static volatile bool initialized;
         private static readonly object syncRoot = new object();
         private readonly string providerName;
         private T provider;
@@ -94,9 +96,10 @@ namespace Telerik
         /// <summary>All providers of the module, by name.</summary>
         public IDictionary<string, T> GetProviders()
         {
-            if (providers == null)
+            if (!initialized)
             {
-                bool created = false;
+                // Other threads wait here until the providers are created and initialized; the
+                // thread that initializes them gets them back while it does.
                 lock (syncRoot)
                 {
                     if (providers == null)
@@ -111,11 +114,14 @@ namespace Telerik
                             list.Add(item.Name, item);
                         }
                         providers = list;
-                        created = true;
+                    }
+                    if (!initializing)
+                    {
+                        initializing = true;
+                        OnInitialized();
+                        initialized = true;
                     }
                 }
-                if (created)
-                    OnInitialized();
             }
             return providers;
         }

@@ -1,0 +1,28 @@
+<%@ Page Language="C#" %>
+<script runat="server">
+    // The host's admin page of a module: the module named in the query, its title and the control
+    // panel it creates.
+    protected override void OnInit(EventArgs e)
+    {
+        base.OnInit(e);
+        Telerik.Framework.SecuredModule module = Telerik.Framework.ModuleManager.GetModule(Request.QueryString["module"]);
+        if (module == null)
+            throw new HttpException(404, "No such module.");
+        ModuleTitle.Text = Server.HtmlEncode(module.Title);
+        Panel.Controls.Add(module.CreateControlPanel(this));
+    }
+</script>
+<!DOCTYPE html>
+<html>
+<head runat="server">
+    <title>Modules</title>
+</head>
+<body>
+    <form id="form1" runat="server">
+        <asp:ScriptManager ID="ScriptManager1" runat="server" />
+        <p>Signed in as <asp:LoginName runat="server" /> | <asp:LoginStatus runat="server" /></p>
+        <h1><asp:Literal ID="ModuleTitle" runat="server" /></h1>
+        <asp:PlaceHolder ID="Panel" runat="server" />
+    </form>
+</body>
+</html>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="Telerik.Cms.Engine.Services.ContentService, Telerik.Cms.Engine" %>
