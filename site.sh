@@ -3,10 +3,12 @@
 # serves the site with fastcgi-mono-server4 behind nginx, both on 127.0.0.1.
 #   ./site.sh start    build and start; prints the address
 #   ./site.sh stop     stop what start started
-# SITE_PORT (default 8090) and FASTCGI_PORT (default 9090) choose the ports.
+# The site is served from a copy in SITE_RUN (default .run/ at the root), which also keeps its data
+# (App_Data), logs and the server configuration; SITE_PORT (default 8090) and FASTCGI_PORT
+# (default 9090) choose the ports.
 set -euo pipefail
 root="$(cd "$(dirname "$0")" && pwd)"
-run="$root/.run"
+run="${SITE_RUN:-$root/.run}"
 port="${SITE_PORT:-8090}"
 fcgi="${FASTCGI_PORT:-9090}"
 
@@ -23,9 +25,10 @@ stop() {
 
 start() {
     stop
-    mkdir -p "$run" "$root/site/bin" "$root/site/App_Data"
-    dotnet build "$root/src/Telerik.Cms.Engine.csproj" -nologo -v q
-    cp "$root"/src/bin/Debug/net48/*.dll "$root/site/bin/"
+    mkdir -p "$run/site/bin" "$run/site/App_Data"
+    dotnet build "$root/src/Telerik.Cms.Engine.csproj" -nologo -v q > "$run/build.log" || { cat "$run/build.log"; exit 1; }
+    cp -r "$root/site/." "$run/site/"
+    cp "$root"/src/bin/Debug/net48/*.dll "$run/site/bin/"
     cat > "$run/nginx.conf" <<CONF
 pid $run/nginx.pid;
 error_log $run/nginx-error.log;
@@ -40,7 +43,7 @@ http {
     client_max_body_size 64m;
     server {
         listen 127.0.0.1:$port;
-        root $root/site;
+        root $run/site;
         location / {
             include /etc/nginx/fastcgi_params;
             fastcgi_param PATH_INFO "";
@@ -50,7 +53,7 @@ http {
     }
 }
 CONF
-    MONO_IOMAP=all nohup fastcgi-mono-server4 /socket=tcp:127.0.0.1:$fcgi /applications=/:"$root/site/" \
+    MONO_IOMAP=all nohup fastcgi-mono-server4 /socket=tcp:127.0.0.1:$fcgi /applications=/:"$run/site/" \
         > "$run/fastcgi.log" 2>&1 &
     echo $! > "$run/fastcgi.pid"
     nginx -c "$run/nginx.conf" -p "$run" 2> "$run/nginx-start.log" || { cat "$run/nginx-start.log"; stop; exit 1; }

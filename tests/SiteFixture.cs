@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+
+namespace Telerik.Cms.Engine.Tests
+{
+    /// <summary>
+    /// Starts the web site the README's way (site.sh) in a run folder of its own and on free ports,
+    /// and stops it at the end. Data put in <see cref="DataFolder"/> before <see cref="Start"/> is
+    /// the site's App_Data.
+    /// </summary>
+    public class SiteFixture : IDisposable
+    {
+        private static readonly string Root = FindRoot();
+        private readonly Dictionary<string, string> environment = new Dictionary<string, string>();
+        private bool started;
+
+        public SiteFixture()
+        {
+            RunFolder = Path.Combine(Path.GetTempPath(), "cms-site-" + Guid.NewGuid().ToString("N"));
+            DataFolder = Path.Combine(RunFolder, "site", "App_Data");
+            Directory.CreateDirectory(DataFolder);
+            int port = FreePort();
+            environment["SITE_RUN"] = RunFolder;
+            environment["SITE_PORT"] = port.ToString();
+            environment["FASTCGI_PORT"] = FreePort().ToString();
+            BaseUrl = "http://127.0.0.1:" + port + "/";
+        }
+
+        public string RunFolder { get; private set; }
+        public string DataFolder { get; private set; }
+        public string BaseUrl { get; private set; }
+
+        public void Start()
+        {
+            if (started)
+                return;
+            string output = SiteScript("start");
+            if (!output.Contains("The site runs at " + BaseUrl))
+                throw new InvalidOperationException("The site did not start:\n" + output);
+            started = true;
+        }
+
+        /// <summary>A browser with its own cookies, signed in as the user when one is given.</summary>
+        public SiteClient Open(string user = null, string password = null)
+        {
+            Start();
+            SiteClient client = new SiteClient(BaseUrl);
+            if (user != null)
+                client.SignIn(user, password);
+            return client;
+        }
+
+        public void Dispose()
+        {
+            if (started)
+                SiteScript("stop");
+            try
+            {
+                Directory.Delete(RunFolder, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        private string SiteScript(string command)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("bash", "\"" + Path.Combine(Root, "site.sh") + "\" " + command);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
+            foreach (KeyValuePair<string, string> pair in environment)
+                info.EnvironmentVariables[pair.Key] = pair.Value;
+            using (Process process = Process.Start(info))
+            {
+                string error = process.StandardError.ReadToEndAsync().Result;
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output + error;
+            }
+        }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static string FindRoot()
+        {
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "site.sh")))
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            return folder;
+        }
+    }
+
+    /// <summary>
+    /// A browser for the site: keeps its cookies, and posts WebForms pages back with their hidden
+    /// fields (view state, event validation) and the fields given.
+    /// </summary>
+    public class SiteClient
+    {
+        private static readonly Regex HiddenField = new Regex(
+            "<input type=\"hidden\" name=\"(?<name>[^\"]+)\" id=\"[^\"]*\" value=\"(?<value>[^\"]*)\"", RegexOptions.Compiled);
+        private readonly HttpClient http;
+        private readonly Uri baseUri;
+
+        public SiteClient(string baseUrl)
+        {
+            baseUri = new Uri(baseUrl);
+            HttpClientHandler handler = new HttpClientHandler();
+            handler.CookieContainer = new CookieContainer();
+            handler.AllowAutoRedirect = true;
+            http = new HttpClient(handler);
+        }
+
+        /// <summary>The URL of the last page, after redirects, and its HTML.</summary>
+        public Uri Url { get; private set; }
+        public string Html { get; private set; }
+        public HttpStatusCode Status { get; private set; }
+
+        public string Get(string path)
+        {
+            return Send(new HttpRequestMessage(HttpMethod.Get, new Uri(baseUri, path)));
+        }
+
+        /// <summary>Posts the last page back: its hidden fields, then the fields given (by name).</summary>
+        public string PostBack(IDictionary<string, string> fields, string eventTarget = null)
+        {
+            Dictionary<string, string> form = new Dictionary<string, string>();
+            foreach (Match m in HiddenField.Matches(Html))
+                form[m.Groups["name"].Value] = WebUtility.HtmlDecode(m.Groups["value"].Value);
+            if (eventTarget != null)
+                form["__EVENTTARGET"] = eventTarget;
+            foreach (KeyValuePair<string, string> pair in fields)
+                form[pair.Key] = pair.Value;
+            Match action = Regex.Match(Html, "<form[^>]* action=\"(?<action>[^\"]*)\"");
+            Uri target = new Uri(Url, WebUtility.HtmlDecode(action.Groups["action"].Value));
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, target);
+            request.Content = new FormUrlEncodedContent(form);
+            return Send(request);
+        }
+
+        public void SignIn(string user, string password)
+        {
+            Get("Login.aspx");
+            PostBack(new Dictionary<string, string> { { "UserName", user }, { "Password", password }, { "SignIn", "Sign in" } });
+        }
+
+        /// <summary>The name of the form field of the control whose ID ends with the given one.</summary>
+        public string FieldName(string id)
+        {
+            Match m = Regex.Match(Html, "name=\"(?<name>[^\"]*\\$" + Regex.Escape(id) + ")\"");
+            if (!m.Success)
+                throw new InvalidOperationException("No field " + id + " on " + Url);
+            return m.Groups["name"].Value;
+        }
+
+        private string Send(HttpRequestMessage request)
+        {
+            using (HttpResponseMessage response = http.SendAsync(request).Result)
+            {
+                Status = response.StatusCode;
+                Url = response.RequestMessage.RequestUri;
+                Html = response.Content.ReadAsStringAsync().Result;
+                return Html;
+            }
+        }
+    }
+}
