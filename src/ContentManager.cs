@@ -1192,17 +1192,15 @@ namespace Telerik.Cms.Engine
 
         public int TaggedContentCount(string tagName)
         {
-            // GetTag is dereferenced without a null check, so a tag name that does not exist
-            // cannot be counted here.
             ITag tag = this.Provider.GetTag(tagName);
-            selectCount = Provider.ContentCount(null, null, tag.ID,this.GetFilter(this.filterExpression));
+            selectCount = tag == null ? 0 : Provider.ContentCount(null, null, tag.ID,this.GetFilter(this.filterExpression));
             return selectCount;
         }
 
         public int TaggedContentCount(Guid[] parentIDs, string tagName)
         {
             ITag tag = this.Provider.GetTag(tagName);
-            selectCount = Provider.ContentCount(null, parentIDs, tag.ID, this.GetFilter(this.filterExpression));
+            selectCount = tag == null ? 0 : Provider.ContentCount(null, parentIDs, tag.ID, this.GetFilter(this.filterExpression));
             return selectCount;
         }
 

@@ -1650,7 +1650,7 @@ namespace Telerik.Cms.Engine
                     {
                         CultureInfo culture = CultureInfo.GetCultureInfo((int)contentRow["Culture"]);
                         // For the invariant culture the item's Language is left unchanged.
-                        if (culture != CultureInfo.InvariantCulture)
+                        if (!culture.Equals(CultureInfo.InvariantCulture))
                             item.Language = culture.TwoLetterISOLanguageName;
 
                         // A language is added to the item's list only when content was actually
@@ -1674,7 +1674,7 @@ namespace Telerik.Cms.Engine
                         DataRow[] thumbnailsRows = contentRow.GetChildRows(defThumbnailsRelation);
                         foreach (DataRow t in thumbnailsRows)
                         {
-                            IThumbnail tmb = AddThumbnail(item, (byte[])t["Content"], (string)t["MIMEType"], (string)t["Extension"], (string)t["Title"], true);
+                            IThumbnail tmb = AddThumbnail(item, (byte[])t["Content"], (string)t["MIMEType"], (string)t["Extension"], (string)t["Title"], t == thumbnailsRows[0]);
 
                             // Width, Height and Size are optional in the data set, and each is
                             // applied only when present.

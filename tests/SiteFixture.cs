@@ -46,6 +46,14 @@ namespace Telerik.Cms.Engine.Tests
             started = true;
         }
 
+        /// <summary>Stops the site the README's way; <see cref="Start"/> starts it again on the same data.</summary>
+        public void Stop()
+        {
+            if (started)
+                SiteScript("stop");
+            started = false;
+        }
+
         /// <summary>A browser with its own cookies, signed in as the user when one is given.</summary>
         public SiteClient Open(string user = null, string password = null)
         {
@@ -148,6 +156,14 @@ namespace Telerik.Cms.Engine.Tests
             Uri target = new Uri(Url, WebUtility.HtmlDecode(action.Groups["action"].Value));
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, target);
             request.Content = new FormUrlEncodedContent(form);
+            return Send(request);
+        }
+
+        /// <summary>Calls a web service method: posts the JSON to the path.</summary>
+        public string PostJson(string path, string json)
+        {
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(baseUri, path));
+            request.Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
             return Send(request);
         }
 
