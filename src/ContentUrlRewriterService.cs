@@ -31,9 +31,9 @@ namespace Telerik.Cms.Engine
         /// part).
         /// </summary>
         private static Regex regex = new Regex(@"\[([^\]]*)]|{([^}]*)}");
+        private static object syncRoot = new object();
         private static ContentUrlRewriterService instance = UrlRewriterService.GetService<ContentUrlRewriterService>();
 
-        private static object syncRoot = new object();
         private string itemKey;
         private string providerKey;
         #endregion
