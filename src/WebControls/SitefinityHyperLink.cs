@@ -15,6 +15,17 @@ namespace Telerik.Cms.Engine.WebControls
         #region Protected members
 
         /// <summary>
+        /// Renders the attributes with the item's URL in place of the link's [provider]id.
+        /// </summary>
+        protected override void AddAttributesToRender(HtmlTextWriter writer)
+        {
+            string val = this.NavigateUrl;
+            this.NavigateUrl = this.GetItemUrl(val, true);
+            base.AddAttributesToRender(writer);
+            this.NavigateUrl = val;
+        }
+
+        /// <summary>
         /// Renders the contents of the control.
         /// </summary>
         /// <param name="writer">The <see cref="T:System.Web.UI.HtmlTextWriter"/> object that receives the rendered content.</param>
