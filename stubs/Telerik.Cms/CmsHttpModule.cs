@@ -14,6 +14,8 @@ namespace Telerik.Cms.Web
     /// (assembly-qualified type names, separated by semicolons) for the data of each request's URL;
     /// when one knows the URL, the data goes to Context.Items under its key and the request is
     /// rewritten to the page in the setting "Telerik.UrlRewriting.ItemPage", keeping its query.
+    /// Only URLs without an extension or with the page's extension are rewritten: the others (an
+    /// item's binary content, its thumbnail) go to the handler of their extension.
     /// </summary>
     public class CmsHttpModule : IHttpModule
     {
@@ -34,6 +36,9 @@ namespace Telerik.Cms.Web
             string itemPage = ConfigurationManager.AppSettings["Telerik.UrlRewriting.ItemPage"];
             if (string.IsNullOrEmpty(itemPage) || HostingEnvironment.VirtualPathProvider.FileExists(path)
                 || HostingEnvironment.VirtualPathProvider.DirectoryExists(path))
+                return;
+            string extension = VirtualPathUtility.GetExtension(path);
+            if (extension.Length > 0 && !extension.Equals(VirtualPathUtility.GetExtension(itemPage), StringComparison.OrdinalIgnoreCase))
                 return;
             foreach (UrlRewriterService service in GetServices())
             {
