@@ -166,7 +166,7 @@ namespace Telerik.Cms.Engine.Tests
             return m.Groups["name"].Value;
         }
 
-        private string Send(HttpRequestMessage request)
+        public string Send(HttpRequestMessage request)
         {
             using (HttpResponseMessage response = http.SendAsync(request).Result)
             {
