@@ -1,4 +1,5 @@
 <%@ Page Language="C#" %>
+<%@ Register TagPrefix="site" TagName="TrackbackRdf" Src="~/TrackbackRdf.ascx" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">
@@ -15,5 +16,6 @@
             <sfGc:GenericContent ID="sharedContent" runat="server" Content="2f7a9d5c-3b1e-4c8a-9f00-5d6e7a8b9c01" />
         </div>
     </form>
+    <site:TrackbackRdf runat="server" />
 </body>
 </html>

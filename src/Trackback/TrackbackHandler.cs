@@ -52,7 +52,7 @@ namespace Telerik.Cms.Engine.Trackback
 				Guid itemId = Guid.Empty;
 				string appName = string.Empty;
 
-				if (!constants.Params.ContainsKey(UrlConstants.ITEM_ID) &&
+				if (!constants.Params.ContainsKey(UrlConstants.ITEM_ID) ||
 					!constants.Params.ContainsKey(UrlConstants.APP_ID))
 					throw new Exception("Must have a valid itemId and appId");
 

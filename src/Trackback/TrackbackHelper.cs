@@ -94,6 +94,7 @@ namespace Telerik.Cms.Engine.Trackback
 				if (requestWriter != null)
 					requestWriter.Close();
 			}
+			request.GetResponse().Close();
 		}
 
 		private static string MakeHttpGetRequest(String uri)

@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+using Telerik.Cms.Engine.Trackback;
+using Xunit;
+
+namespace Telerik.Cms.Engine.Tests
+{
+    /// <summary>
+    /// Trackbacks (job 32): the site's handler at Trackback.ashx takes pings for an item, and
+    /// TrackbackHelper sends them to the address that the item's page names in its RDF.
+    /// </summary>
+    public class TrackbackTests : IClassFixture<TrackbackTests.TrackbackSite>
+    {
+        private readonly TrackbackSite site;
+
+        public TrackbackTests(TrackbackSite site)
+        {
+            this.site = site;
+        }
+
+        /// <summary>The site, with an item to post a ping to and three that a post links to.</summary>
+        public class TrackbackSite : SiteFixture
+        {
+            public readonly IContent Posted = CreateItem("Trackback post");
+            public readonly IContent[] Linked = { CreateItem("Timetable one"), CreateItem("Timetable two"), CreateItem("Timetable three") };
+
+            public TrackbackSite()
+            {
+                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+            }
+
+            private static IContent CreateItem(string name)
+            {
+                ContentManager manager = new ContentManager();
+                IContent item = manager.CreateContent("text/html");
+                item.Content = "<p>" + name + "</p>";
+                item.SetMetaData("Name", name + " " + Guid.NewGuid().ToString("N"));
+                manager.SaveContent(item);
+                return manager.GetContent(item.ID);
+            }
+
+            /// <summary>The comments of the item stored in the site's data, waiting for one when asked.</summary>
+            public List<XElement> Comments(Guid itemId, bool wait = false)
+            {
+                for (int i = 0; ; i++)
+                {
+                    List<XElement> comments;
+                    try
+                    {
+                        comments = XDocument.Load(Path.Combine(DataFolder, "GenericContent.xml")).Root.Elements("Comments")
+                            .Where(c => (string)c.Element("ContentID") == itemId.ToString()).ToList();
+                    }
+                    catch (IOException)
+                    {
+                        comments = new List<XElement>();
+                    }
+                    if (comments.Count > 0 || !wait || i == 100)
+                        return comments;
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        internal static string Ping(SiteFixture site, string query, params string[] fields)
+        {
+            Dictionary<string, string> form = new Dictionary<string, string>();
+            for (int i = 0; i < fields.Length; i += 2)
+                form[fields[i]] = fields[i + 1];
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, site.BaseUrl + "Trackback.ashx" + query);
+            request.Content = new FormUrlEncodedContent(form);
+            return site.Open().Send(request);
+        }
+
+        internal static string Error(string response)
+        {
+            XElement answer = XDocument.Parse(response).Root;
+            return (string)answer.Element("error") + " " + (string)answer.Element("message");
+        }
+
+        [Fact]
+        public void APingForAnItemAddsAComment()
+        {
+            string response = Ping(site, "?appId=Generic_Content&itemId=" + site.Posted.ID,
+                "title", "Ferry review", "url", "blog.example/ferry", "excerpt", "The ferries run on time.", "blog_name", "Harbour Blog");
+
+            Assert.Equal("0 ", Error(response));
+            XElement comment = Assert.Single(site.Comments(site.Posted.ID));
+            Assert.Equal("The ferries run on time.", (string)comment.Element("Text"));
+            Assert.Equal("Harbour Blog", (string)comment.Element("Author"));
+            Assert.Equal("true", (string)comment.Element("Visible"));
+        }
+
+        [Fact]
+        public void PingBackContentPingsEveryItemThatAPostLinksTo()
+        {
+            site.Start();
+            string links = string.Concat(site.Linked.Select(item => "<a href=\"" + site.BaseUrl + item.Url.Substring(2) + ".aspx?from=post\">timetable</a> "));
+            TrackbackHelper.PingBackContent("<p>Read " + links + "</p>", "Timetable notes", "http://127.0.0.1/notes", "The timetables changed.", "Notes");
+
+            foreach (IContent item in site.Linked)
+            {
+                XElement comment = Assert.Single(site.Comments(item.ID, true));
+                Assert.Equal("The timetables changed.", (string)comment.Element("Text"));
+                Assert.Equal("Notes", (string)comment.Element("Author"));
+            }
+        }
+
+        [Fact]
+        public void APingWithoutAKnownItemAddsNoComment()
+        {
+            Guid unknown = Guid.NewGuid();
+            Ping(site, "?appId=Generic_Content&itemId=" + unknown, "url", "blog.example/a", "excerpt", "Lost");
+            Assert.Empty(site.Comments(unknown));
+
+            Assert.Equal("1 Invalid itemId", Error(Ping(site, "?appId=Generic_Content&itemId=ferry", "url", "blog.example/a")));
+            Assert.Equal("1 Must have a valid itemId and appId", Error(Ping(site, "?itemId=" + site.Posted.ID, "url", "blog.example/a")));
+        }
+    }
+}
+
+namespace Telerik.Cms.Engine.Tests
+{
+    /// <summary>
+    /// A trackback that the spam check calls spam is kept hidden. The site's run copy of
+    /// web.config turns the check on, with the Akismet provider asking a spam service in this
+    /// process that calls every text with "casino" in it spam.
+    /// </summary>
+    public class TrackbackSpamTests : IClassFixture<TrackbackSpamTests.SpamCheckedSite>
+    {
+        private readonly SpamCheckedSite site;
+
+        public TrackbackSpamTests(SpamCheckedSite site)
+        {
+            this.site = site;
+        }
+
+        public class SpamCheckedSite : TrackbackTests.TrackbackSite, IDisposable
+        {
+            private readonly HttpListener spamService = new HttpListener();
+
+            public SpamCheckedSite()
+            {
+                TcpListener port = new TcpListener(IPAddress.Loopback, 0);
+                port.Start();
+                string serviceUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+                port.Stop();
+                spamService.Prefixes.Add(serviceUrl);
+                spamService.Start();
+                spamService.BeginGetContext(Answer, null);
+                Start();
+                string config = Path.Combine(RunFolder, "site", "web.config");
+                File.WriteAllText(config, File.ReadAllText(config)
+                    .Replace("<spamProtector defaultProvider=\"Default\" disabled=\"true\">\n      <providers>",
+                        "<spamProtector defaultProvider=\"Akismet\">\n      <providers>\n        <add name=\"Akismet\" type=\"Telerik.Cms.Engine.SpamProtector.AkismetProvider, Telerik.Cms.Engine\" key=\"test\" siteUrl=\"" + BaseUrl + "\"/>")
+                    .Replace("<appSettings>", "<appSettings>\n    <add key=\"AkismetServiceUrl\" value=\"" + serviceUrl + "\"/>"));
+            }
+
+            private void Answer(IAsyncResult result)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = spamService.EndGetContext(result);
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
+                spamService.BeginGetContext(Answer, null);
+                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                string answer = context.Request.Url.AbsolutePath.EndsWith("verify-key") ? "valid" : body.Contains("casino") ? "true" : "false";
+                byte[] bytes = Encoding.UTF8.GetBytes(answer);
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+
+            public new void Dispose()
+            {
+                base.Dispose();
+                spamService.Close();
+            }
+        }
+
+        [Fact]
+        public void APingThatTheSpamCheckCallsSpamIsHidden()
+        {
+            Assert.Equal("0 ", TrackbackTests.Error(TrackbackTests.Ping(site, "?appId=Generic_Content&itemId=" + site.Posted.ID,
+                "url", "spam.example", "excerpt", "Win at the casino", "blog_name", "Spam")));
+            Assert.Equal("0 ", TrackbackTests.Error(TrackbackTests.Ping(site, "?appId=Generic_Content&itemId=" + site.Linked[0].ID,
+                "url", "blog.example", "excerpt", "The pier reopened", "blog_name", "Friend")));
+
+            Assert.Equal("false", (string)Assert.Single(site.Comments(site.Posted.ID)).Element("Visible"));
+            Assert.Equal("true", (string)Assert.Single(site.Comments(site.Linked[0].ID)).Element("Visible"));
+        }
+    }
+}
