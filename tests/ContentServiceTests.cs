@@ -56,8 +56,13 @@ namespace Telerik.Cms.Engine.Tests
             }
         }
 
-        /// <summary>Calls a web method; returns the "d" of the answer, or throws with the error.</summary>
         private object Call(SiteClient client, string method, object arguments)
+        {
+            return Call(site, client, method, arguments);
+        }
+
+        /// <summary>Calls a web method; returns the "d" of the answer, or throws with the error.</summary>
+        internal static object Call(SiteFixture site, SiteClient client, string method, object arguments)
         {
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, site.BaseUrl + "Sitefinity/Admin/Services/ContentService.asmx/" + method);
             request.Content = new StringContent(Json.Serialize(arguments), Encoding.UTF8, "application/json");
