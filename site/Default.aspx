@@ -1,5 +1,6 @@
 <%@ Page Language="C#" %>
 <%@ Register TagPrefix="sfSettings" Namespace="Telerik.Cms.Engine.WebControls.Design.Settings" Assembly="Telerik.Cms.Engine" %>
+<%@ Register TagPrefix="site" TagName="TrackbackRdf" Src="~/TrackbackRdf.ascx" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">
@@ -39,5 +40,6 @@
             <sfGc:SitefinityImage ID="itemImage" runat="server" ImageUrl="[Files]6b1f4c2e-8d3a-4e5b-9c70-1a2b3c4d5e02" />
         </div>
     </form>
+    <site:TrackbackRdf runat="server" />
 </body>
 </html>
