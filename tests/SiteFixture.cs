@@ -22,6 +22,7 @@ namespace Telerik.Cms.Engine.Tests
 
         public SiteFixture()
         {
+            ClearTestData();
             RunFolder = Path.Combine(Path.GetTempPath(), "cms-site-" + Guid.NewGuid().ToString("N"));
             DataFolder = Path.Combine(RunFolder, "site", "App_Data");
             Directory.CreateDirectory(DataFolder);
@@ -91,6 +92,23 @@ namespace Telerik.Cms.Engine.Tests
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 return output + error;
+            }
+        }
+
+        /// <summary>
+        /// Empties the test process's content (tests/App.config's data file), so that what a test
+        /// class saves before its site starts is the site's whole content.
+        /// </summary>
+        public static void ClearTestData()
+        {
+            foreach (ContentProviderBase provider in ContentManager.Providers.Values)
+            {
+                foreach (IContent item in provider.GetContent(0, 0, null, null, null, (Guid[])null))
+                    provider.DeleteContent(item, false);
+                foreach (ICategory category in provider.GetCategories(0, 0, null))
+                    provider.DeleteCategory(category);
+                foreach (ITag tag in provider.GetTags())
+                    provider.DeleteTag(tag);
             }
         }
 

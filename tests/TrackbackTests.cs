@@ -29,11 +29,13 @@ namespace Telerik.Cms.Engine.Tests
         /// <summary>The site, with an item to post a ping to and three that a post links to.</summary>
         public class TrackbackSite : SiteFixture
         {
-            public readonly IContent Posted = CreateItem("Trackback post");
-            public readonly IContent[] Linked = { CreateItem("Timetable one"), CreateItem("Timetable two"), CreateItem("Timetable three") };
+            public readonly IContent Posted;
+            public readonly IContent[] Linked;
 
             public TrackbackSite()
             {
+                Posted = CreateItem("Trackback post");
+                Linked = new IContent[] { CreateItem("Timetable one"), CreateItem("Timetable two"), CreateItem("Timetable three") };
                 File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
             }
 
