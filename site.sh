@@ -5,7 +5,9 @@
 #   ./site.sh stop     stop what start started
 # The site is served from a copy in SITE_RUN (default .run/ at the root), which also keeps its data
 # (App_Data), logs and the server configuration; SITE_PORT (default 8090) and FASTCGI_PORT
-# (default 9090) choose the ports.
+# (default 9090) choose the ports. The spam-check service that comments are checked with
+# (stubs/SpamService) is started with the site, on a free port of 127.0.0.1; its address goes into
+# the site's setting AkismetServiceUrl.
 set -euo pipefail
 root="$(cd "$(dirname "$0")" && pwd)"
 run="${SITE_RUN:-$root/.run}"
@@ -13,7 +15,7 @@ port="${SITE_PORT:-8090}"
 fcgi="${FASTCGI_PORT:-9090}"
 
 stop() {
-    for name in nginx fastcgi; do
+    for name in nginx fastcgi spam-service; do
         if [ -f "$run/$name.pid" ]; then
             pid="$(cat "$run/$name.pid")"
             kill "$pid" 2>/dev/null || true
@@ -29,6 +31,14 @@ start() {
     dotnet build "$root/src/Telerik.Cms.Engine.csproj" -nologo -v q > "$run/build.log" || { cat "$run/build.log"; exit 1; }
     cp -r "$root/site/." "$run/site/"
     cp "$root"/src/bin/Debug/net48/*.dll "$run/site/bin/"
+    dotnet build "$root/stubs/SpamService/SpamService.csproj" -nologo -v q >> "$run/build.log" || { cat "$run/build.log"; exit 1; }
+    rm -f "$run/spam-service.url"
+    nohup mono "$root/stubs/SpamService/bin/Debug/net48/SpamService.exe" --key harbour-site-key \
+        --url-file "$run/spam-service.url" > "$run/spam-service.log" 2>&1 &
+    echo $! > "$run/spam-service.pid"
+    for i in $(seq 1 50); do [ -s "$run/spam-service.url" ] && break; sleep 0.2; done
+    [ -s "$run/spam-service.url" ] || { echo "The spam service did not start; see $run/spam-service.log" >&2; stop; exit 1; }
+    sed -i "s#<add key=\"AkismetServiceUrl\" value=\"[^\"]*\"/>#<add key=\"AkismetServiceUrl\" value=\"$(cat "$run/spam-service.url")\"/>#" "$run/site/web.config"
     cat > "$run/nginx.conf" <<CONF
 pid $run/nginx.pid;
 error_log $run/nginx-error.log;

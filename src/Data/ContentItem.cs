@@ -61,7 +61,7 @@ namespace Telerik.Cms.Engine.Data
 	/// missing in that culture is taken from its parent cultures and then from the default
 	/// culture. Changes are stored by <see cref="ContentProviderBase.SaveContent(IContent)"/>.
 	/// </summary>
-	public sealed class ContentItem : IContent, IOwnership
+	public sealed class ContentItem : IContent, IOwnership, IDynamicLinkContainer
 	{
 		private readonly DefaultContentProvider provider;
 		private readonly ContentData data;
@@ -129,6 +129,15 @@ namespace Telerik.Cms.Engine.Data
 					data.Contents[StorageCulture] = value;
 				AddLanguage();
 			}
+		}
+
+		/// <summary>
+		/// Gets whether the text content has dynamic links, which pages show as the URLs of the
+		/// linked items.
+		/// </summary>
+		public bool HasDynamicLinks
+		{
+			get { return Telerik.Cms.Web.LinkParser.ContainsDynamicLinks(Content as string); }
 		}
 
 		public string ProviderName

@@ -237,7 +237,7 @@ namespace Telerik.Cms.Engine.WebControls
 			{
 				IList contentToDisplay;
 				if (this.CustomDataSource == null)
-                    contentToDisplay = this.manager.GetContent(this.PublicationDateMetaKey + " DESC");
+                    contentToDisplay = this.manager.GetContent(0, 0, this.PublicationDateMetaKey + " DESC", ContentStatus.Published);
 				else
 					contentToDisplay = this.CustomDataSource;
 				
@@ -281,13 +281,13 @@ namespace Telerik.Cms.Engine.WebControls
 					{
 						((OptgroupDropDownList)this.container.ArchiveDropDownList).AddGroup(publicationDate.Year.ToString());
 					}
-					// The last item always closes its month, since no later item will trigger the
-					// change check. Comparing with Count assumes the source does not change while
-					// it is enumerated.
+					// The last item always closes its month, counting itself when the month goes on
+					// from the item before, since no later item will trigger the change check.
+					// Comparing with Count assumes the source does not change while it is enumerated.
 					if (currentItem == contentToDisplay.Count)
 					{
 						//last item;
-						itemCount = itemCount==0 ? 1:itemCount;
+						itemCount = itemCount==0 ? 1 : (previousMonth == publicationDate.Month && previousYear == publicationDate.Year ? itemCount + 1 : itemCount);
 						archiveItem = new ListItem();
 						archiveItem.Text = this.CreateArchiveItemText(publicationDate.Year, publicationDate.Month, itemCount);
 						archiveItem.Value = this.CreateArchiveItemValue(publicationDate.Year, publicationDate.Month);

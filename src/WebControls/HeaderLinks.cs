@@ -122,9 +122,9 @@ namespace Telerik.Cms.Engine.WebControls
                 PlaceHolder headerPlaceHolder = this.HeaderPlaceHolder;
                 if (headerPlaceHolder != null)
                 {
-                    // Adding a link to the header takes it out of this collection while the loop
-                    // is walking it.
-                    foreach (Control control in headerPlaceHolder.Controls)
+                    // Adding a link to the header takes it out of this collection, so the loop
+                    // walks a copy of it.
+                    foreach (Control control in new System.Collections.ArrayList(headerPlaceHolder.Controls))
                     {
 
                         HtmlLink link = control as HtmlLink;

@@ -97,6 +97,39 @@ namespace Telerik.Rss
     }
 
     /// <summary>
+    /// A feed provider with one channel, given in its configuration: "channelId", "channelTitle",
+    /// "channelProvider" (the type name of the channel's <see cref="IRssProvider"/>); every other
+    /// attribute is a setting of the channel.
+    /// </summary>
+    public class ConfigRssProvider : RssProviderBase
+    {
+        private readonly List<RssChannel> channels = new List<RssChannel>();
+
+        public override void Initialize(string name, NameValueCollection config)
+        {
+            RssChannel channel = new RssChannel();
+            channel.ChannelId = new Guid(config["channelId"]);
+            channel.Title = config["channelTitle"];
+            channel.ProviderType = config["channelProvider"];
+            config.Remove("channelId");
+            config.Remove("channelTitle");
+            config.Remove("channelProvider");
+            base.Initialize(name, config);
+            foreach (string key in config)
+            {
+                channel.Settings[key] = config[key];
+            }
+            this.channels.Clear();
+            this.channels.Add(channel);
+        }
+
+        public override IList<RssChannel> GetChannels()
+        {
+            return this.channels;
+        }
+    }
+
+    /// <summary>
     /// Keeps, in memory, the feed providers (by name, in the order they were registered) and the
     /// feeds pages register (by URL, as given).
     /// </summary>

@@ -493,14 +493,12 @@ namespace Telerik.Cms.Engine.WebControls.Categories
                             currentCategoryItem.Application = category.Application;
                             currentCategoryItem.CategoryName = category.CategoryName;
                             currentCategoryItem.DateCreated = category.DateCreated;
-                            // The starting count includes content from the whole subtree, and each
-                            // further item in the run adds 1 on top of it. As a result the count
-                            // can be larger than the category's real total.
+                            // The count includes the content of the whole subtree.
                             currentCategoryItem.ContentCount = GetCategoryCount(category);
                         }
                         else if (currentCategoryItem.CategoryName == category.CategoryName)
                         {
-                            currentCategoryItem.ContentCount += 1;
+                            // The further items of the run are already in the count.
                         }
                         else
                         {
@@ -574,7 +572,7 @@ namespace Telerik.Cms.Engine.WebControls.Categories
         private int GetCategoryCount(ICategory category)
         {
             // Builds one equality condition on Category for each category in the subtree and
-            // counts the content that matches them, all joined with And.
+            // counts the published content that matches them, all joined with And.
             IList categories = this.Manager.GetCategoriesTree(category);
             List<IMetaSearchInfo> searchInfos = new List<IMetaSearchInfo>();
 
@@ -583,7 +581,7 @@ namespace Telerik.Cms.Engine.WebControls.Categories
                 searchInfos.Add(new MetaSearchInfo(MetaValueTypes.ShortText, "Category", c.CategoryName, SearchCondition.Equal, JoinType.And));
             }
 
-            return this.Manager.GetContent(searchInfos.ToArray()).Count;
+            return this.Manager.GetContent(0, 0, string.Empty, ContentStatus.Published, searchInfos.ToArray()).Count;
         }
 
         #endregion

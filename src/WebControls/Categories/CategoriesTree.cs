@@ -552,7 +552,7 @@ namespace Telerik.Cms.Engine.WebControls.Categories
 
 		private int GetCategoryCount(ICategory category)
 		{
-			// The count covers the category and its whole subtree.
+			// The count covers the published items of the category and its whole subtree.
 			IList categoryList = this.Manager.GetCategoriesTree(category);
 			List<IMetaSearchInfo> categoryMetaSeachInfos = new List<IMetaSearchInfo>();
 
@@ -562,7 +562,7 @@ namespace Telerik.Cms.Engine.WebControls.Categories
 				categoryMetaSeachInfos.Add(new MetaSearchInfo(MetaValueTypes.ShortText, "Category", categoryItem.CategoryName, SearchCondition.Equal, JoinType.And));
 			}
 
-			int result = this.Manager.GetContent(categoryMetaSeachInfos.ToArray()).Count;
+			int result = this.Manager.GetContent(0, 0, string.Empty, ContentStatus.Published, categoryMetaSeachInfos.ToArray()).Count;
 			return result;
 		}
 

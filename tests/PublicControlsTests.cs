@@ -1,0 +1,402 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using Telerik.Cms.Engine.Data;
+using Xunit;
+
+namespace Telerik.Cms.Engine.Tests
+{
+    /// <summary>
+    /// The site's public controls on the news page (News.aspx) and the guestbook (Guestbook.aspx):
+    /// GenericContent, the archives, comments with the spam check, tags, categories, letters,
+    /// header links and the RSS feed.
+    /// </summary>
+    public class PublicControlsTests : IClassFixture<PublicControlsTests.NewsSite>
+    {
+        private readonly NewsSite site;
+
+        public PublicControlsTests(NewsSite site)
+        {
+            this.site = site;
+        }
+
+        /// <summary>
+        /// The site with published news items of March and January 2024 and December 2023, a draft,
+        /// tags, two categories (one with a sub-category), a comment and the guestbook item. Only
+        /// these records go into the site's data.
+        /// </summary>
+        public class NewsSite : SiteFixture
+        {
+            private static readonly Guid GuestbookId = new Guid("5e0c1d2b-7a3f-4b6e-9d81-3c4b5a6f7e02");
+            private readonly List<Guid> items = new List<Guid>();
+            private readonly List<Guid> categories = new List<Guid>();
+            private readonly ContentManager manager = new ContentManager();
+
+            public NewsSite()
+            {
+                Category("Quayside", null);
+                Category("Freight yard", "Quayside");
+                Category("Harbour events", null);
+                BoatShow = Item("Boat show", new DateTime(2024, 3, 20), "Harbour events", ContentStatus.Published, "<p>Boats of every size on the quay.</p>", "regatta");
+                AnchorBay = Item("Anchor bay reopens", new DateTime(2024, 3, 10), "Quayside", ContentStatus.Published,
+                    "<p>The bay is open again; see <a href=\"[Generic_Content]" + BoatShow + "\">the boat show</a>.</p>", "regatta", "tugboats");
+                CargoRecord = Item("Cargo record", new DateTime(2024, 1, 5), "Freight yard", ContentStatus.Published, "<p>More freight than ever.</p>", "freight");
+                Item("Winter storm", new DateTime(2023, 12, 2), "Quayside", ContentStatus.Published, "<p>The pier held.</p>");
+                Item("Year end fireworks", new DateTime(2023, 12, 28), "Harbour events", ContentStatus.Published, "<p>Lights over the water.</p>", "pyrotechnics");
+                Draft = Item("Dredging plan", new DateTime(2024, 3, 15), "Quayside", ContentStatus.Draft, "<p>Not decided yet.</p>", "regatta");
+                Item("Guestbook", new DateTime(2023, 12, 15), null, ContentStatus.Published, "<p>Our guests write here.</p>", GuestbookId);
+
+                IComment comment = manager.CreateComment(manager.GetContent(AnchorBay));
+                comment.Author = "Greta Lind";
+                comment.Text = "Good to have the bay back.";
+                comment.Visible = true;
+                manager.SaveComment(comment);
+
+                string data = Path.Combine(DataFolder, "GenericContent.xml");
+                File.Copy(Path.Combine("TestData", "GenericContent.xml"), data, true);
+                KeepOnlyOwnRecords(data);
+            }
+
+            public Guid AnchorBay { get; private set; }
+            public Guid BoatShow { get; private set; }
+            public Guid CargoRecord { get; private set; }
+            public Guid Draft { get; private set; }
+
+            /// <summary>The path at which the site shows the item.</summary>
+            public string Url(Guid id)
+            {
+                return manager.GetContent(id).UrlWithExtension.TrimStart('~');
+            }
+
+            public Guid Tag(string name)
+            {
+                return manager.GetTag(name).ID;
+            }
+
+            public Guid CategoryId(string name)
+            {
+                return manager.GetCategory(name).ID;
+            }
+
+            private void Category(string name, string parent)
+            {
+                // The test data file keeps the categories of earlier runs.
+                ICategory category = manager.GetCategory(name);
+                if (category == null)
+                {
+                    category = manager.CreateCategory(name);
+                    if (parent != null)
+                        category.ParentCategoryID = manager.GetCategory(parent).ID;
+                    manager.SaveCategory(category);
+                }
+                categories.Add(category.ID);
+            }
+
+            private Guid Item(string name, DateTime published, string category, ContentStatus status, string html, params string[] tags)
+            {
+                return Item(name, published, category, status, html, Guid.NewGuid(), tags);
+            }
+
+            private Guid Item(string name, DateTime published, string category, ContentStatus status, string html, Guid id, params string[] tags)
+            {
+                IContent content = manager.CreateContent("text/html", id);
+                content.Content = html;
+                content.SetMetaData("Name", name);
+                content.SetMetaData("Title", name);
+                content.SetMetaData("Publication_Date", published);
+                if (category != null)
+                    content.SetMetaData("Category", category);
+                content.Status = status;
+                // Straight to the provider: outside a request the manager cannot clear the
+                // category counts that the site caches.
+                manager.Provider.SaveContent(content);
+                manager.SaveTags(content.ID, new List<string>(tags));
+                items.Add(content.ID);
+                return content.ID;
+            }
+
+            /// <summary>The data file holds the records of every test; the site gets only these.</summary>
+            private void KeepOnlyOwnRecords(string path)
+            {
+                ContentStore store = ContentStore.Open(path);
+                foreach (Guid id in new List<Guid>(store.Contents.Keys))
+                    if (!items.Contains(id))
+                        store.Contents.Remove(id);
+                foreach (CommentItem comment in new List<CommentItem>(store.Comments.Values))
+                    if (!items.Contains(comment.ContentID))
+                        store.Comments.Remove(comment.ID);
+                store.Links.RemoveAll(link => !items.Contains(link.ContentID));
+                store.Tags.RemoveAll(tag => !store.Links.Exists(link => link.TagID == tag.ID));
+                foreach (CategoryItem category in new List<CategoryItem>(store.Categories.Values))
+                    if (!categories.Contains(category.ID))
+                        store.Categories.Remove(category.ID);
+                store.Save();
+            }
+        }
+
+        [Fact]
+        public void GenericContentShowsAPublishedSharedItemWithItsLinksResolvedAndNoUnpublishedOne()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx?CntItem=" + site.AnchorBay);
+            string boatShowUrl = site.Url(site.BoatShow);
+
+            Assert.Contains("<div id=\"item\"><p>The bay is open again; see <a href=\"" + boatShowUrl + "\">the boat show</a>.</p></div>", visitor.Html);
+
+            visitor.Get("News.aspx?CntItem=" + site.Draft);
+            Assert.Contains("<div id=\"item\"></div>", visitor.Html);
+        }
+
+        [Fact]
+        public void TheArchiveTreeCountsMonthsAndYearsAndAMonthLinkNarrowsTheList()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx");
+            string tree = Block(visitor.Html, "archiveTree");
+
+            Assert.Equal(new[] { "2024 (3)", "March 2024 (2)", "January 2024 (1)", "2023 (3)", "December 2023 (3)" },
+                Texts(tree, "<a href=\"[^\"]*\" class=\"rtIn\">(?<text>[^<]*)</a>"));
+            Assert.Contains("<a href=\"/News.aspx?Year=2024&amp;Month=3\" class=\"rtIn\">March 2024 (2)</a>", tree);
+            // The tree is shown collapsed by its script.
+            string script = Regex.Match(visitor.Html, "<script src=\"/(?<url>WebResource.axd[^\"]*)\"").Groups["url"].Value;
+            Assert.Contains("treeCollapseAllNodes(document.getElementById('archiveTree_ctl_ctl00_archiveTreeView'))", visitor.Html);
+
+            visitor.Get(WebUtility.HtmlDecode(script));
+            Assert.Contains("function treeCollapseAllNodes(tree)", visitor.Html);
+
+            visitor.Get("News.aspx?Year=2024&Month=3");
+            Assert.Equal(new[] { "Boat show", "Anchor bay reopens" }, Items(visitor));
+            Assert.Contains("<li class=\"rtLI rtSelected\"><a href=\"/News.aspx?Year=2024&amp;Month=3\"", visitor.Html);
+        }
+
+        [Fact]
+        public void TheArchiveDropDownGoesToTheMonthChosen()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx");
+            Assert.Contains("<optgroup label=\"2024\"><option value=\"/News.aspx?Year=2024&amp;Month=3\">March 2024 (2)</option>", visitor.Html);
+
+            string list = visitor.FieldName("dropDownList");
+            visitor.PostBack(new Dictionary<string, string> { { list, "/News.aspx?Year=2024&Month=1" } }, list);
+
+            Assert.Equal("?Year=2024&Month=1", visitor.Url.Query);
+            Assert.Equal(new[] { "Cargo record" }, Items(visitor));
+        }
+
+        [Fact]
+        public void AMonthWithoutItemsHasNoArchiveEntryAndAnEmptyList()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx?Year=2024&Month=2");
+
+            Assert.Empty(Items(visitor));
+            Assert.DoesNotContain("February 2024", visitor.Html);
+        }
+
+        [Fact]
+        public void TheOlderArchiveCountsThePublishedItemsOfEveryMonth()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx");
+
+            Assert.Equal(new[] { "March 2024 (2)", "January 2024 (1)", "December 2023 (3)" },
+                Texts(Block(visitor.Html, "oldArchive"), "<li><a href=\"News.aspx\\?Year=\\d+&amp;Month=\\d+&amp;Provider=\">(?<text>[^<]*)</a></li>"));
+        }
+
+        [Fact]
+        public void AVisitorReadsAnItemsCommentsAndPostsOne()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx?CntItem=" + site.AnchorBay);
+            Assert.Contains("Comments (1)", visitor.Html);
+            Assert.Contains("Good to have the bay back.", visitor.Html);
+
+            PostComment(visitor, "Olaf Berg", "olaf@example.org", "www.example.org", "Lovely to sail in again.");
+
+            Assert.Contains("Comments (2)", visitor.Html);
+            Assert.Matches("<a id=\"[^\"]*webSiteLink[^\"]*\" rel=\"nofollow\" href=\"http://www.example.org\">Olaf Berg</a>", visitor.Html);
+            Assert.Contains("<p class=\"sf_commentText\">Lovely to sail in again.</p>", visitor.Html);
+            Assert.True(SavedCommentVisible("Lovely to sail in again."));
+        }
+
+        [Fact]
+        public void ACommentWithoutAuthorOrTextIsRefusedWithItsMessage()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx?CntItem=" + site.CargoRecord);
+
+            PostComment(visitor, "", "nobody@example.org", "", "Who wrote this?");
+            Assert.Matches("<span id=\"[^\"]*authorVal\" style=\"color:Red;\">" + Resources.Messages.NameCommentsEmpty + "</span>", visitor.Html);
+
+            PostComment(visitor, "Nils", "", "", "");
+            Assert.Matches("<span id=\"[^\"]*contentVal\" style=\"color:Red;\">" + Resources.Messages.CommentEmpty + "</span>", visitor.Html);
+
+            Assert.DoesNotContain("Comments (", visitor.Html);
+            Assert.Null(SavedCommentVisible("Who wrote this?"));
+        }
+
+        [Fact]
+        public void ACommentTheSpamServiceJudgesSpamIsSavedHidden()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx?CntItem=" + site.BoatShow);
+
+            PostComment(visitor, "Lucky Win", "", "", "Win big at the casino tonight");
+
+            Assert.DoesNotContain("Win big at the casino", visitor.Html);
+            Assert.False(SavedCommentVisible("Win big at the casino tonight"));
+        }
+
+        [Fact]
+        public void WithModerationANewEntryWaitsHidden()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("Guestbook.aspx");
+
+            PostComment(visitor, "Ida", "ida@example.org", "", "A fine harbour to visit.");
+
+            Assert.Contains(Resources.Messages.CommentMessageModeration, visitor.Html);
+            Assert.DoesNotContain("A fine harbour to visit.", visitor.Html);
+            Assert.False(SavedCommentVisible("A fine harbour to visit."));
+        }
+
+        [Fact]
+        public void TagsListAndCloudLinkEachTagToItsItems()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx");
+            string regatta = "/News.aspx?" + ContentManager.TagKey + "=" + site.Tag("regatta");
+
+            Assert.Contains("href=\"" + regatta + "\">regatta</a>", Block(visitor.Html, "tagsList"));
+            Assert.Matches("href=\"/News.aspx\\?CntTagID=" + site.Tag("tugboats") + "\">tugboats</a> \\(1\\)", Block(visitor.Html, "tagsList"));
+            // The cloud sizes each tag by its use, relative to the most used one.
+            Assert.Contains("href=\"" + regatta + "\" style=\"font-size:300%;\">regatta</a>", Block(visitor.Html, "tagsCloud"));
+            Assert.Matches("style=\"font-size:1\\d\\d%;\">tugboats</a>", Block(visitor.Html, "tagsCloud"));
+
+            visitor.PostBack(new Dictionary<string, string>(), "tagsList$ctl$ctl00$displayCloudLink");
+            Assert.Contains("<p class=\"sf_tagsCloud\">", Block(visitor.Html, "tagsList"));
+
+            visitor.Get(regatta.Substring(1));
+            Assert.Equal(new[] { "Boat show", "Anchor bay reopens" }, Items(visitor));
+        }
+
+        [Fact]
+        public void CategoriesTreeAndListCountTheirItemsAndLinkToThem()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx");
+            string quayside = "/News.aspx?" + ContentManager.CategoryKey + "=" + site.CategoryId("Quayside");
+
+            Assert.Equal(new[] { "Harbour events (2)", "Quayside (3)", "Freight yard (1)" },
+                Texts(Block(visitor.Html, "categoriesTree"), "class=\"rtIn\">(?<text>[^<]*)</a>"));
+            Assert.Contains("<a href=\"" + quayside + "\" class=\"rtIn\">Quayside (3)</a>", visitor.Html);
+            Assert.Equal(new[] { "Freight yard (1)", "Harbour events (2)", "Quayside (3)" },
+                Regex.Matches(Block(visitor.Html, "categoriesList"), ">(?<name>[^<]*)</a> (?<count>\\(\\d+\\))").Cast<Match>()
+                    .Select(m => m.Groups["name"].Value + " " + m.Groups["count"].Value));
+
+            visitor.Get(quayside.Substring(1));
+            Assert.Equal(new[] { "Anchor bay reopens", "Cargo record", "Winter storm" }, Items(visitor));
+        }
+
+        [Fact]
+        public void ALetterNarrowsTheListToTheItemsItStarts()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx");
+
+            visitor.PostBack(new Dictionary<string, string>(), Letter(visitor, "B"));
+            Assert.Equal(new[] { "Boat show" }, Items(visitor));
+
+            visitor.PostBack(new Dictionary<string, string>(), Letter(visitor, Resources.Messages.ShowAllLetters));
+            Assert.Equal(6, Items(visitor).Count);
+        }
+
+        [Fact]
+        public void HeaderLinksPutTheStyleSheetsIntoTheHead()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx");
+            string head = visitor.Html.Substring(0, visitor.Html.IndexOf("</head>"));
+
+            Assert.Contains("<link rel=\"stylesheet\" type=\"text/css\" href=\"/Sitefinity/ControlTemplates/Generic_Content/Content.css\" />", head);
+            Assert.Contains("<link rel=\"stylesheet\" media=\"print\" type=\"text/css\" href=\"/Sitefinity/ControlTemplates/Generic_Content/ContentPrint.css\" />", head);
+            Assert.DoesNotContain("Content.css", visitor.Html.Substring(head.Length));
+        }
+
+        [Fact]
+        public void TheFeedOfTheNewsPageListsTheLatestPublishedItems()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx");
+            Assert.Contains("<link rel=\"alternate\" type=\"application/rss+xml\" title=\"newsFeed\" href=\"/News/newsFeed.rss\"></link>", visitor.Html);
+
+            visitor.Get("News/newsFeed.rss");
+            XElement channel = XDocument.Parse(visitor.Html).Root.Element("channel");
+
+            Assert.Equal("Harbour news", (string)channel.Element("title"));
+            Assert.Equal(new[] { "Boat show", "Anchor bay reopens", "Cargo record", "Year end fireworks", "Guestbook", "Winter storm" },
+                channel.Elements("item").Select(item => (string)item.Element("title")));
+            XElement boatShow = channel.Element("item");
+            Assert.Equal(site.BaseUrl.TrimEnd('/') + site.Url(site.BoatShow), (string)boatShow.Element("link"));
+            Assert.Equal("Boats of every size on the quay.", (string)boatShow.Element("description"));
+        }
+
+        /// <summary>Answers the spam protector's sum, waits as a person would, and posts the comment form.</summary>
+        private static void PostComment(SiteClient visitor, string author, string email, string webSite, string text)
+        {
+            Match sum = Regex.Match(visitor.Html, "What is (?<a>\\d) plus (?<b>\\d)\\?");
+            Dictionary<string, string> fields = new Dictionary<string, string>
+            {
+                { visitor.FieldName("authorTxt"), author },
+                { visitor.FieldName("emailTxt"), email },
+                { visitor.FieldName("webSiteTxt"), webSite },
+                { visitor.FieldName("commentTxt"), text },
+                { visitor.FieldName("spamProtector$answer"), (int.Parse(sum.Groups["a"].Value) + int.Parse(sum.Groups["b"].Value)).ToString() },
+                { visitor.FieldName("submitBtn"), "Post this comment" },
+            };
+            Thread.Sleep(2100);
+            visitor.PostBack(fields);
+        }
+
+        /// <summary>Whether the comment with the text is saved visible in the site's data; null when it is not saved.</summary>
+        private bool? SavedCommentVisible(string text)
+        {
+            XElement comment = XDocument.Load(Path.Combine(site.DataFolder, "GenericContent.xml")).Root
+                .Elements("Comments").FirstOrDefault(c => (string)c.Element("Text") == text);
+            return comment == null ? (bool?)null : (bool)comment.Element("Visible");
+        }
+
+        /// <summary>The names of the items in the page's list.</summary>
+        private static List<string> Items(SiteClient visitor)
+        {
+            return Texts(Block(visitor.Html, "items"), "<li><a href=\"News.aspx\\?CntItem=[^\"]*\">(?<text>[^<]*)</a>");
+        }
+
+        /// <summary>The event target of the letter's link.</summary>
+        private static string Letter(SiteClient visitor, string letter)
+        {
+            return Regex.Match(visitor.Html, "__doPostBack\\(&#39;(?<target>letters\\$ctl\\d+)&#39;,&#39;&#39;\\)\">" + letter + "</a>").Groups["target"].Value;
+        }
+
+        /// <summary>The HTML of the page's block (div) with the id, up to the next block.</summary>
+        private static string Block(string html, string id)
+        {
+            int start = html.IndexOf("<div id=\"" + id + "\">");
+            Match next = new Regex("<div id=\"[a-zA-Z]+\">").Match(html, start + 1);
+            return next.Success ? html.Substring(start, next.Index - start) : html.Substring(start);
+        }
+
+        private static List<string> Texts(string html, string pattern)
+        {
+            List<string> texts = new List<string>();
+            foreach (Match m in Regex.Matches(html, pattern))
+                texts.Add(WebUtility.HtmlDecode(m.Groups["text"].Value));
+            return texts;
+        }
+    }
+}
