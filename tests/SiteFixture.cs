@@ -151,6 +151,14 @@ namespace Telerik.Cms.Engine.Tests
             return Send(request);
         }
 
+        /// <summary>Posts JSON to a web service method, as a page's script does.</summary>
+        public string PostJson(string path, string json)
+        {
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(baseUri, path));
+            request.Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
+            return Send(request);
+        }
+
         public void SignIn(string user, string password)
         {
             Get("Login.aspx");

@@ -189,6 +189,15 @@ namespace Telerik.Cms.Web.UI
             container.ID = "ctl";
             if (template != null)
                 template.InstantiateIn(container);
+            // A template loaded from a file builds its controls only when it is initialized: build
+            // them now, so that they are found also when the owner is not on the page yet.
+            Page page = owner.Page ?? (HttpContext.Current == null ? null : HttpContext.Current.Handler as Page);
+            foreach (Control child in container.Controls)
+            {
+                UserControl loaded = child as UserControl;
+                if (loaded != null)
+                    loaded.InitializeAsUserControl(page);
+            }
             owner.Controls.Add(container);
             return container;
         }

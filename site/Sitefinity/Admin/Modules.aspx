@@ -11,6 +11,20 @@
         ModuleTitle.Text = Server.HtmlEncode(module.Title);
         Panel.Controls.Add(module.CreateControlPanel(this));
     }
+
+    // A button that validates is refused when the page is not valid, as the browser's validation
+    // refuses it: the page is shown again with the validators' messages.
+    protected override void RaisePostBackEvent(IPostBackEventHandler sourceControl, string eventArgument)
+    {
+        IButtonControl button = sourceControl as IButtonControl;
+        if (button != null && button.CausesValidation)
+        {
+            Validate(button.ValidationGroup);
+            if (!IsValid)
+                return;
+        }
+        base.RaisePostBackEvent(sourceControl, eventArgument);
+    }
 </script>
 <!DOCTYPE html>
 <html>

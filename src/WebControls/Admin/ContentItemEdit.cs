@@ -316,6 +316,9 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         {
             IContent contentItemToEdit = cnt;
             bool isStaged = false;
+            // Set first: the meta fields read their provider's keys when their controls are made,
+            // which the look-ups of the template's controls below already do.
+            this.MetaFields.ProviderName = this.ProviderName;
             if (cnt != null)
             {
                 var stagedCnt = cnt as StagedContent;
@@ -365,8 +368,6 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                     ((Control)this.LockedWarning).Visible = false;
                 }
             }
-
-            this.MetaFields.ProviderName = this.ProviderName;
 
             // show or hide versioning controls
             if (this.TabStrip != null)

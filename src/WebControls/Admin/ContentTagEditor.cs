@@ -10,6 +10,8 @@ using Telerik.Security;
 
 using Telerik.Cms.Web.UI;
 
+[assembly: WebResource("Telerik.Cms.Engine.Resources.TagEditor.js", "application/x-javascript")]
+
 namespace Telerik.Cms.Engine.WebControls.Admin
 {
     /// <summary>

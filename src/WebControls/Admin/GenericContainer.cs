@@ -30,9 +30,10 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 	}
 
 	/// <summary>
-	/// Field that selects the category of a content item.
+	/// Field that selects the category of a content item; its text is the category's name, which
+	/// ContentMetaFields reads and writes as the "Category" meta field.
 	/// </summary>
-	public interface IContentCategoriesField
+	public interface IContentCategoriesField : ITextControl
 	{
 		string ProviderName { get; set; }
 		Guid ContentId { get; set; }

@@ -1,0 +1,55 @@
+<%@ Control Language="C#" LinePragmas="false" %>
+<%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
+<%@ Register TagPrefix="sf" Namespace="Telerik.Cms.Web.UI" Assembly="Telerik.Cms" %>
+<%@ Register TagPrefix="sfGc" Namespace="Telerik.Cms.Engine.WebControls" Assembly="Telerik.Cms.Engine" %>
+<%@ Register TagPrefix="sfGcAdmin" Namespace="Telerik.Cms.Engine.WebControls.Admin" Assembly="Telerik.Cms.Engine" %>
+<div class="sf_contentEdit">
+    <p class="sf_breadcrumb"><asp:HyperLink ID="BackButton1" runat="server" Text="&laquo; All items" /></p>
+    <telerik:RadTabStrip ID="tabStrip" runat="server" CssClass="sf_tabs">
+        <Tabs>
+            <telerik:RadTab Text="Preview" />
+            <telerik:RadTab Text="Edit" />
+            <telerik:RadTab Text="History" />
+        </Tabs>
+    </telerik:RadTabStrip>
+    <asp:Label ID="lockedWarning" runat="server" Visible="false" CssClass="sf_lockedWarning" Text="This item is being edited by {0}." />
+    <div id="divWorkArea" runat="server" class="sf_workArea">
+        <p class="sf_buttons">
+            <asp:Button ID="SaveButton1" runat="server" Text="Save" />
+            <asp:LinkButton ID="CancelButton1" runat="server" Text="Cancel" CausesValidation="false" />
+        </p>
+        <sfGc:ContentMetaFields ID="MetaFields" runat="server">
+            <ItemTemplate>
+                <ul class="sf_metaFields">
+                    <li>
+                        <sf:FieldLabel runat="server" TargetID="Name" Text="Name*" />
+                        <asp:TextBox ID="Name" runat="server" MaxLength="256" />
+                        <asp:RequiredFieldValidator runat="server" ControlToValidate="Name" Display="Dynamic"
+                            ErrorMessage="The name is required." Text="The name is required." />
+                    </li>
+                    <li><sf:FieldLabel runat="server" TargetID="Title" Text="Title" /> <asp:TextBox ID="Title" runat="server" MaxLength="256" /></li>
+                    <li><sf:FieldLabel runat="server" TargetID="Author" Text="Author" /> <asp:TextBox ID="Author" runat="server" MaxLength="256" /></li>
+                    <li><sf:FieldLabel runat="server" TargetID="Publication_Date" Text="Publication date" /> <telerik:RadDatePicker ID="Publication_Date" runat="server" /></li>
+                    <li><sf:FieldLabel runat="server" TargetID="Expiration_Date" Text="Expiration date" /> <telerik:RadDatePicker ID="Expiration_Date" runat="server" /></li>
+                    <li><sf:FieldLabel runat="server" Text="Category" /> <sfGcAdmin:ContentCategoriesField ID="Category" runat="server" /></li>
+                </ul>
+            </ItemTemplate>
+        </sfGc:ContentMetaFields>
+        <telerik:RadEditor ID="Editor" runat="server" Rows="15" Columns="80" />
+        <p class="sf_buttons">
+            <asp:Button ID="SaveButton2" runat="server" Text="Save" />
+            <asp:LinkButton ID="CancelButton2" runat="server" Text="Cancel" CausesValidation="false" />
+        </p>
+        <%-- The tag editor comes last, after the controls that the view looks up by ID: it reads the
+             item's tags when its controls are first needed. --%>
+        <div class="sf_tags">
+            <h3>Tags</h3>
+            <sfGcAdmin:ContentTagEditor ID="tagsControl" runat="server" />
+        </div>
+    </div>
+    <div id="divFaq" runat="server" class="sf_faq">
+        <h3>What can I do here?</h3>
+        <p>Change the item's properties and its content, then save it. While you edit it, the item is locked:
+        other users see who is editing it. Cancel releases the lock and keeps the item as it was.</p>
+    </div>
+</div>
