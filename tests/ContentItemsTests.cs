@@ -194,6 +194,10 @@ namespace Telerik.Cms.Engine.Tests
 
             admin.Get(Panel + "&View1=ContentItemHistory&Param=" + id);
             Assert.Equal(2, Regex.Matches(admin.Html, ">Rollback</a>").Count);
+            string history = admin.Url.PathAndQuery;
+            admin.Get(WebUtility.HtmlDecode(Regex.Match(admin.Html, "href=\"/(?<url>[^\"]*ContentVersionView.aspx[^\"]*version=1)\"").Groups["url"].Value));
+            Assert.Contains("<p>Every hour.</p>", admin.Html);
+            admin.Get(history.Substring(1));
             admin.PostBack(new Dictionary<string, string> { { "__EVENTARGUMENT", "1|" } }, Target(admin, "versionListControl"));
             Assert.Equal(3, Regex.Matches(admin.Html, ">Rollback</a>").Count);
 

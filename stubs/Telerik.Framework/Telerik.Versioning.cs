@@ -172,6 +172,17 @@ namespace Telerik.Versioning
             }
         }
 
+        /// <summary>Gets the version with the number of the item in the culture, or null.</summary>
+        public IVersionItem GetItem(Guid id, CultureInfo culture, int version)
+        {
+            lock (this.items)
+            {
+                List<VersionItem> versions = this.GetVersionList(id, culture, false);
+                VersionItem found = versions == null ? null : versions.Find(v => v.Version == version);
+                return found == null ? null : found.Clone();
+            }
+        }
+
         /// <summary>Stores the item, replacing the stored version with its number if there is one.</summary>
         public void SaveItem(IVersionItem item)
         {

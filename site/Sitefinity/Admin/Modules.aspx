@@ -29,6 +29,7 @@
 <!DOCTYPE html>
 <html>
 <head runat="server">
+    <meta charset="utf-8" />
     <title>Modules</title>
 </head>
 <body>

@@ -2,7 +2,7 @@
 <%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Web.UI" %>
 <%@ Register TagPrefix="sfVer" Namespace="Telerik.Versioning.WebControls" Assembly="Telerik.Framework" %>
 <div class="sf_contentHistory">
-    <p class="sf_breadcrumb"><asp:HyperLink ID="backButton" runat="server" Text="&laquo; All items" /></p>
+    <p class="sf_breadcrumb">&laquo; <asp:HyperLink ID="backButton" runat="server" Text="All items" /></p>
     <telerik:RadTabStrip ID="tabStrip" runat="server" CssClass="sf_tabs">
         <Tabs>
             <telerik:RadTab Text="Preview" />

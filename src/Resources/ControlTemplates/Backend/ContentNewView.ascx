@@ -4,7 +4,7 @@
 <%@ Register TagPrefix="sfGc" Namespace="Telerik.Cms.Engine.WebControls" Assembly="Telerik.Cms.Engine" %>
 <%@ Register TagPrefix="sfGcAdmin" Namespace="Telerik.Cms.Engine.WebControls.Admin" Assembly="Telerik.Cms.Engine" %>
 <div class="sf_contentNew">
-    <p class="sf_breadcrumb"><asp:HyperLink ID="BackButton1" runat="server" Text="&laquo; All items" /></p>
+    <p class="sf_breadcrumb">&laquo; <asp:HyperLink ID="BackButton1" runat="server" Text="All items" /></p>
     <h2>New item</h2>
     <div id="divWorkArea" runat="server" class="sf_workArea">
         <p class="sf_buttons">
@@ -28,7 +28,7 @@
                 </ul>
             </ItemTemplate>
         </sfGc:ContentMetaFields>
-        <telerik:RadEditor ID="Editor" runat="server" Rows="15" Columns="80" />
+        <telerik:RadEditor ID="Editor" runat="server" rows="15" cols="80" />
         <p class="sf_buttons">
             <asp:Button ID="SaveButton2" runat="server" Text="Save" />
             <asp:LinkButton ID="CancelButton2" runat="server" Text="Cancel" CausesValidation="false" />

@@ -4,7 +4,7 @@
 <%@ Register TagPrefix="sfLoc" Namespace="Telerik.Localization.WebControls" Assembly="Telerik.Framework" %>
 <%@ Register TagPrefix="sfWf" Namespace="Telerik.Workflow.WebControls" Assembly="Telerik.Framework" %>
 <div class="sf_contentPreview">
-    <p class="sf_breadcrumb"><asp:HyperLink ID="BackButton1" runat="server" Text="&laquo; All items" /></p>
+    <p class="sf_breadcrumb">&laquo; <asp:HyperLink ID="BackButton1" runat="server" Text="All items" /></p>
     <h2><asp:Literal ID="itemName" runat="server" Mode="Encode" /></h2>
     <telerik:RadTabStrip ID="tabStrip" runat="server" CssClass="sf_tabs">
         <Tabs>
