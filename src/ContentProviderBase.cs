@@ -1650,7 +1650,7 @@ namespace Telerik.Cms.Engine
                     {
                         CultureInfo culture = CultureInfo.GetCultureInfo((int)contentRow["Culture"]);
                         // For the invariant culture the item's Language is left unchanged.
-                        if (culture != CultureInfo.InvariantCulture)
+                        if (!culture.Equals(CultureInfo.InvariantCulture))
                             item.Language = culture.TwoLetterISOLanguageName;
 
                         // A language is added to the item's list only when content was actually

@@ -59,6 +59,16 @@ namespace Telerik.Cms.Web.UI.Backend
 
         protected override void CreateChildControls()
         {
+            // No provider is left when the user may view none of them: the panel shows nothing else.
+            if (string.IsNullOrEmpty(ProviderName))
+            {
+                Controls.Clear();
+                HtmlGenericControl denied = new HtmlGenericControl("p");
+                denied.Attributes["class"] = "sf_denied";
+                denied.InnerText = "You may not view the items of this module.";
+                Controls.Add(denied);
+                return;
+            }
             base.CreateChildControls();
             HtmlGenericControl commands = new HtmlGenericControl("div");
             commands.Attributes["class"] = "sf_commands";

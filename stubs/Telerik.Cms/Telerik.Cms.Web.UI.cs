@@ -304,7 +304,9 @@ namespace Telerik.Cms.Web.UI
         protected override void Render(HtmlTextWriter writer)
         {
             HttpContext context = HttpContext.Current;
-            if (string.IsNullOrEmpty(Message) && context != null && context.Session != null && context.Session[PendingMessageKey] != null)
+            // A page that redirects leaves the message to the page it opens.
+            if (string.IsNullOrEmpty(Message) && context != null && context.Session != null && context.Session[PendingMessageKey] != null
+                && string.IsNullOrEmpty(context.Response.RedirectLocation))
             {
                 Message = (string)context.Session[PendingMessageKey];
                 context.Session.Remove(PendingMessageKey);
@@ -787,6 +789,7 @@ namespace Telerik.Cms.Web.UI
             ViewModeControlBase host = HostControl;
             System.Collections.Specialized.NameValueCollection query = HttpUtility.ParseQueryString(QueryString.ToString());
             query[host.ViewModeKey] = host.GetViewName(typeof(TView));
+            RemoveDeeperViewKeys(query, host.ViewModeKey);
             SetParameter(query, parameter);
             return BuildUrl(query);
         }
@@ -806,6 +809,7 @@ namespace Telerik.Cms.Web.UI
             for (int i = 1; i < path.Length; i++)
             {
                 string key = i == 1 ? ViewModeKeyPrefix : ViewModeKeyPrefix + (i - 1).ToString(CultureInfo.InvariantCulture);
+                RemoveDeeperViewKeys(query, key);
                 List<ViewInfo> list;
                 lock (viewsByHost)
                     viewsByHost.TryGetValue(path[i - 1], out list);
@@ -850,6 +854,19 @@ namespace Telerik.Cms.Web.UI
             set { ViewState["ParentId"] = value; }
         }
 
+        /// <summary>Removes the view keys of the levels below the one of the key given: their views belong to another view.</summary>
+        private static void RemoveDeeperViewKeys(System.Collections.Specialized.NameValueCollection query, string viewModeKey)
+        {
+            int depth = viewModeKey.Length == ViewModeKeyPrefix.Length ? 0 : int.Parse(viewModeKey.Substring(ViewModeKeyPrefix.Length), CultureInfo.InvariantCulture);
+            foreach (string key in query.AllKeys)
+            {
+                int level;
+                if (key != null && key.StartsWith(ViewModeKeyPrefix, StringComparison.Ordinal)
+                    && int.TryParse(key.Substring(ViewModeKeyPrefix.Length), NumberStyles.None, CultureInfo.InvariantCulture, out level) && level > depth)
+                    query.Remove(key);
+            }
+        }
+
         private void SetParameter(System.Collections.Specialized.NameValueCollection query, string parameter)
         {
             if (string.IsNullOrEmpty(parameter))
@@ -879,6 +896,7 @@ namespace Telerik.Cms.Web.UI
         {
             System.Collections.Specialized.NameValueCollection query = HttpUtility.ParseQueryString(QueryString.ToString());
             query[ViewModeKey] = info.Name;
+            RemoveDeeperViewKeys(query, ViewModeKey);
             SetParameter(query, null);
             return BuildUrl(query);
         }

@@ -37,9 +37,10 @@ namespace Telerik.Cms
     /// <summary>The pages of the site and the controls on them.</summary>
     public class CmsManager
     {
+        /// <summary>The pages kept in the page store: none, since the site's pages are plain files.</summary>
         public IList GetPages()
         {
-            throw new NotSupportedException("The pages of the site come with the page editing stand-in.");
+            return new ArrayList();
         }
 
         /// <summary>Saves the properties of the control as it is now.</summary>

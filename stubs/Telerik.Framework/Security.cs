@@ -1,8 +1,11 @@
 // Stand-in for the host: users, roles and rights (Telerik.Security, Telerik.Security.Permissions).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Security;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.Security;
 using Telerik.Security.Permissions;
 
@@ -17,6 +20,8 @@ namespace Telerik.Security
     /// <summary>
     /// The current user and the rights stored for secured objects, per role provider and role.
     /// Users and roles come from ASP.NET (forms authentication and the role manager of the site).
+    /// In a web site the rights are kept in App_Data/Permissions.txt, so that they survive a
+    /// restart; elsewhere they are kept in memory.
     /// </summary>
     public class SecurityManager
     {
@@ -24,6 +29,7 @@ namespace Telerik.Security
         public const string UnrestrictedRole = "administrators";
 
         private static readonly Dictionary<string, int[]> store = new Dictionary<string, int[]>(StringComparer.OrdinalIgnoreCase);
+        private static bool loaded;
         private readonly string providerName;
 
         public SecurityManager(string providerName)
@@ -65,11 +71,35 @@ namespace Telerik.Security
             return securedId.ToString() + "|" + roleProvider + "|" + role;
         }
 
+        /// <summary>The file of the rights (one "key, tab, grant, tab, deny" line each), or null when not hosted.</summary>
+        private static string StoreFile
+        {
+            get { return HostingEnvironment.IsHosted ? Path.Combine(HttpRuntime.AppDomainAppPath, "App_Data", "Permissions.txt") : null; }
+        }
+
+        /// <summary>Reads the file once; called inside the lock.</summary>
+        private static void EnsureLoaded()
+        {
+            if (loaded)
+                return;
+            loaded = true;
+            string file = StoreFile;
+            if (file == null || !File.Exists(file))
+                return;
+            foreach (string line in File.ReadAllLines(file))
+            {
+                string[] parts = line.Split('\t');
+                if (parts.Length == 3)
+                    store[parts[0]] = new int[] { int.Parse(parts[1], CultureInfo.InvariantCulture), int.Parse(parts[2], CultureInfo.InvariantCulture) };
+            }
+        }
+
         /// <summary>Grant and deny of a role on a secured object, or null when none are stored.</summary>
         public int[] GetRights(Guid securedId, string roleProvider, string role)
         {
             lock (store)
             {
+                EnsureLoaded();
                 int[] value;
                 return store.TryGetValue(Key(securedId, roleProvider, role), out value) ? (int[])value.Clone() : null;
             }
@@ -78,7 +108,60 @@ namespace Telerik.Security
         public void SetRights(Guid securedId, string roleProvider, string role, int grant, int deny)
         {
             lock (store)
+            {
+                EnsureLoaded();
                 store[Key(securedId, roleProvider, role)] = new int[] { grant, deny };
+                string file = StoreFile;
+                if (file == null)
+                    return;
+                List<string> lines = new List<string>();
+                foreach (KeyValuePair<string, int[]> pair in store)
+                    lines.Add(pair.Key + "\t" + pair.Value[0].ToString(CultureInfo.InvariantCulture) + "\t" + pair.Value[1].ToString(CultureInfo.InvariantCulture));
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllLines(file, lines.ToArray());
+            }
+        }
+    }
+
+    /// <summary>
+    /// The provider of the site's users, who sign in with the forms credentials of web.config. The
+    /// site names it as its role provider: the rights of roles are kept per provider name, and the
+    /// module exports those of each user provider. Nothing reads or changes users through it.
+    /// </summary>
+    public class ConfigMembershipProvider : MembershipProvider
+    {
+        public override string ApplicationName { get; set; }
+        public override bool EnablePasswordReset { get { return false; } }
+        public override bool EnablePasswordRetrieval { get { return false; } }
+        public override int MaxInvalidPasswordAttempts { get { return 0; } }
+        public override int MinRequiredNonAlphanumericCharacters { get { return 0; } }
+        public override int MinRequiredPasswordLength { get { return 0; } }
+        public override int PasswordAttemptWindow { get { return 0; } }
+        public override MembershipPasswordFormat PasswordFormat { get { return MembershipPasswordFormat.Clear; } }
+        public override string PasswordStrengthRegularExpression { get { return string.Empty; } }
+        public override bool RequiresQuestionAndAnswer { get { return false; } }
+        public override bool RequiresUniqueEmail { get { return false; } }
+
+        public override bool ValidateUser(string username, string password) { throw Unsupported(); }
+        public override bool ChangePassword(string username, string oldPassword, string newPassword) { throw Unsupported(); }
+        public override bool ChangePasswordQuestionAndAnswer(string username, string password, string newPasswordQuestion, string newPasswordAnswer) { throw Unsupported(); }
+        public override MembershipUser CreateUser(string username, string password, string email, string passwordQuestion, string passwordAnswer, bool isApproved, object providerUserKey, out MembershipCreateStatus status) { throw Unsupported(); }
+        public override bool DeleteUser(string username, bool deleteAllRelatedData) { throw Unsupported(); }
+        public override MembershipUserCollection FindUsersByEmail(string emailToMatch, int pageIndex, int pageSize, out int totalRecords) { throw Unsupported(); }
+        public override MembershipUserCollection FindUsersByName(string usernameToMatch, int pageIndex, int pageSize, out int totalRecords) { throw Unsupported(); }
+        public override MembershipUserCollection GetAllUsers(int pageIndex, int pageSize, out int totalRecords) { throw Unsupported(); }
+        public override int GetNumberOfUsersOnline() { throw Unsupported(); }
+        public override string GetPassword(string username, string answer) { throw Unsupported(); }
+        public override MembershipUser GetUser(string username, bool userIsOnline) { throw Unsupported(); }
+        public override MembershipUser GetUser(object providerUserKey, bool userIsOnline) { throw Unsupported(); }
+        public override string GetUserNameByEmail(string email) { throw Unsupported(); }
+        public override string ResetPassword(string username, string answer) { throw Unsupported(); }
+        public override bool UnlockUser(string userName) { throw Unsupported(); }
+        public override void UpdateUser(MembershipUser user) { throw Unsupported(); }
+
+        private static Exception Unsupported()
+        {
+            return new NotSupportedException("The users are set in web.config.");
         }
     }
 

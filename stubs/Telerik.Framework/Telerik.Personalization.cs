@@ -261,28 +261,42 @@ namespace Telerik.Personalization
             }
             (layout ?? new DefaultLayout()).InstantiateIn(this);
 
-            ITextControl title = FindControl("title") as ITextControl;
+            ITextControl title = Find(this, "title") as ITextControl;
             if (title != null)
             {
                 title.Text = Title;
             }
-            grid = FindControl("itemsGrid") as GridView;
+            grid = Find(this, "itemsGrid") as GridView;
             if (grid == null)
             {
                 throw new InvalidOperationException("The dashboard item template has no GridView with the ID 'itemsGrid'.");
             }
             grid.RowCreated += new GridViewRowEventHandler(Grid_RowCreated);
-            rowPerPageBox = FindControl("rowPerPage") as ITextControl;
-            IButtonControl save = FindControl("saveButton") as IButtonControl;
+            rowPerPageBox = Find(this, "rowPerPage") as ITextControl;
+            IButtonControl save = Find(this, "saveButton") as IButtonControl;
             if (save != null)
             {
                 save.Click += new EventHandler(Save_Click);
             }
-            IButtonControl close = FindControl("closeButton") as IButtonControl;
+            IButtonControl close = Find(this, "closeButton") as IButtonControl;
             if (close != null)
             {
                 close.Click += new EventHandler(Close_Click);
             }
+        }
+
+        /// <summary>The control with the ID in the layout, also inside the user control of a template file.</summary>
+        private static Control Find(Control parent, string id)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                Control found = child.ID == id ? child : Find(child, id);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
         }
 
         protected override void OnPreRender(EventArgs e)

@@ -15,11 +15,20 @@ namespace Telerik.Security.WebControls
     public class PermissionSet : CompositeControl
     {
         private Table table;
+        private ISecured item;
 
         public event CancelEventHandler Updating;
 
-        /// <summary>The secured object whose rights are edited.</summary>
-        public ISecured Item { get; set; }
+        /// <summary>The secured object whose rights are edited; setting it shows its rights anew.</summary>
+        public ISecured Item
+        {
+            get { return item; }
+            set
+            {
+                item = value;
+                ChildControlsCreated = false;
+            }
+        }
 
         protected override void CreateChildControls()
         {

@@ -11,6 +11,24 @@
         ModuleTitle.Text = Server.HtmlEncode(module.Title);
         Panel.Controls.Add(module.CreateControlPanel(this));
     }
+
+    // A right that the user lacks (the module demands it and throws): 403 and a short page.
+    protected override void OnError(EventArgs e)
+    {
+        Exception error = Server.GetLastError();
+        if (error is HttpUnhandledException && error.InnerException != null)
+            error = error.InnerException;
+        if (error is System.Security.SecurityException)
+        {
+            Server.ClearError();
+            Response.Clear();
+            Response.StatusCode = 403;
+            Response.Write("<!DOCTYPE html><html><body><h1>Access denied</h1><p>" + Server.HtmlEncode(error.Message) + "</p></body></html>");
+            Context.ApplicationInstance.CompleteRequest();
+            return;
+        }
+        base.OnError(e);
+    }
 </script>
 <!DOCTYPE html>
 <html>

@@ -212,7 +212,8 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             {
                 commentsSource.DeleteMethod = "DeleteComment";
                 // Placeholder id; the grid supplies the row's data key when it deletes.
-                commentsSource.DeleteParameters.Add("id", Guid.Empty.ToString());
+                // Typeless: Mono's Add(name, value) types the parameter Object, which a Guid key fails to convert to.
+                commentsSource.DeleteParameters.Add("id", TypeCode.Empty, Guid.Empty.ToString());
                 commentsSource.Deleted += new ObjectDataSourceStatusEventHandler(commentsSource_Deleted);
             }
             commentsSource.ObjectCreating += new ObjectDataSourceObjectEventHandler(commentsSource_ObjectCreating);
@@ -267,7 +268,9 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         {
             if (e.Row.RowType == DataControlRowType.DataRow)
             {
-                IComment comment = Host.Manager.GetComment((Guid)((GridView)sender).DataKeys[e.Row.RowIndex].Value);
+                // While binding, Mono's GridView adds the row's data key only after RowCreated; the
+                // bound comment is the row's data item then.
+                IComment comment = e.Row.DataItem as IComment ?? Host.Manager.GetComment((Guid)((GridView)sender).DataKeys[e.Row.RowIndex].Value);
                 foreach (TableCell cell in e.Row.Cells)
                 {
                     //handling commands

@@ -487,7 +487,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 				// tag shows in the current postback.
 				this.ChildControlsCreated = false;
 				this.message = string.Format(Telerik.Cms.Engine.Resources.Messages.SuccessfullNewTag_Message,
-					this.NewTagName.Text);
+					newTag);
 				this.messageMode = MessageMode.Information;
             }
             else
