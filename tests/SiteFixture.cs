@@ -46,6 +46,14 @@ namespace Telerik.Cms.Engine.Tests
             started = true;
         }
 
+        /// <summary>Stops the site the README's way; <see cref="Start"/> starts it again on the same data.</summary>
+        public void Stop()
+        {
+            if (started)
+                SiteScript("stop");
+            started = false;
+        }
+
         /// <summary>A browser with its own cookies, signed in as the user when one is given.</summary>
         public SiteClient Open(string user = null, string password = null)
         {
@@ -164,6 +172,27 @@ namespace Telerik.Cms.Engine.Tests
             if (!m.Success)
                 throw new InvalidOperationException("No field " + id + " on " + Url);
             return m.Groups["name"].Value;
+        }
+
+        /// <summary>Sends the browser's User-Agent header from now on (pages render for the browser named).</summary>
+        public void SetUserAgent(string userAgent)
+        {
+            http.DefaultRequestHeaders.UserAgent.ParseAdd(userAgent);
+        }
+
+        /// <summary>Posts the last page back as a multipart form with a file in the file field.</summary>
+        public string PostBackFile(IDictionary<string, string> fields, string fileField, string fileName, byte[] content)
+        {
+            MultipartFormDataContent form = new MultipartFormDataContent();
+            foreach (Match m in HiddenField.Matches(Html))
+                form.Add(new StringContent(WebUtility.HtmlDecode(m.Groups["value"].Value)), m.Groups["name"].Value);
+            foreach (KeyValuePair<string, string> pair in fields)
+                form.Add(new StringContent(pair.Value), pair.Key);
+            form.Add(new ByteArrayContent(content), fileField, fileName);
+            Match action = Regex.Match(Html, "<form[^>]* action=\"(?<action>[^\"]*)\"");
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(Url, WebUtility.HtmlDecode(action.Groups["action"].Value)));
+            request.Content = form;
+            return Send(request);
         }
 
         private string Send(HttpRequestMessage request)
