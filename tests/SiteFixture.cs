@@ -200,6 +200,27 @@ namespace Telerik.Cms.Engine.Tests
             return m.Groups["name"].Value;
         }
 
+        /// <summary>Sends the browser's User-Agent header from now on (pages render for the browser named).</summary>
+        public void SetUserAgent(string userAgent)
+        {
+            http.DefaultRequestHeaders.UserAgent.ParseAdd(userAgent);
+        }
+
+        /// <summary>Posts the last page back as a multipart form with a file in the file field.</summary>
+        public string PostBackFile(IDictionary<string, string> fields, string fileField, string fileName, byte[] content)
+        {
+            MultipartFormDataContent form = new MultipartFormDataContent();
+            foreach (Match m in HiddenField.Matches(Html))
+                form.Add(new StringContent(WebUtility.HtmlDecode(m.Groups["value"].Value)), m.Groups["name"].Value);
+            foreach (KeyValuePair<string, string> pair in fields)
+                form.Add(new StringContent(pair.Value), pair.Key);
+            form.Add(new ByteArrayContent(content), fileField, fileName);
+            Match action = Regex.Match(Html, "<form[^>]* action=\"(?<action>[^\"]*)\"");
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(Url, WebUtility.HtmlDecode(action.Groups["action"].Value)));
+            request.Content = form;
+            return Send(request);
+        }
+
         public string Send(HttpRequestMessage request)
         {
             using (HttpResponseMessage response = http.SendAsync(request).Result)
