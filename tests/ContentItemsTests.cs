@@ -104,6 +104,8 @@ namespace Telerik.Cms.Engine.Tests
             string edit = Panel + "&View1=ContentItemEdit&Param=" + id;
             string preview = Panel + "&View1=ContentItemPreview&Param=" + id;
 
+            admin.Get(Panel + "&View=globalPerm");
+            admin.PostBack(new Dictionary<string, string> { { admin.FieldName("g_editors_View"), "on" }, { admin.FieldName("save"), "Save" } });
             admin.Get(edit);
             editor.Get(preview);
             Assert.Contains("This item is being edited by admin.", editor.Html);

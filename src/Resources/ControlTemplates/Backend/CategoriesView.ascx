@@ -30,7 +30,6 @@
             </div>
             <div id="subcategoryPopup<%# Container.Value %>" class="sf_popup" style="display:none">
                 <asp:TextBox ID="subcategoryName" runat="server" />
-                <asp:RequiredFieldValidator ID="rfvSubcategory" runat="server" ControlToValidate="subcategoryName" ValidationGroup="subcategory" Text="Enter the name of the sub-category." Display="Dynamic" />
                 <asp:Button ID="btnSubmitSubcategory" runat="server" Text="Add" ValidationGroup="subcategory" />
             </div>
         </NodeTemplate>
