@@ -2020,7 +2020,7 @@ namespace Telerik.Cms.Engine
             }
             set
             {
-                streamingIsEnabled = false;
+                streamingIsEnabled = value;
             }
         }
 

@@ -120,7 +120,7 @@ namespace Telerik.Cms.Engine.Configuration
         /// </summary>
         /// <value>The size of the streaming chunk.</value>
         [ConfigurationProperty("streamingChunkSize", IsRequired = false, DefaultValue = 52428800L)]
-        [LongValidator(MinValue=1)]
+        [LongValidator(MinValue=1, MaxValue=Int64.MaxValue)]
         public long StreamingChunkSize
         {
             get { return (long)base["streamingChunkSize"]; }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using Telerik.Cms.Engine.Streaming;
 using Telerik.Security;
 
 namespace Telerik.Cms.Engine.Data
@@ -22,6 +23,7 @@ namespace Telerik.Cms.Engine.Data
 		public DateTime DateModified;
 		public string Url;
 		public string ItemInfo;
+		public string StreamingProviderName;
 		public readonly List<string> Languages = new List<string>();
 		public readonly Dictionary<string, object> Contents = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 		public readonly Dictionary<string, Dictionary<string, object>> Meta = new Dictionary<string, Dictionary<string, object>>(StringComparer.OrdinalIgnoreCase);
@@ -44,7 +46,8 @@ namespace Telerik.Cms.Engine.Data
 			ContentData copy = new ContentData
 			{
 				ID = ID, ParentID = ParentID, Application = Application, MimeType = MimeType, Status = Status, Owner = Owner,
-				DateCreated = DateCreated, DateModified = DateModified, Url = Url, ItemInfo = ItemInfo
+				DateCreated = DateCreated, DateModified = DateModified, Url = Url, ItemInfo = ItemInfo,
+				StreamingProviderName = StreamingProviderName
 			};
 			copy.Languages.AddRange(Languages);
 			foreach (KeyValuePair<string, object> entry in Contents)
@@ -61,7 +64,7 @@ namespace Telerik.Cms.Engine.Data
 	/// missing in that culture is taken from its parent cultures and then from the default
 	/// culture. Changes are stored by <see cref="ContentProviderBase.SaveContent(IContent)"/>.
 	/// </summary>
-	public sealed class ContentItem : IContent, IOwnership
+	public sealed class ContentItem : IContent, IStreamableContent, IOwnership
 	{
 		private readonly DefaultContentProvider provider;
 		private readonly ContentData data;
@@ -250,6 +253,31 @@ namespace Telerik.Cms.Engine.Data
 			int unread;
 			provider.GetComments(data.ID, false, string.Empty, userName, out unread);
 			return unread;
+		}
+
+		#endregion
+
+		#region IStreamableContent Members
+
+		/// <summary>
+		/// Gets or sets the name of the streaming provider that keeps the item's binary content;
+		/// null when the content is kept with the item.
+		/// </summary>
+		public string StreamingProviderName
+		{
+			get { return data.StreamingProviderName; }
+			set { data.StreamingProviderName = value; }
+		}
+
+		public IStreamingContentProvider StreamingProvider
+		{
+			get
+			{
+				IStreamingContentProvider streaming = null;
+				if (!string.IsNullOrEmpty(data.StreamingProviderName))
+					provider.AvailableStreamingProviders.TryGetValue(data.StreamingProviderName, out streaming);
+				return streaming;
+			}
 		}
 
 		#endregion

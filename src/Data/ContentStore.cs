@@ -85,6 +85,7 @@ namespace Telerik.Cms.Engine.Data
 				string languages = Text(row, "Languages");
 				if (languages != null)
 					data.Languages.AddRange(languages.Split(';'));
+				data.StreamingProviderName = Text(row, "StreamingProviderName");
 				Contents[data.ID] = data;
 			}
 
@@ -234,7 +235,8 @@ namespace Telerik.Cms.Engine.Data
 			foreach (ContentData data in Contents.Values)
 			{
 				table.Rows.Add(data.ID, Db(data.Application), data.ParentID, Db(data.MimeType), (int)data.Status, Db(data.Owner),
-					data.DateCreated, data.DateModified, Db(data.Url), Db(data.ItemInfo), string.Join(";", data.Languages.ToArray()));
+					data.DateCreated, data.DateModified, Db(data.Url), Db(data.ItemInfo), string.Join(";", data.Languages.ToArray()),
+					Db(data.StreamingProviderName));
 
 				foreach (KeyValuePair<string, object> value in data.Contents)
 				{
@@ -322,7 +324,8 @@ namespace Telerik.Cms.Engine.Data
 
 			AddTable(ds, "Contents", "ID", typeof(Guid), "Application", typeof(string), "ParentID", typeof(Guid), "MimeType", typeof(string),
 				"Status", typeof(int), "Owner", typeof(string), "DateCreated", typeof(DateTime), "DateModified", typeof(DateTime),
-				"Url", typeof(string), "ItemInfo", typeof(string), "Languages", typeof(string));
+				"Url", typeof(string), "ItemInfo", typeof(string), "Languages", typeof(string),
+				"StreamingProviderName", typeof(string));
 			AddTable(ds, "ContentValues", "ContentID", typeof(Guid), "Culture", typeof(string), "Text", typeof(string), "Binary", typeof(byte[]));
 			AddTable(ds, "MetaValues", "ContentID", typeof(Guid), "Culture", typeof(string), "Key", typeof(string), "Type", typeof(string), "Value", typeof(string));
 			AddTable(ds, "Thumbnails", "ID", typeof(Guid), "ContentID", typeof(Guid), "Content", typeof(byte[]), "Title", typeof(string),

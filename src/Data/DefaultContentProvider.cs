@@ -19,7 +19,7 @@ namespace Telerik.Cms.Engine.Data
 	/// Providers configured with the same file share it, each seeing only its own records
 	/// (its <see cref="Application"/> is its name), except for global variables.
 	/// </summary>
-	public class DefaultContentProvider : ContentProviderBase, IEventExecute
+	public partial class DefaultContentProvider : ContentProviderBase, IEventExecute
 	{
 		private const string DefaultDataFile = "GenericContent.xml";
 
@@ -45,6 +45,7 @@ namespace Telerik.Cms.Engine.Data
 			// root variable while it initializes.
 			store = ContentStore.Open(GetDataFilePath(config["dataFile"]));
 			base.Initialize(name, config);
+			InitializeStreaming(GetDataFilePath(config["dataFile"]));
 		}
 
 		private static string GetDataFilePath(string file)
@@ -159,6 +160,7 @@ namespace Telerik.Cms.Engine.Data
 				item = CopyContent(content);
 			if (item.ID == Guid.Empty)
 				item.ID = Guid.NewGuid();
+			StreamContent(item);
 
 			// The URL is computed outside the lock: the rewriter service looks the URL up in
 			// every provider to keep it unique.
@@ -257,6 +259,7 @@ namespace Telerik.Cms.Engine.Data
 			if (content == null)
 				return;
 			Guid id = content.ID;
+			DeleteStreamedContent(id);
 			lock (store)
 			{
 				store.Contents.Remove(id);

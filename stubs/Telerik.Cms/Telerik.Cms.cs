@@ -37,9 +37,13 @@ namespace Telerik.Cms
     /// <summary>The pages of the site and the controls on them.</summary>
     public class CmsManager
     {
+        /// <summary>
+        /// The pages made with the page editor. The stand-in site has none (its pages are files),
+        /// so the list is empty.
+        /// </summary>
         public IList GetPages()
         {
-            throw new NotSupportedException("The pages of the site come with the page editing stand-in.");
+            return new ArrayList();
         }
 
         /// <summary>Saves the properties of the control as it is now.</summary>

@@ -1,0 +1,93 @@
+using System;
+using Xunit;
+
+namespace Telerik.Cms.Engine.Tests
+{
+    /// <summary>Job 37: ContentManager's calls that no page uses, through the configured provider.</summary>
+    public class ContentManagerCallsTests
+    {
+        private readonly ContentManager manager = new ContentManager();
+
+        private IContent SaveItem(string category)
+        {
+            IContent item = manager.CreateContent("text/html");
+            item.Content = "<p>Tide tables</p>";
+            item.SetMetaData("Name", "Calls " + item.ID);
+            item.SetMetaData("Category", category);
+            manager.SaveContent(item);
+            return manager.GetContent(item.ID);
+        }
+
+        [Fact]
+        public void RatingsAreSavedReadAndDeletedPerItem()
+        {
+            Guid itemId = SaveItem(null).ID;
+            IRating rating = manager.CreateRating(itemId);
+            rating.VotesSum = 14;
+            rating.VotesCount = 4;
+            manager.SaveRating(rating);
+
+            IRating stored = manager.GetRating(itemId);
+            Assert.Equal(14, stored.VotesSum);
+            Assert.Equal(4, stored.VotesCount);
+
+            manager.DeleteRating(stored);
+            Assert.Null(manager.GetRating(itemId));
+        }
+
+        [Fact]
+        public void AnUnknownItemHasNoRatingAndDeletingItsRatingDoesNothing()
+        {
+            Guid unknown = Guid.NewGuid();
+            Assert.Null(manager.GetRating(unknown));
+            manager.DeleteRating(unknown);
+            Assert.Null(manager.GetRating(unknown));
+        }
+
+        [Fact]
+        public void ViewsAreCountedWithoutChangingTheItemsModificationDate()
+        {
+            IContent item = SaveItem(null);
+            Assert.Equal(0, manager.GetViewCount(item));
+
+            manager.IncreaseViewCount(item);
+            manager.IncreaseViewCount(manager.GetContent(item.ID));
+
+            IContent stored = manager.GetContent(item.ID);
+            Assert.Equal(2, manager.GetViewCount(stored));
+            Assert.Equal(item.DateModified, stored.DateModified);
+        }
+
+        [Fact]
+        public void UpdateContentCategoryRenamesTheCategoryOnItsItemsOnly()
+        {
+            string oldName = "Harbours " + Guid.NewGuid();
+            string newName = "Ports " + Guid.NewGuid();
+            IContent inCategory = SaveItem(oldName);
+            IContent other = SaveItem("Lighthouses " + Guid.NewGuid());
+
+            manager.UpdateContentCategory(oldName, newName);
+
+            Assert.Equal(newName, manager.GetContent(inCategory.ID).GetMetaData("Category"));
+            Assert.Equal(other.GetMetaData("Category"), manager.GetContent(other.ID).GetMetaData("Category"));
+        }
+
+        [Fact]
+        public void VariablesAreKeptPerProviderAndGlobally()
+        {
+            Assert.Equal(manager.Permissions.ID.ToString(), manager.GetVariable(Variables.SecurityRootID));
+            string global = Guid.NewGuid().ToString();
+            try
+            {
+                manager.SetVariable(Variables.SecurityRootID, global, true);
+                Assert.Equal(global, manager.GetVariable(Variables.SecurityRootID, true));
+                Assert.Equal(manager.Permissions.ID.ToString(), manager.GetVariable(Variables.SecurityRootID));
+            }
+            finally
+            {
+                manager.SetVariable(Variables.SecurityRootID, null, true);
+            }
+            Assert.Null(manager.GetVariable(Variables.SecurityRootID, true));
+        }
+    }
+}
