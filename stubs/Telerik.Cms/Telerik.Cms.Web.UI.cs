@@ -92,6 +92,14 @@ namespace Telerik.Cms.Web.UI
         private object Find(string id, Type type, TraverseMethod method)
         {
             EnsureChildControls();
+            // A template file instantiated here is a user control; under Mono it builds its
+            // controls only when it joins the page, so it is built now, as the host finds them.
+            foreach (Control child in Controls)
+            {
+                UserControl template = child as UserControl;
+                if (template != null)
+                    template.InitializeAsUserControl(Page);
+            }
             if (method == TraverseMethod.DepthFirst)
                 return FindDepthFirst(this, id, type);
             Queue<Control> queue = new Queue<Control>();
@@ -120,6 +128,48 @@ namespace Telerik.Cms.Web.UI
                     return found;
             }
             return null;
+        }
+
+        /// <summary>
+        /// Under Mono the page gives each control the control state saved at the same position
+        /// in the order of registration. When the container is dropped (its owner shows another
+        /// template), its controls leave that order before the page saves its state, so that the
+        /// next request finds the state of each control at its place.
+        /// </summary>
+        protected override void OnUnload(EventArgs e)
+        {
+            base.OnUnload(e);
+            Page page = Page;
+            if (page == null)
+                return;
+            List<Control> registered = new List<Control>();
+            CollectControlStates(page, this, registered);
+            if (registered.Count > 0)
+                page.PreRenderComplete += delegate { UnregisterDropped(page, registered); };
+        }
+
+        private static void CollectControlStates(Page page, Control parent, List<Control> registered)
+        {
+            if (!parent.HasControls())
+                return;
+            foreach (Control child in parent.Controls)
+            {
+                if (page.RequiresControlState(child))
+                    registered.Add(child);
+                CollectControlStates(page, child, registered);
+            }
+        }
+
+        private static void UnregisterDropped(Page page, List<Control> controls)
+        {
+            foreach (Control control in controls)
+            {
+                Control ancestor = control;
+                while (ancestor != null && ancestor != page)
+                    ancestor = ancestor.Parent;
+                if (ancestor == null)
+                    page.UnregisterRequiresControlState(control);
+            }
         }
 
         protected override bool OnBubbleEvent(object source, EventArgs args)

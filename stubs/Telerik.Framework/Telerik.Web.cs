@@ -274,6 +274,26 @@ namespace Telerik.Web
         {
             get { return commandPnls; }
         }
+
+        /// <summary>
+        /// A child the panel drops (when it shows another view) leaves the page's control state
+        /// before the page saves it: under Mono the saved states are matched to the controls by
+        /// their order of registration. The new children start without the state of the old ones.
+        /// </summary>
+        protected override void RemovedControl(Control control)
+        {
+            base.RemovedControl(control);
+            ClearChildControlState();
+            Page page = Page;
+            if (page != null && page.RequiresControlState(control))
+            {
+                page.PreRenderComplete += delegate
+                {
+                    if (control.Parent == null)
+                        page.UnregisterRequiresControlState(control);
+                };
+            }
+        }
     }
 
     /// <summary>Base of the command panels beside the older control panels.</summary>
