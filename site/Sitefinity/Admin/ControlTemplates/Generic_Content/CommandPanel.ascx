@@ -1,8 +1,7 @@
-<%@ Control Language="C#" %><div id="commands" runat="server">
-    <asp:Panel ID="providersPanel" runat="server"><asp:DropDownList ID="providersList" runat="server" AutoPostBack="true" /></asp:Panel>
-    <asp:LinkButton ID="contentViewButton" runat="server" Text="Content" />
-    <asp:LinkButton ID="commentsLink" runat="server" Text="Comments" />
-    <asp:LinkButton ID="tagsView" runat="server" Text="Tags" />
-    <asp:LinkButton ID="categoriesView" runat="server" Text="Categories" />
-    <asp:LinkButton ID="permissionViewButton" runat="server" Text="Permissions" />
-</div>
+<%@ Control Language="C#" %>
+<asp:Panel ID="providersPanel" runat="server"><asp:DropDownList ID="providersList" runat="server" AutoPostBack="true" /></asp:Panel>
+<asp:LinkButton ID="contentViewButton" runat="server" Text="Content" CausesValidation="false" />
+<asp:LinkButton ID="commentsLink" runat="server" Text="Comments" CausesValidation="false" />
+<asp:LinkButton ID="tagsView" runat="server" Text="Tags" CausesValidation="false" />
+<asp:LinkButton ID="categoriesView" runat="server" Text="Categories" CausesValidation="false" />
+<asp:LinkButton ID="permissionViewButton" runat="server" Text="Permissions" CausesValidation="false" />
