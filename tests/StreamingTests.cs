@@ -18,9 +18,9 @@ namespace Telerik.Cms.Engine.Tests
         }
 
         /// <summary>
-        /// The site, with a large and a small binary item saved through ContentManager with
-        /// streaming enabled (App.config: chunks of 1024 bytes), and a handler page that serves an
-        /// item named by id through ContentHttpHandler.
+        /// The site, with a large and a small binary item of the Files provider (whose URLs the
+        /// site serves through ContentHttpHandler) saved through ContentManager with streaming
+        /// enabled (App.config: chunks of 1024 bytes).
         /// </summary>
         public class StreamedSite : SiteFixture
         {
@@ -31,7 +31,7 @@ namespace Telerik.Cms.Engine.Tests
 
             public StreamedSite()
             {
-                ContentManager manager = new ContentManager();
+                ContentManager manager = new ContentManager("Files");
                 manager.StreamingIsEnabled = true;
                 try
                 {
@@ -47,13 +47,6 @@ namespace Telerik.Cms.Engine.Tests
                 Directory.CreateDirectory(chunks);
                 foreach (string file in Directory.GetFiles(Path.Combine("TestData", "GenericContent.chunks"), LargeItem.ID + ".*"))
                     File.Copy(file, Path.Combine(chunks, Path.GetFileName(file)));
-                File.WriteAllText(Path.Combine(RunFolder, "site", "StreamedItem.ashx"),
-                    "<%@ WebHandler Language=\"C#\" Class=\"StreamedItemHandler\" %>\n" +
-                    "public class StreamedItemHandler : Telerik.Cms.Engine.ContentHttpHandler {\n" +
-                    "    protected override object GetContentItem(System.Web.HttpContext context) {\n" +
-                    "        return new Telerik.Cms.Engine.ContentManager().GetContent(new System.Guid(context.Request.QueryString[\"id\"]));\n" +
-                    "    }\n" +
-                    "}\n");
             }
 
             private static Guid Save(ContentManager manager, byte[] bytes)
@@ -77,7 +70,7 @@ namespace Telerik.Cms.Engine.Tests
             site.Start();
             using (HttpClient http = new HttpClient())
             {
-                HttpResponseMessage response = http.GetAsync(site.BaseUrl + "StreamedItem.ashx?id=" + site.LargeItem.ID).Result;
+                HttpResponseMessage response = http.GetAsync(site.BaseUrl + ((IContent)site.LargeItem).UrlWithExtension.Substring(2)).Result;
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 Assert.Equal(site.Large, response.Content.ReadAsByteArrayAsync().Result);
             }
@@ -95,7 +88,7 @@ namespace Telerik.Cms.Engine.Tests
             SaveChunk(provider, id, 1, "de");
             SaveChunk(provider, id, 0, "abc");
 
-            IStreamableContent item = (IStreamableContent)new ContentManager().Provider.CreateContent("text/plain", id);
+            IStreamableContent item = (IStreamableContent)new ContentManager("Files").Provider.CreateContent("text/plain", id);
             using (DownloadStream stream = provider.GetDownloadStream(item))
                 Assert.Equal("abcde", new StreamReader(stream).ReadToEnd());
 
