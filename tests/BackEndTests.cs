@@ -27,7 +27,7 @@ namespace Telerik.Cms.Engine.Tests
         /// <summary>
         /// The site, with two items of the key's names saved through ContentManager: the quay
         /// (category Piers, tags quay and pier, owned by admin) and the ferry (category Harbour, tags
-        /// pier and net put on by the editor), a comment of each of two readers on the quay, and the categories Harbour and Piers
+        /// pier and net put on by the editor), a comment of each of three readers on the quay, and the categories Harbour and Piers
         /// under it.
         /// </summary>
         public class AdminSite : SiteFixture
@@ -44,7 +44,7 @@ namespace Telerik.Cms.Engine.Tests
                 manager.SaveTags(quay.ID, new List<string> { "quay" + Key, "pier" + Key }, "admin");
                 IContent ferry = Item(manager, "Ferry " + Key, "Harbour" + Key, null);
                 manager.SaveTags(ferry.ID, new List<string> { "pier" + Key, "net" + Key }, "editor");
-                foreach (string reader in new[] { "Ann" + Key, "Bob" + Key })
+                foreach (string reader in new[] { "Ann" + Key, "Bob" + Key, "Cy" + Key })
                 {
                     IComment comment = manager.CreateComment(quay);
                     comment.Author = reader;
@@ -72,6 +72,18 @@ namespace Telerik.Cms.Engine.Tests
                 manager.SaveContent(item);
                 return item;
             }
+        }
+
+        [Fact]
+        public void ACommentReportedAsSpamIsHidden()
+        {
+            string cy = "Cy" + site.Key;
+            SiteClient admin = site.Open("admin", "admin");
+            admin.Get(Panel + "&View=comments");
+            admin.PostBack(new Dictionary<string, string> { { Control(admin.Html, "tr", cy, "rowCheck"), "on" } },
+                Target(admin.Html, "reportAsSpam"));
+
+            Assert.Contains("<tr class=\"hidden unread\">", Row(admin.Html, cy));
         }
 
         [Fact]
