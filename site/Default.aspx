@@ -1,6 +1,7 @@
-<%@ Page Language="C#" %>
+<%@ Page Language="C#" Inherits="Telerik.Cms.Web.CmsPage" %>
 <%@ Register TagPrefix="sfSettings" Namespace="Telerik.Cms.Engine.WebControls.Design.Settings" Assembly="Telerik.Cms.Engine" %>
 <%@ Register TagPrefix="site" TagName="TrackbackRdf" Src="~/TrackbackRdf.ascx" %>
+<%@ Register TagPrefix="site" Namespace="Site" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">
@@ -15,6 +16,9 @@
         </div>
         <div id="shared">
             <sfGc:GenericContent ID="sharedContent" runat="server" Content="2f7a9d5c-3b1e-4c8a-9f00-5d6e7a8b9c01" />
+        </div>
+        <div id="notice">
+            <site:HtmlBlock ID="noticeBlock" runat="server" Content="&lt;p&gt;The harbour office opens at nine.&lt;/p&gt;" />
         </div>
         <div id="news">
             <%-- The item list (3 a page; ?CntTagID, ?CntCatID, ?Year&Month&Day narrow it) and, on an

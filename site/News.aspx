@@ -1,4 +1,4 @@
-<%@ Page Language="C#" %>
+<%@ Page Language="C#" Inherits="Telerik.Cms.Web.CmsPage" %>
 <%@ Import Namespace="System.Collections.Generic" %>
 <%@ Import Namespace="Telerik.Cms.Engine" %>
 <%@ Register TagPrefix="sfTags" Namespace="Telerik.Cms.Engine.WebControls.Tags" Assembly="Telerik.Cms.Engine" %>

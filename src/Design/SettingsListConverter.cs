@@ -176,7 +176,7 @@ namespace Telerik.Cms.Engine.Design
                 
                 string result = null;
                 MemoryStream stream = new MemoryStream();
-                XmlTextWriter writer = new XmlTextWriter(stream, Encoding.UTF8);
+                XmlTextWriter writer = new XmlTextWriter(stream, new UTF8Encoding(false));
                 XmlSerializer ser;
                 // The serializer is rebuilt whenever the type set grew, so it always knows every
                 // derived type seen so far; a stale one would fail on unknown subtypes.
@@ -200,8 +200,8 @@ namespace Telerik.Cms.Engine.Design
                     // serializer wrote.
                     stream = (MemoryStream)writer.BaseStream;
 
-                    // The UTF-8 decode may keep a leading byte order mark character that Trim does
-                    // not remove.
+                    // The writer's encoding writes no byte order mark, so the text starts with the
+                    // XML declaration that the reader expects.
                     result = UTF8ByteArrayToString(stream.ToArray());
                     return result.Trim();
                 }

@@ -237,14 +237,14 @@ namespace Telerik.Cms.Engine.WebControls
 
             ObjectDataSource dataSource = new ObjectDataSource();
             dataSource.ID = "BlogsDataSource";
-            // Paging calls GetContent(from, max, sortExp) and SelectCount on the manager;
+            // Paging calls GetContent(from, max, sortExp) and ContentCount on the manager;
             // ObjectCreating supplies the current manager instead of a new instance.
             dataSource.TypeName = typeof(Telerik.Cms.Engine.ContentManager).ToString();
             dataSource.SelectMethod = "GetContent";
             dataSource.MaximumRowsParameterName = "max";
             dataSource.StartRowIndexParameterName = "from";
             dataSource.SortParameterName = "sortExp";
-            dataSource.SelectCountMethod = "SelectCount";
+            dataSource.SelectCountMethod = "ContentCount";
             dataSource.EnablePaging = true;
             dataSource.ObjectCreating += new ObjectDataSourceObjectEventHandler(dataSource_ObjectCreating);
 

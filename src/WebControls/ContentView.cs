@@ -29,6 +29,7 @@ namespace Telerik.Cms.Engine.WebControls
     /// "pager" gets the page links. The settings of the designer are then applied to each item by
     /// the services configured in &lt;contentViewSettings&gt;.
     /// </remarks>
+    [Telerik.Framework.Web.Design.ControlDesigner("Telerik.Cms.Engine.WebControls.Design.ContentViewDesignerBase, Telerik.Cms.Engine")]
     public class ContentView : ContentBasic, ICategorizedControl
     {
         /// <summary>
@@ -50,6 +51,8 @@ namespace Telerik.Cms.Engine.WebControls
         private List<BaseSettingValue> masterSettings;
         private List<BaseSettingValue> detailSettings;
 
+        [TypeConverter(typeof(SelectedCategoriesConverter))]
+        [WebEditor("Telerik.Cms.Engine.WebControls.Categories.CategoriesSelector, Telerik.Cms.Engine")]
         public virtual string[] SelectedCategories
         {
             get { return (string[])this.ViewState["SelectedCategories"]; }
@@ -283,9 +286,9 @@ namespace Telerik.Cms.Engine.WebControls
         }
 
         /// <summary>
-        /// Adds to the filter expression the tag (TagItemKey), the category (CategoryKey) and the
-        /// publication date (Year, Month, Day) that the request names. A tag or category is given
-        /// by its ID or its name.
+        /// Adds to the filter expression the selected categories, and the tag (TagItemKey), the
+        /// category (CategoryKey) and the publication date (Year, Month, Day) that the request
+        /// names. A tag or category is given by its ID or its name.
         /// </summary>
         protected virtual void AddRequestFilters()
         {
@@ -303,6 +306,11 @@ namespace Telerik.Cms.Engine.WebControls
                 }
                 builder.AddFilter(new ContentFilterStatement("Tag.Name", tag, ContentFilter.Condition.Equal, ContentFilter.JoinType.And));
             }
+
+            string[] selected = this.SelectedCategories;
+            if (selected != null && selected.Length > 0 && this.Manager.MetaKeys.ContainsKey("Category"))
+                builder.AddFilter(new ContentFilterStatement("Category", builder.GenerateCommaDelimitedString<string>(selected),
+                    ContentFilter.Condition.In, ContentFilter.JoinType.And), false);
 
             string category = request.QueryString[this.CategoryKey];
             if (!string.IsNullOrEmpty(category) && this.Manager.MetaKeys.ContainsKey("Category"))

@@ -452,16 +452,183 @@ namespace Telerik.Cms.Web.UI
         public object PropertyValue { get; private set; }
     }
 
-    /// <summary>A dialog that opens a property's editor and reports the value chosen in it.</summary>
-    public class PropertyEditorDialog : CompositeControl
+    /// <summary>
+    /// A dialog that opens a property's editor (a WebUITypeEditor named by its type name) for a
+    /// property of <see cref="TypeContainer"/>, with Save and Cancel. The value is reported by
+    /// <see cref="PropertyChanged"/>: at once when an editor that selects by itself
+    /// (AutoSelect) reports a value, else on Save: the last value the editor reported, or its
+    /// Value when it reported none and that differs from the value it opened with. The editor's
+    /// dependent properties (and the provider that it reports with a value) are set on
+    /// TypeContainer.
+    /// </summary>
+    public class PropertyEditorDialog : CompositeControl, Telerik.Framework.Web.IWebUITypeEditorHost
     {
+        private Telerik.Framework.Web.IWebUITypeEditor editor;
+        private bool opening;
+        private object openingValue;
+
         public event PropertyValueChangedEventHandler PropertyChanged;
+        public event EventHandler<EventArgs> Canceled;
+        public event EventHandler<System.ComponentModel.CancelEventArgs> Saving;
 
         public Control TypeContainer { get; set; }
 
+        /// <summary>True while the dialog shows an editor.</summary>
+        public bool IsShown
+        {
+            get { return ViewState["PropertyName"] != null; }
+        }
+
+        private string PropertyName
+        {
+            get { return (string)ViewState["PropertyName"]; }
+        }
+
+        private string EditorTypeName
+        {
+            get { return (string)ViewState["EditorTypeName"]; }
+        }
+
         public void Show(string propertyName, string editorTypeName, object value, object owner)
         {
-            throw new NotSupportedException("The property editor dialog comes with the page editing issue.");
+            ViewState.Clear();
+            ViewState["PropertyName"] = propertyName;
+            ViewState["EditorTypeName"] = editorTypeName;
+            this.opening = true;
+            this.openingValue = value;
+            ChildControlsCreated = false;
+        }
+
+        public void Hide()
+        {
+            ViewState.Clear();
+            editor = null;
+            ChildControlsCreated = false;
+        }
+
+        /// <summary>
+        /// A search of its owner's template may have built the dialog's controls before its state
+        /// was loaded: a shown dialog builds them again, with its editor.
+        /// </summary>
+        protected override void LoadViewState(object savedState)
+        {
+            base.LoadViewState(savedState);
+            if (IsShown && editor == null)
+                ChildControlsCreated = false;
+        }
+
+        protected override void CreateChildControls()
+        {
+            Controls.Clear();
+            editor = null;
+            if (!IsShown)
+                return;
+            Type type = Telerik.Utilities.TypeResolutionService.ResolveType(EditorTypeName);
+            if (type == null)
+            {
+                Controls.Add(new LiteralControl("<p class=\"sf_message\">The editor " + HttpUtility.HtmlEncode(EditorTypeName) + " is not available.</p>"));
+            }
+            else
+            {
+                editor = (Telerik.Framework.Web.IWebUITypeEditor)Activator.CreateInstance(type);
+                Control editorControl = (Control)editor;
+                editorControl.ID = "editor";
+                editor.TypeContainer = TypeContainer;
+                editor.HostControl = this;
+                editor.ValueChanged += new EventHandler<Telerik.Framework.Web.ValueChangedEventArgs>(Editor_ValueChanged);
+                Controls.Add(editorControl);
+                if (opening)
+                {
+                    editor.Value = openingValue;
+                    ViewState["OpenedWith"] = ValueText(editor.Value);
+                    opening = false;
+                }
+            }
+            Button save = new Button();
+            save.ID = "save";
+            save.Text = "Save";
+            save.Click += new EventHandler(Save_Click);
+            save.Visible = editor != null;
+            LinkButton cancel = new LinkButton();
+            cancel.ID = "cancel";
+            cancel.Text = "Cancel";
+            cancel.CausesValidation = false;
+            cancel.Click += new EventHandler(Cancel_Click);
+            Controls.Add(new LiteralControl("<p class=\"sf_buttons\">"));
+            Controls.Add(save);
+            Controls.Add(new LiteralControl(" "));
+            Controls.Add(cancel);
+            Controls.Add(new LiteralControl("</p>"));
+        }
+
+        private void Editor_ValueChanged(object sender, Telerik.Framework.Web.ValueChangedEventArgs e)
+        {
+            ViewState["Reported"] = true;
+            ViewState["ReportedValue"] = e.Value;
+            if (e.ProviderName != null)
+                ViewState["ReportedProvider"] = e.ProviderName;
+            if (editor.AutoSelect)
+                Report(e.Value);
+        }
+
+        private void Save_Click(object sender, EventArgs e)
+        {
+            System.ComponentModel.CancelEventArgs args = new System.ComponentModel.CancelEventArgs();
+            if (Saving != null)
+                Saving(this, args);
+            if (args.Cancel)
+                return;
+            if (ViewState["Reported"] != null)
+            {
+                Report(ViewState["ReportedValue"]);
+                return;
+            }
+            object value = editor.Value;
+            if (ValueText(value) != (string)ViewState["OpenedWith"])
+                Report(value);
+            else
+                Hide();
+        }
+
+        private void Cancel_Click(object sender, EventArgs e)
+        {
+            Hide();
+            if (Canceled != null)
+                Canceled(this, EventArgs.Empty);
+        }
+
+        private void Report(object value)
+        {
+            Telerik.Framework.Web.IControlPropertyEditor dependent = editor as Telerik.Framework.Web.IControlPropertyEditor;
+            if (dependent != null && dependent.DependentProperties != null)
+                foreach (KeyValuePair<string, object> pair in dependent.DependentProperties)
+                    SetOnContainer(pair.Key, pair.Value);
+            if (ViewState["ReportedProvider"] != null)
+                SetOnContainer("ProviderName", ViewState["ReportedProvider"]);
+            string name = PropertyName;
+            Hide();
+            OnPropertyChanged(new PropertyValueChangedEventArgs(name, value));
+        }
+
+        private void SetOnContainer(string name, object value)
+        {
+            if (TypeContainer == null)
+                return;
+            System.ComponentModel.PropertyDescriptor property = System.ComponentModel.TypeDescriptor.GetProperties(TypeContainer).Find(name, false);
+            if (property != null && !property.IsReadOnly)
+                property.SetValue(TypeContainer, value);
+        }
+
+        /// <summary>The value as text, an array as its items' texts.</summary>
+        private static string ValueText(object value)
+        {
+            System.Collections.IEnumerable items = value as System.Collections.IEnumerable;
+            if (items == null || value is string)
+                return Convert.ToString(value, CultureInfo.InvariantCulture);
+            List<string> texts = new List<string>();
+            foreach (object item in items)
+                texts.Add(Convert.ToString(item, CultureInfo.InvariantCulture));
+            return string.Join(",", texts.ToArray());
         }
 
         protected virtual void OnPropertyChanged(PropertyValueChangedEventArgs e)
@@ -576,14 +743,58 @@ namespace Telerik.Cms.Web.UI
         public string EditorTypeName { get; private set; }
     }
 
+    /// <summary>An editor of a page URL: the pages of the site map to choose from.</summary>
+    public class CmsUrlWebEditor : Telerik.Framework.Web.WebUITypeEditor<string>
+    {
+        private DropDownList pages;
+
+        public override string Value
+        {
+            get
+            {
+                EnsureChildControls();
+                return pages.SelectedValue;
+            }
+            set
+            {
+                EnsureChildControls();
+                pages.ClearSelection();
+                ListItem item = pages.Items.FindByValue(value ?? string.Empty);
+                if (item != null)
+                    item.Selected = true;
+            }
+        }
+
+        protected override void CreateChildControls()
+        {
+            Controls.Clear();
+            pages = new DropDownList();
+            pages.ID = "pages";
+            pages.Items.Add(new ListItem("(none)", string.Empty));
+            if (SiteMap.Provider != null && SiteMap.Provider.RootNode != null)
+                AddPages(SiteMap.Provider.RootNode, string.Empty);
+            Controls.Add(pages);
+        }
+
+        private void AddPages(SiteMapNode node, string indent)
+        {
+            if (!string.IsNullOrEmpty(node.Url))
+                pages.Items.Add(new ListItem(indent + node.Title, "~" + node.Url.Substring(HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/').Length)));
+            foreach (SiteMapNode child in node.ChildNodes)
+                AddPages(child, indent + "- ");
+        }
+    }
+
     /// <summary>
     /// A selector of items by their ids: its template (at <see cref="TemplatePath"/>) holds a repeater
-    /// of the items, bound through an ObjectDataSource whose object is <see cref="Manager"/>.
+    /// of the items, each with a check box, bound through an ObjectDataSource whose object is
+    /// <see cref="Manager"/>. The items checked on a postback become the value when the page loads.
     /// </summary>
     public abstract class BaseGuidSelector : Telerik.Framework.Web.WebUITypeEditor<Guid[]>
     {
         protected List<Guid> selectedIds = new List<Guid>();
         private SelectorContainer container;
+        private bool postedSelectionRead;
 
         public virtual string TemplatePath { get; set; }
 
@@ -629,8 +840,58 @@ namespace Telerik.Cms.Web.UI
                 ControlUtils.GetTemplate(TemplatePath, null, GetType(), GetType(), GetType(), null));
             ObjectDataSource source = container.GetControl<ObjectDataSource>();
             if (source != null)
+            {
                 source.ObjectCreating += delegate(object sender, ObjectDataSourceEventArgs e) { e.ObjectInstance = Manager; };
-            container.RepeaterControl.DataBind();
+                // Mono's repeater reaches the data source of its DataSourceID only from the page's
+                // PreLoad on, so that binding earlier gives no items: the items are read here.
+                if (container.RepeaterControl.DataSourceID == source.ID)
+                {
+                    container.RepeaterControl.DataSourceID = null;
+                    container.RepeaterControl.DataSource = source.Select();
+                }
+            }
+            container.RepeaterControl.ItemDataBound += new RepeaterItemEventHandler(Repeater_ItemDataBound);
+        }
+
+        /// <summary>The items are bound before they render, with the handlers of the derived selector.</summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            Container.RepeaterControl.DataBind();
+        }
+
+        /// <summary>
+        /// On a postback, the items whose check box (the first in the item) the user posted checked
+        /// make up the selection.
+        /// </summary>
+        private void Repeater_ItemDataBound(object sender, RepeaterItemEventArgs e)
+        {
+            if (Page == null || !Page.IsPostBack || e.Item.DataItem == null)
+                return;
+            postedSelectionRead = true;
+            CheckBox check = FindCheckBox(e.Item);
+            Guid id = GetItemId(e.Item.DataItem);
+            if (check != null && Page.Request.Form[check.UniqueID] != null && !selectedIds.Contains(id))
+                selectedIds.Add(id);
+        }
+
+        private static CheckBox FindCheckBox(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                CheckBox check = child as CheckBox ?? FindCheckBox(child);
+                if (check != null)
+                    return check;
+            }
+            return null;
+        }
+
+        /// <summary>The selection posted becomes the value when the page loads, before the change events.</summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (postedSelectionRead)
+                Value = selectedIds.ToArray();
         }
 
         /// <summary>The container of the selector's template.</summary>

@@ -34,19 +34,94 @@ namespace Telerik.Cms
         object LoadControl();
     }
 
-    /// <summary>The pages of the site and the controls on them.</summary>
+    /// <summary>The pages of the site and the controls on them, as the page store keeps them.</summary>
     public class CmsManager
     {
-        /// <summary>The pages kept in the page store: none, since the site's pages are plain files.</summary>
+        /// <summary>The pages of the page store; each page's Staged content lists its stored controls.</summary>
         public IList GetPages()
         {
-            return new ArrayList();
+            ArrayList result = new ArrayList();
+            foreach (Telerik.Cms.Web.StoredPage page in Telerik.Cms.Web.PageStore.GetPages())
+                result.Add(new StoredCmsPage(page));
+            return result;
         }
 
-        /// <summary>Saves the properties of the control as it is now.</summary>
+        /// <summary>Keeps the properties of the control as it is now in its page's staged content.</summary>
         public void SaveControl(ICmsWebControl control)
         {
-            throw new NotSupportedException("The pages of the site come with the page editing stand-in.");
+            ((CmsWebControl)control).Save();
+        }
+
+        /// <summary>A stored page; Publish writes its staged controls to the store.</summary>
+        private class StoredCmsPage : ICmsPage, IPageContent
+        {
+            private readonly Telerik.Cms.Web.StoredPage page;
+            private readonly ArrayList controls = new ArrayList();
+
+            public StoredCmsPage(Telerik.Cms.Web.StoredPage page)
+            {
+                this.page = page;
+                foreach (Telerik.Cms.Web.StoredControl control in page.Controls)
+                    controls.Add(new CmsWebControl(control));
+            }
+
+            public Guid ID
+            {
+                get { return page.ID; }
+            }
+
+            public object Staged
+            {
+                get { return this; }
+            }
+
+            public IList Controls
+            {
+                get { return controls; }
+            }
+
+            public void Publish()
+            {
+                foreach (CmsWebControl control in controls)
+                    if (control.Changed)
+                        Telerik.Cms.Web.PageStore.SaveControl(page.Path, control.Stored.ID, control.Stored.TypeName, control.Stored.Properties);
+            }
+        }
+
+        /// <summary>A stored control: loaded as a new instance of its type with its stored properties.</summary>
+        private class CmsWebControl : ICmsWebControl
+        {
+            private System.Web.UI.Control loaded;
+            private Dictionary<string, string> baseline;
+
+            public CmsWebControl(Telerik.Cms.Web.StoredControl stored)
+            {
+                this.Stored = stored;
+            }
+
+            public Telerik.Cms.Web.StoredControl Stored { get; private set; }
+            public bool Changed { get; private set; }
+
+            public bool IsAscx
+            {
+                get { return false; }
+            }
+
+            public object LoadControl()
+            {
+                loaded = (System.Web.UI.Control)Activator.CreateInstance(Telerik.Utilities.TypeResolutionService.ResolveType(Stored.TypeName, true));
+                loaded.ID = Stored.ID;
+                Telerik.Cms.Web.ControlProperties.Apply(loaded, Stored.Properties);
+                baseline = Telerik.Cms.Web.ControlProperties.Read(loaded);
+                return loaded;
+            }
+
+            public void Save()
+            {
+                foreach (KeyValuePair<string, string> pair in Telerik.Cms.Web.ControlProperties.Changed(baseline, Telerik.Cms.Web.ControlProperties.Read(loaded)))
+                    Stored.Properties[pair.Key] = pair.Value;
+                Changed = true;
+            }
         }
     }
 }

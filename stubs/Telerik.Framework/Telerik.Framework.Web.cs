@@ -8,10 +8,25 @@ using System.Web.UI.WebControls;
 
 namespace Telerik.Framework.Web
 {
-    public interface IControlPropertyEditor { }
-    public interface IWebUITypeEditor { }
+    /// <summary>An editor that sets other properties of the edited control along with its own.</summary>
+    public interface IControlPropertyEditor
+    {
+        /// <summary>The names and values of the other properties to set.</summary>
+        IDictionary<string, object> DependentProperties { get; }
+    }
+
+    /// <summary>An editor of a property value, as the dialogs that host editors see it.</summary>
+    public interface IWebUITypeEditor
+    {
+        object Value { get; set; }
+        Control TypeContainer { get; set; }
+        Control HostControl { get; set; }
+        bool AutoSelect { get; }
+        event EventHandler<ValueChangedEventArgs> ValueChanged;
+    }
+
     /// <summary>An editor of a property value of type T, shown by the page editor.</summary>
-    public abstract class WebUITypeEditor<T> : CompositeControl
+    public abstract class WebUITypeEditor<T> : CompositeControl, IWebUITypeEditor
     {
         public virtual T Value
         {
@@ -43,6 +58,23 @@ namespace Telerik.Framework.Web
         public Control TypeContainer { get; set; }
 
         public event EventHandler<ValueChangedEventArgs> ValueChanged;
+
+        /// <summary>The value as an object; a value of another type is converted to T, no array to an empty one.</summary>
+        object IWebUITypeEditor.Value
+        {
+            get { return Value; }
+            set
+            {
+                if (value == null && typeof(T).IsArray)
+                    Value = (T)(object)Array.CreateInstance(typeof(T).GetElementType(), 0);
+                else if (value == null)
+                    Value = default(T);
+                else if (value is T)
+                    Value = (T)value;
+                else
+                    Value = (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFrom(null, System.Globalization.CultureInfo.InvariantCulture, value);
+            }
+        }
 
         protected virtual void OnValueChanged(ValueChangedEventArgs e)
         {
