@@ -196,24 +196,34 @@ namespace Telerik.Cms.Web
             return result;
         }
 
-        /// <summary>Sets the properties of the control from their strings.</summary>
+        /// <summary>
+        /// Sets the properties of the control from their strings, in the order in which the control
+        /// declares them; a property that another one set after it has changed (two properties that
+        /// keep the same value) is set again.
+        /// </summary>
         public static void Apply(Control control, IDictionary<string, string> values)
         {
             PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(control);
-            foreach (KeyValuePair<string, string> pair in values)
+            foreach (PropertyDescriptor property in properties)
             {
-                object owner = control;
-                string name = pair.Key;
-                int dot = name.IndexOf('.');
-                if (dot > 0)
-                {
-                    PropertyDescriptor nested = properties.Find(name.Substring(0, dot), false);
-                    owner = nested == null ? null : nested.GetValue(control);
-                    name = name.Substring(dot + 1);
-                }
-                PropertyDescriptor property = owner == null ? null : TypeDescriptor.GetProperties(owner).Find(name, false);
-                if (property != null && !property.IsReadOnly)
-                    property.SetValue(owner, property.Converter.ConvertFromInvariantString(pair.Value));
+                if (property.IsReadOnly)
+                    continue;
+                string text;
+                if (values.TryGetValue(property.Name, out text))
+                    property.SetValue(control, property.Converter.ConvertFromInvariantString(text));
+                object owner = IsNested(property) ? property.GetValue(control) : null;
+                if (owner == null)
+                    continue;
+                foreach (PropertyDescriptor sub in TypeDescriptor.GetProperties(owner))
+                    if (!sub.IsReadOnly && values.TryGetValue(property.Name + "." + sub.Name, out text))
+                        sub.SetValue(owner, sub.Converter.ConvertFromInvariantString(text));
+            }
+            foreach (PropertyDescriptor property in properties)
+            {
+                string text;
+                if (IsConvertible(property) && values.TryGetValue(property.Name, out text)
+                    && property.Converter.ConvertToInvariantString(property.GetValue(control)) != text)
+                    property.SetValue(control, property.Converter.ConvertFromInvariantString(text));
             }
         }
 

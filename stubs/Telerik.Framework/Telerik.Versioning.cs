@@ -1,11 +1,15 @@
 // Stand-in for the host: Telerik.Versioning.
-// Versions are kept in memory, per versioning provider name, item id and culture.
+// Versions are kept in memory, per versioning provider name, item id and culture, and in a web site
+// also in App_Data/Versions.bin, so that the items keep their versions when the site restarts.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Principal;
 using System.Web;
+using System.Web.Hosting;
 
 namespace Telerik.Versioning
 {
@@ -39,8 +43,9 @@ namespace Telerik.Versioning
         IVersionData[] NonBinaryData { get; }
     }
 
-    /// <summary>A named value stored in a version.</summary>
-    public class VersionData : IVersionData
+    /// <summary>A named value stored in a version; a value that cannot be serialized is kept in memory only.</summary>
+    [Serializable]
+    public class VersionData : IVersionData, ISerializable
     {
         private readonly string key;
         private readonly object data;
@@ -49,6 +54,18 @@ namespace Telerik.Versioning
         {
             this.key = key;
             this.data = data;
+        }
+
+        private VersionData(SerializationInfo info, StreamingContext context)
+        {
+            this.key = info.GetString("key");
+            this.data = info.GetValue("data", typeof(object));
+        }
+
+        public void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            info.AddValue("key", this.key);
+            info.AddValue("data", this.data != null && this.data.GetType().IsSerializable ? this.data : null, typeof(object));
         }
 
         public string Key
@@ -69,6 +86,7 @@ namespace Telerik.Versioning
     }
 
     /// <summary>The version item kept by the VersionManager.</summary>
+    [Serializable]
     internal sealed class VersionItem : IVersionItem
     {
         private IVersionData[] data = new IVersionData[0];
@@ -144,8 +162,35 @@ namespace Telerik.Versioning
     /// </summary>
     public class VersionManager
     {
-        private static readonly Dictionary<string, Dictionary<Guid, Dictionary<string, List<VersionItem>>>> providers =
-            new Dictionary<string, Dictionary<Guid, Dictionary<string, List<VersionItem>>>>();
+        private static readonly Dictionary<string, Dictionary<Guid, Dictionary<string, List<VersionItem>>>> providers = Load();
+
+        /// <summary>The file of the versions in a web site, else null.</summary>
+        private static string FileName
+        {
+            get { return HostingEnvironment.IsHosted ? HostingEnvironment.MapPath("~/App_Data/Versions.bin") : null; }
+        }
+
+        private static Dictionary<string, Dictionary<Guid, Dictionary<string, List<VersionItem>>>> Load()
+        {
+            if (FileName != null && File.Exists(FileName))
+            {
+                using (Stream stream = File.OpenRead(FileName))
+                    return (Dictionary<string, Dictionary<Guid, Dictionary<string, List<VersionItem>>>>)new BinaryFormatter().Deserialize(stream);
+            }
+            return new Dictionary<string, Dictionary<Guid, Dictionary<string, List<VersionItem>>>>();
+        }
+
+        /// <summary>Writes the versions of all providers to the file (in a web site).</summary>
+        private static void Persist()
+        {
+            if (FileName == null)
+                return;
+            lock (providers)
+            {
+                using (Stream stream = File.Create(FileName))
+                    new BinaryFormatter().Serialize(stream, providers);
+            }
+        }
 
         private readonly Dictionary<Guid, Dictionary<string, List<VersionItem>>> items;
 
@@ -192,6 +237,7 @@ namespace Telerik.Versioning
             lock (this.items)
             {
                 this.Store(source.Clone());
+                Persist();
             }
         }
 
@@ -208,6 +254,8 @@ namespace Telerik.Versioning
                 VersionItem created = new VersionItem(id, Normalize(culture), number, data, false, Util.GetCurrentUserName());
                 if (save)
                     this.Store(created.Clone());
+                if (save)
+                    Persist();
                 return created;
             }
         }
@@ -226,6 +274,7 @@ namespace Telerik.Versioning
                 VersionItem last = versions[versions.Count - 1];
                 VersionItem created = new VersionItem(id, last.Culture, last.Version + 1, CopyData(last.Data), true, Util.GetCurrentUserName());
                 versions.Add(created);
+                Persist();
                 return created.Clone();
             }
         }
@@ -241,6 +290,7 @@ namespace Telerik.Versioning
                 versions.RemoveAt(versions.Count - 1);
                 if (versions.Count == 0)
                     this.items[id].Remove(Normalize(culture).Name);
+                Persist();
             }
         }
 
@@ -250,6 +300,7 @@ namespace Telerik.Versioning
             lock (this.items)
             {
                 this.items.Remove(id);
+                Persist();
             }
         }
 
@@ -261,6 +312,7 @@ namespace Telerik.Versioning
                 List<VersionItem> versions = this.GetVersionList(id, culture, false);
                 if (versions != null && versions.Count > 1)
                     versions.RemoveRange(0, versions.Count - 1);
+                Persist();
             }
         }
 
@@ -317,6 +369,7 @@ namespace Telerik.Versioning
                     return false;
                 VersionItem last = versions[versions.Count - 1];
                 versions.Add(new VersionItem(id, last.Culture, last.Version + 1, CopyData(source.Data), false, Util.GetCurrentUserName()));
+                Persist();
                 return true;
             }
         }

@@ -1,6 +1,7 @@
 <%@ Control Language="C#" %>
 <%@ Register TagPrefix="sf" Namespace="Telerik.Cms.Web.UI" Assembly="Telerik.Cms" %>
 <%@ Register TagPrefix="categories" Namespace="Telerik.Cms.Engine.WebControls.Categories" Assembly="Telerik.Cms.Engine" %>
+<%@ Register TagPrefix="tags" Namespace="Telerik.Cms.Engine.WebControls.Tags" Assembly="Telerik.Cms.Engine" %>
 <div class="controlPanelInsert">
     <sf:MessageControl ID="message1" runat="server" />
     <p><asp:LinkButton ID="backButton" runat="server" Text="Back to the list" CausesValidation="false" /></p>
@@ -18,6 +19,7 @@
                     <li><asp:Label runat="server" AssociatedControlID="Publication_Date" Text="Publication date:" /> <telerik:RadDatePicker ID="Publication_Date" runat="server" /></li>
                     <li>Category: <categories:CategoriesField ID="Category" runat="server" TemplatePath="" /></li>
                     <li><asp:Label runat="server" AssociatedControlID="Expiration_Date" Text="Expiration date:" /> <telerik:RadDatePicker ID="Expiration_Date" runat="server" /></li>
+                    <li>Tags: <tags:TagEditor ID="tagsControl" runat="server" /></li>
                 </ul>
             </fieldset>
         </ItemTemplate>

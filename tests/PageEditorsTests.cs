@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Telerik.Cms.Engine.Tests
+{
+    /// <summary>
+    /// Job 30: the module's property editors and dialogs, opened by the page editor's stand-in
+    /// ("?cmsEdit=&lt;control&gt;&amp;cmsProperty=&lt;property&gt;"), and the tag editor of the older panel.
+    /// </summary>
+    public class PageEditorsTests : IClassFixture<PageEditorsTests.EditorsSite>
+    {
+        private static readonly Guid SharedId = new Guid("2f7a9d5c-3b1e-4c8a-9f00-5d6e7a8b9c01");
+        private readonly EditorsSite site;
+
+        public PageEditorsTests(EditorsSite site)
+        {
+            this.site = site;
+        }
+
+        /// <summary>The site with items of 2013 in two categories and the shared item of the public page.</summary>
+        public class EditorsSite : SiteFixture
+        {
+            private static readonly string Suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            public readonly string Piers = "Piers " + Suffix;
+            public readonly string Boats = "Boats " + Suffix;
+            public readonly string Crane = "Crane notice " + Suffix;
+            public readonly string Tide = "Tide table " + Suffix;
+            public readonly string Welcome = "Welcome " + Suffix;
+            public readonly Guid PiersId;
+
+            public EditorsSite()
+            {
+                ContentManager manager = new ContentManager("Generic_Content");
+                ICategory piers = manager.CreateCategory(Piers);
+                manager.SaveCategory(piers);
+                PiersId = piers.ID;
+                ICategory boats = manager.CreateCategory(Boats);
+                manager.SaveCategory(boats);
+                Save(manager, Guid.NewGuid(), Crane, new DateTime(2013, 3, 1), Piers, "<p>The crane is out of order.</p>");
+                Save(manager, Guid.NewGuid(), Tide, new DateTime(2013, 2, 1), Boats, "<p>High tide at noon.</p>");
+                Save(manager, SharedId, Welcome, new DateTime(2013, 1, 2), null, "<p>Welcome aboard.</p>");
+                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+            }
+
+            private static void Save(ContentManager manager, Guid id, string name, DateTime date, string category, string text)
+            {
+                IContent item = manager.CreateContent("text/html", id);
+                item.Content = text;
+                item.SetMetaData("Name", name);
+                item.SetMetaData("Title", name);
+                item.SetMetaData("Publication_Date", date);
+                item.SetMetaData("Category", category);
+                item.Status = ContentStatus.Published;
+                // Through the provider: the manager's SaveContent clears cached category counts of the web cache.
+                manager.Provider.SaveContent(item);
+            }
+        }
+
+        /// <summary>ContentSelector, CategoriesSelector and RssContentSelector set the properties that the pages then show.</summary>
+        [Fact]
+        public void TheSelectorsSetTheControlsPropertiesThatThePagesThenShow()
+        {
+            SiteClient admin = site.Open("admin", "admin");
+            admin.Get("Default.aspx?cmsEdit=sharedContent&cmsProperty=ContentID");
+            PageEditingTests.Submit(admin, new Dictionary<string, string> { { "__EVENTARGUMENT", "Select$" + PageEditingTests.Row(admin.Html, "itemsGrid", site.Tide) } },
+                PageEditingTests.Target(admin.Html, "itemsGrid"));
+            Assert.Equal("<p>High tide at noon.</p>", PageEditingTests.Block(site.Open().Get("Default.aspx"), "shared"));
+
+            admin.Get("Default.aspx?cmsEdit=contentView&cmsProperty=SelectedCategories");
+            string boats = Regex.Match(admin.Html, "name=\"(?<name>[^\"]*categorySelectedCheckbox)\" /></span></td><td>" + Regex.Escape(site.Boats) + "<").Groups["name"].Value;
+            PageEditingTests.Submit(admin, new Dictionary<string, string> { { boats, "on" }, { "propertyEditor$save", "Save" } });
+            Assert.Equal(new[] { site.Tide }, PageEditingTests.Titles(PageEditingTests.Block(site.Open().Get("Default.aspx"), "contentView")));
+
+            // The page's feed control gives the feed its channels when the page is shown.
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx");
+            Assert.Contains("<item>", visitor.Get("News/newsFeed.rss"));
+            admin.Get("News.aspx?cmsEdit=newsFeed&cmsProperty=Channels");
+            PageEditingTests.Submit(admin, new Dictionary<string, string>(), PageEditingTests.Target(admin.Html, "clearAllChannels"));
+            PageEditingTests.Submit(admin, new Dictionary<string, string> { { "propertyEditor$save", "Save" } });
+            visitor.Get("News.aspx");
+            Assert.DoesNotContain("<item>", visitor.Get("News/newsFeed.rss"));
+        }
+
+        /// <summary>
+        /// HtmlContentEditor edits the block's HTML, shares it as a new item (ShareContentDialog with
+        /// the item's meta fields and category), branches it back to local HTML, and selects the
+        /// shared item again (SelectContentDialog).
+        /// </summary>
+        [Fact]
+        public void TheHtmlEditorEditsSharesBranchesAndSelectsTheBlock()
+        {
+            SiteClient admin = site.Open("admin", "admin");
+            admin.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
+            PageEditingTests.Submit(admin, new Dictionary<string, string>
+            {
+                { admin.FieldName("RadEditor1"), "<p>The office opens at ten.</p>" },
+                { "propertyEditor$save", "Save" }
+            });
+            Assert.Equal("<p>The office opens at ten.</p>", PageEditingTests.Block(site.Open().Get("Default.aspx"), "notice"));
+
+            string name = "Office hours " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            admin.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
+            PageEditingTests.Submit(admin, new Dictionary<string, string>(), PageEditingTests.Target(admin.Html, "ShareContent"));
+            PageEditingTests.Submit(admin, new Dictionary<string, string>
+            {
+                { admin.FieldName("contentMetaFields$ctl00$Name"), name },
+                { admin.FieldName("Category$ctl00$categoriesList"), site.Piers },
+                { admin.FieldName("saveButton"), "Share" }
+            });
+            Assert.Contains(Resources.Messages.BranchContent, admin.Html);
+            PageEditingTests.Submit(admin, new Dictionary<string, string> { { "propertyEditor$save", "Save" } });
+            Assert.Contains(">" + name + "</a>", PageEditingTests.Block(site.Open().Get("News.aspx?CntCatID=" + site.PiersId), "items"));
+
+            admin.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
+            PageEditingTests.Submit(admin, new Dictionary<string, string>(), PageEditingTests.Target(admin.Html, "ShareContent"));
+            Assert.Contains(Resources.Messages.ShareContent, admin.Html);
+            PageEditingTests.Submit(admin, new Dictionary<string, string>
+            {
+                { admin.FieldName("RadEditor1"), "<p>The office is closed today.</p>" },
+                { "propertyEditor$save", "Save" }
+            });
+            Assert.Equal("<p>The office is closed today.</p>", PageEditingTests.Block(site.Open().Get("Default.aspx"), "notice"));
+
+            admin.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
+            PageEditingTests.Submit(admin, new Dictionary<string, string>(), PageEditingTests.Target(admin.Html, "SelectContent"));
+            PageEditingTests.Submit(admin, new Dictionary<string, string> { { "__EVENTARGUMENT", "Select$" + PageEditingTests.Row(admin.Html, "contentList", name) } },
+                PageEditingTests.Target(admin.Html, "contentList"));
+            PageEditingTests.Submit(admin, new Dictionary<string, string> { { "propertyEditor$save", "Save" } });
+            Assert.Equal("<p>The office opens at ten.</p>", PageEditingTests.Block(site.Open().Get("Default.aspx"), "notice"));
+        }
+
+        /// <summary>The older panel's new item form tags the item with the tags of its TagEditor.</summary>
+        [Fact]
+        public void TheOlderPanelsTagEditorTagsANewItem()
+        {
+            string tag = "lantern" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            SiteClient admin = site.Open("admin", "admin");
+            admin.Get("Sitefinity/Admin/ControlPanel.aspx?provider=Generic_Content");
+            admin.PostBack(new Dictionary<string, string>(), PageEditingTests.Target(admin.Html, "createNewButton"));
+            admin.PostBack(new Dictionary<string, string>
+            {
+                { admin.FieldName("contentEditor"), "<p>The lantern is lit.</p>" },
+                { admin.FieldName("Name"), "Lantern " + tag },
+                { admin.FieldName("tagsControl$ctl00$selectedTags"), tag + ";harbour" + tag + ";" },
+                { admin.FieldName("saveButton1"), "Save" }
+            });
+            string tags = PageEditingTests.Block(site.Open().Get("News.aspx"), "tagsList");
+            Assert.Contains(">" + tag + "<", tags);
+            Assert.Contains(">harbour" + tag + "<", tags);
+        }
+    }
+}
