@@ -133,6 +133,22 @@ namespace Telerik.Cms.Engine.Tests
             Assert.Equal("<p>The office opens at ten.</p>", PageEditingTests.Block(site.Open().Get("Default.aspx"), "notice"));
         }
 
+        /// <summary>The designer's editor tools dialog (EditorOptionsDialog) lists the editor's tools and modules, checked while enabled.</summary>
+        [Fact]
+        public void TheEditorToolsDialogListsTheEditorsToolsAndModules()
+        {
+            SiteClient admin = site.Open("admin", "admin");
+            admin.Get("Default.aspx?cmsEdit=inlineContent");
+            PageEditingTests.Submit(admin, new Dictionary<string, string>(), PageEditingTests.Target(admin.Html, "editorOptionsButton"));
+            List<string> checkedTools = new List<string>();
+            foreach (Match m in Regex.Matches(admin.Html, "<input[^>]*type=\"checkbox\"[^>]*checked=\"checked\"[^>]*/><label[^>]*>(?<name>[^<]*)</label>"))
+                checkedTools.Add(m.Groups["name"].Value);
+            Assert.Equal(new[] { "Bold", "Italic", "Underline", "InsertLink", "InsertImage", "StatisticsModule" }, checkedTools);
+
+            PageEditingTests.Submit(admin, new Dictionary<string, string>(), Regex.Match(admin.Html, "__doPostBack\\(&#39;(?<target>[^&]*editorOptions\\$ctl\\d+)&#39;[^>]*>Cancel<").Groups["target"].Value);
+            Assert.DoesNotContain("class=\"configEditor\"", admin.Html);
+        }
+
         /// <summary>The older panel's new item form tags the item with the tags of its TagEditor.</summary>
         [Fact]
         public void TheOlderPanelsTagEditorTagsANewItem()

@@ -31,12 +31,6 @@ namespace Telerik.Cms.Web
         private ControlDesigner designer;
         private bool finished;
 
-        /// <summary>The control being edited, or null.</summary>
-        protected Control EditedControl
-        {
-            get { return edited; }
-        }
-
         private string PendingKey
         {
             get { return "cmsEdit:" + AppRelativeVirtualPath + ":" + edited.ID; }

@@ -540,6 +540,9 @@ namespace Telerik.Cms.Web.UI
                 if (opening)
                 {
                     editor.Value = openingValue;
+                    // The value is read once the editor has built its controls (reading Controls
+                    // builds them): an editor may read its value from them.
+                    editorControl.Controls.ToString();
                     ViewState["OpenedWith"] = ValueText(editor.Value);
                     opening = false;
                 }

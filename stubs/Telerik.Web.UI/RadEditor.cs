@@ -5,8 +5,10 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Reflection;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using System.Xml;
 
 namespace Telerik.Web.UI
 {
@@ -79,6 +81,41 @@ namespace Telerik.Web.UI
         {
             get { object value = this.ViewState["EditModes"]; return value == null ? EditModes.All : (EditModes)value; }
             set { this.ViewState["EditModes"] = value; }
+        }
+
+        /// <summary>
+        /// The virtual path of the XML file of the editor's tool groups and modules
+        /// (&lt;root&gt;&lt;tools&gt;&lt;tool name="Bold" /&gt;...&lt;/tools&gt;...&lt;modules&gt;&lt;module
+        /// name="..." /&gt;&lt;/modules&gt;&lt;/root&gt;); setting it loads them, all enabled.
+        /// </summary>
+        public string ToolsFile
+        {
+            get { return (string)this.ViewState["ToolsFile"] ?? String.Empty; }
+            set
+            {
+                this.ViewState["ToolsFile"] = value;
+                this.tools.Clear();
+                this.modules.Clear();
+                if (String.IsNullOrEmpty(value))
+                {
+                    return;
+                }
+                XmlDocument document = new XmlDocument();
+                document.Load(HostingEnvironment.MapPath(value));
+                foreach (XmlElement groupElement in document.SelectNodes("/root/tools"))
+                {
+                    EditorToolGroup group = new EditorToolGroup();
+                    foreach (XmlElement tool in groupElement.SelectNodes("tool"))
+                    {
+                        group.Tools.Add(new EditorTool { Name = tool.GetAttribute("name") });
+                    }
+                    this.tools.Add(group);
+                }
+                foreach (XmlElement module in document.SelectNodes("/root/modules/module"))
+                {
+                    this.modules.Add(new EditorModule { Name = module.GetAttribute("name") });
+                }
+            }
         }
 
         /// <summary>The tool groups, each with its named tools.</summary>
