@@ -22,9 +22,9 @@ namespace Telerik.Cms.Web
     /// <summary>A page whose controls the page editor can change.</summary>
     public class CmsPage : Page
     {
-        public const string EditKey = "cmsEdit";
-        public const string PropertyKey = "cmsProperty";
-        public const string EditorKey = "cmsEditor";
+        private const string EditKey = "cmsEdit";
+        private const string PropertyKey = "cmsProperty";
+        private const string EditorKey = "cmsEditor";
 
         private Control edited;
         private Dictionary<string, string> baseline;

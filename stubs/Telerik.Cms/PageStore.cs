@@ -13,7 +13,7 @@ using Telerik.Web;
 namespace Telerik.Cms.Web
 {
     /// <summary>A control of a page as the store keeps it: its type and its changed properties.</summary>
-    public class StoredControl
+    internal class StoredControl
     {
         public string ID { get; set; }
         public string TypeName { get; set; }
@@ -21,7 +21,7 @@ namespace Telerik.Cms.Web
     }
 
     /// <summary>A page of the store: its id, its path and its controls.</summary>
-    public class StoredPage
+    internal class StoredPage
     {
         public Guid ID { get; set; }
         public string Path { get; set; }
@@ -29,7 +29,7 @@ namespace Telerik.Cms.Web
     }
 
     /// <summary>The pages and controls that the page editor has changed, kept in App_Data/Pages.xml.</summary>
-    public static class PageStore
+    internal static class PageStore
     {
         private static readonly object syncRoot = new object();
         private static List<StoredPage> pages;
@@ -169,7 +169,7 @@ namespace Telerik.Cms.Web
     /// property's own TypeConverter attribute first). A property whose type is a control (other than
     /// a page or user control) is kept by its own properties, as "Property.SubProperty".
     /// </summary>
-    public static class ControlProperties
+    internal static class ControlProperties
     {
         /// <summary>The writable properties of the control that convert to and from strings.</summary>
         public static Dictionary<string, string> Read(Control control)

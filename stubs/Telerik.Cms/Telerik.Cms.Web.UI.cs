@@ -474,7 +474,7 @@ namespace Telerik.Cms.Web.UI
         public Control TypeContainer { get; set; }
 
         /// <summary>True while the dialog shows an editor.</summary>
-        public bool IsShown
+        private bool IsShown
         {
             get { return ViewState["PropertyName"] != null; }
         }
