@@ -59,7 +59,7 @@ namespace Telerik.Cms.Engine.Tests
                 ICategory piers = manager.CreateCategory("Piers" + Key);
                 piers.ParentCategoryID = harbour.ID;
                 manager.SaveCategory(piers);
-                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+                UseTestData();
             }
 
             private static IContent Item(ContentManager manager, string name, string category, string owner)

@@ -33,7 +33,7 @@ namespace Telerik.Cms.Engine.Tests
                 ContentManager manager = new ContentManager();
                 if (manager.GetCategory(Category) == null)
                     manager.SaveCategory(manager.CreateCategory(Category));
-                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+                UseTestData();
             }
         }
 

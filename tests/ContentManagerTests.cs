@@ -345,7 +345,7 @@ namespace Telerik.Cms.Engine.Tests
                 item.Content = "<p>Timetable</p>";
                 item.SetMetaData("Name", "Timetable " + ItemId);
                 manager.SaveContent(item);
-                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+                UseTestData();
             }
         }
 

@@ -52,7 +52,7 @@ namespace Telerik.Cms.Engine.Tests
                 manager.SaveCategory(manager.CreateCategory(Category));
                 manager.SaveTags(Items[0], new List<string> { Tag });
                 TagId = manager.GetTag(Tag).ID;
-                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+                UseTestData();
             }
         }
 

@@ -42,7 +42,7 @@ namespace Telerik.Cms.Engine.Tests
                 comment.Author = "Visitor";
                 comment.Visible = true;
                 manager.SaveComment(comment);
-                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+                UseTestData();
             }
         }
 

@@ -51,7 +51,7 @@ namespace Telerik.Cms.Engine.Tests
                 Save(manager, Guid.Empty, Tide, new DateTime(2012, 2, 1), Boats, Guid.Empty, "<p>High tide at noon.</p>");
                 Save(manager, Guid.Empty, Dredging, new DateTime(2012, 1, 15), Piers, slipway, "<p>Dredging in May.</p>");
                 Save(manager, SharedId, Welcome, new DateTime(2012, 1, 2), null, Guid.Empty, "<p>Welcome aboard.</p>");
-                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+                UseTestData();
             }
 
             private static Guid Save(ContentManager manager, Guid id, string name, DateTime date, string category, Guid parent, string text)

@@ -42,7 +42,7 @@ namespace Telerik.Cms.Engine.Tests
                 Save(manager, Guid.NewGuid(), Crane, new DateTime(2013, 3, 1), Piers, "<p>The crane is out of order.</p>");
                 Save(manager, Guid.NewGuid(), Tide, new DateTime(2013, 2, 1), Boats, "<p>High tide at noon.</p>");
                 Save(manager, SharedId, Welcome, new DateTime(2013, 1, 2), null, "<p>Welcome aboard.</p>");
-                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+                UseTestData();
             }
 
             private static void Save(ContentManager manager, Guid id, string name, DateTime date, string category, string text)

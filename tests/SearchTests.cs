@@ -30,7 +30,7 @@ namespace Telerik.Cms.Engine.Tests
             public SearchSite()
             {
                 Item = Save(null, "<p>The " + Word + " is open.</p>", "Pier " + NameWord);
-                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+                UseTestData();
             }
         }
 

@@ -95,6 +95,12 @@ namespace Telerik.Cms.Engine.Tests
             }
         }
 
+        /// <summary>The test process's content (what the fixture saved) becomes the site's data.</summary>
+        protected void UseTestData()
+        {
+            File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+        }
+
         /// <summary>
         /// Empties the test process's content (tests/App.config's data file), so that what a test
         /// class saves before its site starts is the site's whole content.

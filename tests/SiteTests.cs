@@ -27,7 +27,7 @@ namespace Telerik.Cms.Engine.Tests
                 shared.Content = "<p>Ferries leave every hour.</p>";
                 shared.SetMetaData("Name", "Ferry times");
                 manager.SaveContent(shared);
-                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+                UseTestData();
             }
         }
 

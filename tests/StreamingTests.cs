@@ -42,7 +42,7 @@ namespace Telerik.Cms.Engine.Tests
                 {
                     manager.StreamingIsEnabled = false;
                 }
-                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+                UseTestData();
                 string chunks = Path.Combine(DataFolder, "GenericContent.chunks");
                 Directory.CreateDirectory(chunks);
                 foreach (string file in Directory.GetFiles(Path.Combine("TestData", "GenericContent.chunks"), LargeItem.ID + ".*"))

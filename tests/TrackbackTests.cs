@@ -36,7 +36,7 @@ namespace Telerik.Cms.Engine.Tests
             {
                 Posted = CreateItem("Trackback post");
                 Linked = new IContent[] { CreateItem("Timetable one"), CreateItem("Timetable two"), CreateItem("Timetable three") };
-                File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+                UseTestData();
             }
 
             private static IContent CreateItem(string name)
