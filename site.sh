@@ -29,7 +29,9 @@ start() {
     stop
     mkdir -p "$run/site/bin" "$run/site/App_Data"
     dotnet build "$root/src/Telerik.Cms.Engine.csproj" -nologo -v q > "$run/build.log" || { cat "$run/build.log"; exit 1; }
-    cp -r "$root/site/." "$run/site/"
+    # The site's pages and settings; its data (App_Data) only where the run folder has none yet.
+    find "$root/site" -mindepth 1 -maxdepth 1 ! -name App_Data -exec cp -r {} "$run/site/" \;
+    cp -rn "$root/site/App_Data/." "$run/site/App_Data/"
     cp "$root"/src/bin/Debug/net48/*.dll "$run/site/bin/"
     dotnet build "$root/stubs/SpamService/SpamService.csproj" -nologo -v q >> "$run/build.log" || { cat "$run/build.log"; exit 1; }
     rm -f "$run/spam-service.url"

@@ -446,7 +446,7 @@ namespace Telerik.Cms.Engine.Tests
         }
 
         /// <summary>The name (UniqueID) of the control with the ID in the part of the page that holds the text.</summary>
-        private static string Control(string html, string tag, string text, string id)
+        internal static string Control(string html, string tag, string text, string id)
         {
             Match m = Regex.Match(Part(html, tag, text), "[\\w$]+\\$" + id + "\\b");
             return m.Success ? m.Value : null;

@@ -29,7 +29,6 @@ namespace Telerik.Cms.Engine.Tests
         /// </summary>
         public class QuaySite : SiteFixture
         {
-            // Linked from Default.aspx.
             public static readonly Guid HoursId = Id(1);
             public static readonly Guid PhotoId = Id(2);
             public readonly Guid DraftId;
@@ -77,7 +76,7 @@ namespace Telerik.Cms.Engine.Tests
 
             private static Guid Id(int n)
             {
-                return new Guid("6b1f4c2e-8d3a-4e5b-9c70-1a2b3c4d5e" + n.ToString("00"));
+                return new Guid("6b1f4c2e-8d3a-4e5b-9c70-1a2b3c4d5f" + n.ToString("00"));
             }
 
             /// <summary>Saves the item with the id (kept from an earlier run, so that its URL stays).</summary>
@@ -199,19 +198,6 @@ namespace Telerik.Cms.Engine.Tests
         public void ABadWidthServesTheImageAsItIs()
         {
             Assert.Equal(site.Photo, Fetch("Files/Quay-photo.ashx?width=wide&height=8").Content.ReadAsByteArrayAsync().Result);
-        }
-
-        [Fact]
-        public void ThePublicPageLinksToAnItemAndShowsAnImageByProviderAndId()
-        {
-            SiteClient visitor = site.Open();
-            visitor.Get("Default.aspx");
-
-            Assert.Contains("<a id=\"dynamicItemLink\" href=\"/Quay-opening-hours.aspx\">Harbour opening hours</a>", visitor.Html);
-            Assert.Contains("<a id=\"itemLink\" href=\"/Quay-opening-hours.aspx\">Opening hours</a>", visitor.Html);
-            string src = Regex.Match(visitor.Html, "<img id=\"itemImage\" src=\"([^\"]*)\"").Groups[1].Value;
-            Assert.Equal("/Files/Quay-photo.ashx", src);
-            Assert.Equal(site.Photo, Fetch(src.TrimStart('/')).Content.ReadAsByteArrayAsync().Result);
         }
 
         private static void AssertTitles(string html, string[] shown, string[] hidden)

@@ -12,7 +12,7 @@ using Xunit;
 namespace Telerik.Cms.Engine.Tests
 {
     /// <summary>
-    /// The site's public controls on the news page (News.aspx) and the guestbook (Guestbook.aspx):
+    /// The site's public controls on the news page (News.aspx):
     /// GenericContent, the archives, comments with the spam check, tags, categories, letters,
     /// header links and the RSS feed.
     /// </summary>
@@ -27,12 +27,11 @@ namespace Telerik.Cms.Engine.Tests
 
         /// <summary>
         /// The site with published news items of March and January 2024 and December 2023, a draft,
-        /// tags, two categories (one with a sub-category), a comment and the guestbook item. Only
+        /// tags, two categories (one with a sub-category) and a comment. Only
         /// these records go into the site's data.
         /// </summary>
         public class NewsSite : SiteFixture
         {
-            private static readonly Guid GuestbookId = new Guid("5e0c1d2b-7a3f-4b6e-9d81-3c4b5a6f7e02");
             private readonly List<Guid> items = new List<Guid>();
             private readonly List<Guid> categories = new List<Guid>();
             private readonly ContentManager manager = new ContentManager();
@@ -49,7 +48,7 @@ namespace Telerik.Cms.Engine.Tests
                 Item("Winter storm", new DateTime(2023, 12, 2), "Quayside", ContentStatus.Published, "<p>The pier held.</p>");
                 Item("Year end fireworks", new DateTime(2023, 12, 28), "Harbour events", ContentStatus.Published, "<p>Lights over the water.</p>", "pyrotechnics");
                 Draft = Item("Dredging plan", new DateTime(2024, 3, 15), "Quayside", ContentStatus.Draft, "<p>Not decided yet.</p>", "regatta");
-                Item("Guestbook", new DateTime(2023, 12, 15), null, ContentStatus.Published, "<p>Our guests write here.</p>", GuestbookId);
+                Item("Guest moorings", new DateTime(2023, 12, 15), null, ContentStatus.Published, "<p>Moorings for visiting boats.</p>");
 
                 IComment comment = manager.CreateComment(manager.GetContent(AnchorBay));
                 comment.Author = "Greta Lind";
@@ -99,12 +98,7 @@ namespace Telerik.Cms.Engine.Tests
 
             private Guid Item(string name, DateTime published, string category, ContentStatus status, string html, params string[] tags)
             {
-                return Item(name, published, category, status, html, Guid.NewGuid(), tags);
-            }
-
-            private Guid Item(string name, DateTime published, string category, ContentStatus status, string html, Guid id, params string[] tags)
-            {
-                IContent content = manager.CreateContent("text/html", id);
+                IContent content = manager.CreateContent("text/html");
                 content.Content = html;
                 content.SetMetaData("Name", name);
                 content.SetMetaData("Title", name);
@@ -253,19 +247,6 @@ namespace Telerik.Cms.Engine.Tests
         }
 
         [Fact]
-        public void WithModerationANewEntryWaitsHidden()
-        {
-            SiteClient visitor = site.Open();
-            visitor.Get("Guestbook.aspx");
-
-            PostComment(visitor, "Ida", "ida@example.org", "", "A fine harbour to visit.");
-
-            Assert.Contains(Resources.Messages.CommentMessageModeration, visitor.Html);
-            Assert.DoesNotContain("A fine harbour to visit.", visitor.Html);
-            Assert.False(SavedCommentVisible("A fine harbour to visit."));
-        }
-
-        [Fact]
         public void TagsListAndCloudLinkEachTagToItsItems()
         {
             SiteClient visitor = site.Open();
@@ -339,7 +320,7 @@ namespace Telerik.Cms.Engine.Tests
             XElement channel = XDocument.Parse(visitor.Html).Root.Element("channel");
 
             Assert.Equal("Harbour news", (string)channel.Element("title"));
-            Assert.Equal(new[] { "Boat show", "Anchor bay reopens", "Cargo record", "Year end fireworks", "Guestbook", "Winter storm" },
+            Assert.Equal(new[] { "Boat show", "Anchor bay reopens", "Cargo record", "Year end fireworks", "Guest moorings", "Winter storm" },
                 channel.Elements("item").Select(item => (string)item.Element("title")));
             XElement boatShow = channel.Element("item");
             Assert.Equal(site.BaseUrl.TrimEnd('/') + site.Url(site.BoatShow), (string)boatShow.Element("link"));
@@ -347,7 +328,7 @@ namespace Telerik.Cms.Engine.Tests
         }
 
         /// <summary>Answers the spam protector's sum, waits as a person would, and posts the comment form.</summary>
-        private static void PostComment(SiteClient visitor, string author, string email, string webSite, string text)
+        internal static void PostComment(SiteClient visitor, string author, string email, string webSite, string text)
         {
             Match sum = Regex.Match(visitor.Html, "What is (?<a>\\d) plus (?<b>\\d)\\?");
             Dictionary<string, string> fields = new Dictionary<string, string>

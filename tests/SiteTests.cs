@@ -1,38 +1,28 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using Xunit;
 
 namespace Telerik.Cms.Engine.Tests
 {
-    /// <summary>The site started the README's way: the public page and the admin page.</summary>
-    public class SiteTests : IClassFixture<SiteTests.SeededSite>
+    /// <summary>
+    /// The site started the README's way, on the data it ships with (site/App_Data): the public
+    /// page with the items it names, the guestbook and the admin page.
+    /// </summary>
+    public class SiteTests : IClassFixture<SiteFixture>
     {
-        // The id of the shared item that the public page's second GenericContent shows.
-        private static readonly Guid SharedId = new Guid("2f7a9d5c-3b1e-4c8a-9f00-5d6e7a8b9c01");
         private readonly SiteFixture site;
 
-        public SiteTests(SeededSite site)
+        public SiteTests(SiteFixture site)
         {
             this.site = site;
         }
 
-        /// <summary>The site, with the shared item saved through ContentManager into its data.</summary>
-        public class SeededSite : SiteFixture
-        {
-            public SeededSite()
-            {
-                ContentManager manager = new ContentManager();
-                IContent shared = manager.CreateContent("text/html", SharedId);
-                shared.Content = "<p>Ferries leave every hour.</p>";
-                shared.SetMetaData("Name", "Ferry times");
-                manager.SaveContent(shared);
-                UseTestData();
-            }
-        }
-
         [Fact]
-        public void ThePublicPageShowsInlineAndSharedContent()
+        public void ThePublicPageShowsInlineAndSharedContentAndLinksToTheItemAndImageItNames()
         {
             SiteClient visitor = site.Open();
             visitor.Get("Default.aspx");
@@ -40,6 +30,34 @@ namespace Telerik.Cms.Engine.Tests
             Assert.Equal(HttpStatusCode.OK, visitor.Status);
             Assert.Contains("<p>Welcome to the <strong>harbour</strong> site.</p>", visitor.Html);
             Assert.Contains("<p>Ferries leave every hour.</p>", visitor.Html);
+            Assert.Contains("<a id=\"dynamicItemLink\" href=\"/Harbour-opening-hours.aspx\">Harbour opening hours</a>", visitor.Html);
+            Assert.Contains("<a id=\"itemLink\" href=\"/Harbour-opening-hours.aspx\">Opening hours</a>", visitor.Html);
+            Assert.Contains("<img id=\"itemImage\" src=\"/Files/Harbour-photo.ashx\"", visitor.Html);
+
+            visitor.Get("Harbour-opening-hours.aspx");
+            Assert.Contains("The harbour office opens at nine", visitor.Html);
+            using (HttpClient http = new HttpClient())
+            using (Image image = Image.FromStream(new MemoryStream(http.GetByteArrayAsync(site.BaseUrl + "Files/Harbour-photo.ashx").Result)))
+                Assert.Equal(new Size(24, 16), image.Size);
+        }
+
+        [Fact]
+        public void AGuestbookEntryWaitsUntilShownOnTheCommentsViewAndIsKeptAtTheNextStart()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get("Guestbook.aspx");
+            PublicControlsTests.PostComment(visitor, "Ida", "ida@example.org", "", "A fine harbour to visit.");
+            Assert.Contains(Resources.Messages.CommentMessageModeration, visitor.Html);
+            Assert.DoesNotContain("A fine harbour to visit.", visitor.Html);
+
+            // The next start keeps the data that users saved.
+            site.Stop();
+            SiteClient admin = site.Open("admin", "admin");
+            admin.Get("Sitefinity/Admin/Modules.aspx?module=generic_content&View=comments");
+            admin.PostBack(new Dictionary<string, string>(), BackEndTests.Control(admin.Html, "tr", "A fine harbour to visit.", "makeVisible"));
+
+            visitor.Get("Guestbook.aspx");
+            Assert.Contains("A fine harbour to visit.", visitor.Html);
         }
 
         [Fact]
