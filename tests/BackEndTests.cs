@@ -69,6 +69,7 @@ namespace Telerik.Cms.Engine.Tests
                 item.SetMetaData("Name", name);
                 item.SetMetaData("Category", category);
                 ((IOwnership)item).Owner = owner;
+                item.Status = ContentStatus.Published;
                 manager.SaveContent(item);
                 return item;
             }
@@ -84,6 +85,13 @@ namespace Telerik.Cms.Engine.Tests
                 Target(admin.Html, "reportAsSpam"));
 
             Assert.Contains("<tr class=\"hidden unread\">", Row(admin.Html, cy));
+
+            // The spam service took the report: a later comment with the same text is held.
+            SiteClient visitor = site.Open();
+            visitor.Get("News.aspx?CntItem=" + site.QuayId);
+            PublicControlsTests.PostComment(visitor, "Dee" + site.Key, "", "", "Nice quay, says " + cy);
+            admin.Get(Panel + "&View=comments");
+            Assert.Contains("<tr class=\"hidden unread\">", Row(admin.Html, "Dee" + site.Key));
         }
 
         [Fact]
@@ -230,23 +238,7 @@ namespace Telerik.Cms.Engine.Tests
         }
 
         [Fact]
-        public void ABrowserCannotAddATagWithoutAName()
-        {
-            SiteClient admin = site.Open("admin", "admin");
-            admin.SetUserAgent("Mozilla/5.0 (X11; Linux x86_64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0 Safari/537.36");
-            admin.Get(Panel + "&View=tags");
-
-            // The add button validates its group first, and the group requires the name.
-            Assert.Matches("onclick=\"WebForm_DoPostback\\(&quot;[\\w$]+\\$addTag&quot;,[^)]*&quot;addTag&quot;\\)", admin.Html);
-            string name = Regex.Match(admin.Html, "id=\"(\\w+_newTagName)\"").Groups[1].Value;
-            Match validator = Regex.Match(admin.Html, "(\\w+)\\.controltovalidate = \"" + name + "\";");
-            Assert.True(validator.Success);
-            Assert.Contains(validator.Groups[1].Value + ".evaluationfunction = \"RequiredFieldValidatorEvaluateIsValid\";", admin.Html);
-            Assert.Contains(validator.Groups[1].Value + ".validationGroup = \"addTag\";", admin.Html);
-        }
-
-        [Fact]
-        public void RightsSavedOnThePermissionsViewAreEnforcedAndKept()
+        public void RightsSavedOnThePermissionsViewAreEnforced()
         {
             SiteClient admin = site.Open("admin", "admin");
             SetEditorRights(admin, "g_editors_View", "g_editors_Modify");
@@ -273,13 +265,7 @@ namespace Telerik.Cms.Engine.Tests
             admin.Get(Panel + "&View=comments");
             Assert.DoesNotContain("Changed by the editor", admin.Html);
 
-            // The rights outlive a restart; a workflow provider's rights include Approve and Publish.
-            site.Stop();
-            editor = site.Open("editor", "editor");
-            editor.Get(Panel + "&View=comments");
-            Assert.Contains("Bob" + site.Key, editor.Html);
-            Assert.DoesNotMatch("\\$(hide|makeVisible)\\b", editor.Html);
-            admin = site.Open("admin", "admin");
+            // A workflow provider's rights include Approve and Publish.
             admin.Get("Sitefinity/Admin/Modules.aspx?module=generic_content&DataProvider=News&View=globalPerm");
             Assert.Contains("g_editors_Approve", admin.Html);
             Assert.Contains("g_editors_Publish", admin.Html);

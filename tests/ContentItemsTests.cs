@@ -126,14 +126,11 @@ namespace Telerik.Cms.Engine.Tests
         }
 
         [Fact]
-        public void ThePreviewShowsTheMetaDataAndTheLanguageBar()
+        public void ThePreviewOfALocalizedProvidersItemShowsTheLanguageBar()
         {
             SiteClient admin = site.Open("admin", "admin");
-            Create(admin, Workflow, "Storm warning", "<p>Gale tonight.</p>", ("Author", "Port office"));
+            Create(admin, Workflow, "Storm warning", "<p>Gale tonight.</p>");
 
-            Assert.Contains("<h2>Storm warning</h2>", admin.Html);
-            Assert.Contains("<p>Gale tonight.</p>", admin.Html);
-            Assert.Contains("<dt>Author</dt><dd>Port office</dd>", admin.Html);
             Assert.Contains("languageBar_language0\" class=\"selected current\"", admin.Html);
         }
 

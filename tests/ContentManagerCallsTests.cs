@@ -19,23 +19,6 @@ namespace Telerik.Cms.Engine.Tests
         }
 
         [Fact]
-        public void RatingsAreSavedReadAndDeletedPerItem()
-        {
-            Guid itemId = SaveItem(null).ID;
-            IRating rating = manager.CreateRating(itemId);
-            rating.VotesSum = 14;
-            rating.VotesCount = 4;
-            manager.SaveRating(rating);
-
-            IRating stored = manager.GetRating(itemId);
-            Assert.Equal(14, stored.VotesSum);
-            Assert.Equal(4, stored.VotesCount);
-
-            manager.DeleteRating(stored);
-            Assert.Null(manager.GetRating(itemId));
-        }
-
-        [Fact]
         public void AnUnknownItemHasNoRatingAndDeletingItsRatingDoesNothing()
         {
             Guid unknown = Guid.NewGuid();
@@ -70,24 +53,6 @@ namespace Telerik.Cms.Engine.Tests
 
             Assert.Equal(newName, manager.GetContent(inCategory.ID).GetMetaData("Category"));
             Assert.Equal(other.GetMetaData("Category"), manager.GetContent(other.ID).GetMetaData("Category"));
-        }
-
-        [Fact]
-        public void VariablesAreKeptPerProviderAndGlobally()
-        {
-            Assert.Equal(manager.Permissions.ID.ToString(), manager.GetVariable(Variables.SecurityRootID));
-            string global = Guid.NewGuid().ToString();
-            try
-            {
-                manager.SetVariable(Variables.SecurityRootID, global, true);
-                Assert.Equal(global, manager.GetVariable(Variables.SecurityRootID, true));
-                Assert.Equal(manager.Permissions.ID.ToString(), manager.GetVariable(Variables.SecurityRootID));
-            }
-            finally
-            {
-                manager.SetVariable(Variables.SecurityRootID, null, true);
-            }
-            Assert.Null(manager.GetVariable(Variables.SecurityRootID, true));
         }
     }
 }

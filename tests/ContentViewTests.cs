@@ -141,10 +141,14 @@ namespace Telerik.Cms.Engine.Tests
         public void AnItemNotYetPublishedIsNotShown()
         {
             SiteClient visitor = site.Open();
-            visitor.Get("Default.aspx?CntItem=" + site.DraftId);
-            Assert.DoesNotContain("Not yet to be read.", visitor.Html);
-            visitor.Get("Quay-secret-plans.aspx");
-            Assert.DoesNotContain("Not yet to be read.", visitor.Html);
+            foreach (string page in new[] { "Default.aspx?CntItem=" + site.DraftId, "Quay-secret-plans.aspx" })
+            {
+                // The page shows the list of published items instead.
+                visitor.Get(page);
+                Assert.Equal(HttpStatusCode.OK, visitor.Status);
+                Assert.DoesNotContain("Not yet to be read.", visitor.Html);
+                Assert.Contains(">Quay boat parade</a>", visitor.Html);
+            }
         }
 
         [Fact]

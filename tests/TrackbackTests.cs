@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using Telerik.Cms.Engine.Trackback;
@@ -131,64 +128,16 @@ namespace Telerik.Cms.Engine.Tests
 namespace Telerik.Cms.Engine.Tests
 {
     /// <summary>
-    /// A trackback that the spam check calls spam is kept hidden. The site's run copy of
-    /// web.config turns the check on, with the Akismet provider asking a spam service in this
-    /// process that calls every text with "casino" in it spam.
+    /// A trackback that the spam check calls spam is kept hidden: the site checks with the spam
+    /// service that site.sh starts, which calls every text with "casino" in it spam.
     /// </summary>
-    public class TrackbackSpamTests : IClassFixture<TrackbackSpamTests.SpamCheckedSite>
+    public class TrackbackSpamTests : IClassFixture<TrackbackTests.TrackbackSite>
     {
-        private readonly SpamCheckedSite site;
+        private readonly TrackbackTests.TrackbackSite site;
 
-        public TrackbackSpamTests(SpamCheckedSite site)
+        public TrackbackSpamTests(TrackbackTests.TrackbackSite site)
         {
             this.site = site;
-        }
-
-        public class SpamCheckedSite : TrackbackTests.TrackbackSite, IDisposable
-        {
-            private readonly HttpListener spamService = new HttpListener();
-
-            public SpamCheckedSite()
-            {
-                TcpListener port = new TcpListener(IPAddress.Loopback, 0);
-                port.Start();
-                string serviceUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-                port.Stop();
-                spamService.Prefixes.Add(serviceUrl);
-                spamService.Start();
-                spamService.BeginGetContext(Answer, null);
-                Start();
-                string config = Path.Combine(RunFolder, "site", "web.config");
-                File.WriteAllText(config, File.ReadAllText(config)
-                    .Replace("<spamProtector defaultProvider=\"Default\" disabled=\"true\">\n      <providers>",
-                        "<spamProtector defaultProvider=\"Akismet\">\n      <providers>\n        <add name=\"Akismet\" type=\"Telerik.Cms.Engine.SpamProtector.AkismetProvider, Telerik.Cms.Engine\" key=\"test\" siteUrl=\"" + BaseUrl + "\"/>")
-                    .Replace("<appSettings>", "<appSettings>\n    <add key=\"AkismetServiceUrl\" value=\"" + serviceUrl + "\"/>"));
-            }
-
-            private void Answer(IAsyncResult result)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = spamService.EndGetContext(result);
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                spamService.BeginGetContext(Answer, null);
-                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                string answer = context.Request.Url.AbsolutePath.EndsWith("verify-key") ? "valid" : body.Contains("casino") ? "true" : "false";
-                byte[] bytes = Encoding.UTF8.GetBytes(answer);
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
-
-            public new void Dispose()
-            {
-                base.Dispose();
-                spamService.Close();
-            }
         }
 
         [Fact]

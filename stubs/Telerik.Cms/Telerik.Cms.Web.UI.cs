@@ -1005,16 +1005,6 @@ namespace Telerik.Cms.Web.UI
             }
         }
 
-        /// <summary>The view shown now, if this control has views.</summary>
-        public Control CurrentView
-        {
-            get
-            {
-                EnsureChildControls();
-                return currentView;
-            }
-        }
-
         protected static System.Collections.Specialized.NameValueCollection QueryString
         {
             get

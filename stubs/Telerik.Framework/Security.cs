@@ -383,8 +383,6 @@ namespace Telerik.Security.Permissions
             this.deny = deny;
         }
 
-        public ISecured Secured { get { return secured; } }
-        public int RequestedRights { get { return requestedRights; } }
         public int Grant { get { return grant; } }
         public int Deny { get { return deny; } }
 

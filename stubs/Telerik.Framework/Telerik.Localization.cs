@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Globalization;
 using System.Threading;
-using System.Web;
 using Telerik.Localization.Configuration;
 
 namespace Telerik.Localization
@@ -18,8 +17,6 @@ namespace Telerik.Localization
     /// </summary>
     public class LocalizationManager
     {
-        internal const string CultureCookieName = "LocalizationCulture";
-
         private readonly string providerName;
 
         /// <summary>A manager for the named localization provider.</summary>
@@ -60,9 +57,7 @@ namespace Telerik.Localization
         }
 
         /// <summary>
-        /// The culture of the current request. Setting it changes the UI culture of the thread and,
-        /// in a request, keeps the choice in a cookie that <see cref="LocalizationModule"/> applies
-        /// to the next requests.
+        /// The culture of the current request. Setting it changes the UI culture of the thread.
         /// </summary>
         public static CultureInfo CurrentCulture
         {
@@ -77,13 +72,6 @@ namespace Telerik.Localization
                     throw new ArgumentNullException("value");
                 }
                 Thread.CurrentThread.CurrentUICulture = value;
-                HttpContext context = HttpContext.Current;
-                if (context != null)
-                {
-                    HttpCookie cookie = new HttpCookie(CultureCookieName, value.Name);
-                    cookie.HttpOnly = true;
-                    context.Response.Cookies.Set(cookie);
-                }
             }
         }
 
@@ -107,40 +95,6 @@ namespace Telerik.Localization
                     return (PersistenceMode)Enum.Parse(typeof(PersistenceMode), setting.Trim(), true);
                 }
                 return Cultures.Count > 1 ? PersistenceMode.Database : PersistenceMode.Disabled;
-            }
-        }
-    }
-
-    /// <summary>
-    /// Applies the culture chosen through <see cref="LocalizationManager.CurrentCulture"/> (kept in a
-    /// cookie) to each request, when it is one of the site's cultures. A site registers it among its
-    /// HTTP modules.
-    /// </summary>
-    public class LocalizationModule : IHttpModule
-    {
-        public void Init(HttpApplication application)
-        {
-            application.PreRequestHandlerExecute += new EventHandler(OnPreRequestHandlerExecute);
-        }
-
-        public void Dispose()
-        {
-        }
-
-        private static void OnPreRequestHandlerExecute(object sender, EventArgs e)
-        {
-            HttpCookie cookie = ((HttpApplication)sender).Request.Cookies[LocalizationManager.CultureCookieName];
-            if (cookie == null || string.IsNullOrEmpty(cookie.Value))
-            {
-                return;
-            }
-            foreach (CultureInfo culture in LocalizationManager.Cultures)
-            {
-                if (string.Equals(culture.Name, cookie.Value, StringComparison.OrdinalIgnoreCase))
-                {
-                    Thread.CurrentThread.CurrentUICulture = culture;
-                    return;
-                }
             }
         }
     }

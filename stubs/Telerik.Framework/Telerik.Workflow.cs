@@ -369,7 +369,7 @@ namespace Telerik.Workflow
                 throw new ArgumentException("The type is not a workflow: " + workflowType.FullName, "workflowType");
 
             ApprovalWorkflow workflow = (ApprovalWorkflow)Activator.CreateInstance(workflowType);
-            WorkflowInstance created = new WorkflowInstance(this, instanceId, workflow);
+            WorkflowInstance created = new WorkflowInstance(this, workflow);
             lock (this.workflows)
             {
                 if (this.workflows.ContainsKey(instanceId))
@@ -454,17 +454,15 @@ namespace Telerik.Workflow
     public class WorkflowInstance
     {
         private readonly WorkflowRuntime runtime;
-        private readonly Guid instanceId;
         private readonly ApprovalWorkflow workflow;
         private readonly object syncRoot = new object();
         private ListenActivity waitingAt;
         private bool started;
         private bool terminated;
 
-        internal WorkflowInstance(WorkflowRuntime runtime, Guid instanceId, ApprovalWorkflow workflow)
+        internal WorkflowInstance(WorkflowRuntime runtime, ApprovalWorkflow workflow)
         {
             this.runtime = runtime;
-            this.instanceId = instanceId;
             this.workflow = workflow;
         }
 
@@ -472,11 +470,6 @@ namespace Telerik.Workflow
         public Activity Activity
         {
             get { return this.workflow; }
-        }
-
-        internal Guid InstanceId
-        {
-            get { return this.instanceId; }
         }
 
         internal WorkflowRuntime Runtime
