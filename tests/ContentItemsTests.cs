@@ -16,6 +16,7 @@ namespace Telerik.Cms.Engine.Tests
     {
         private const string Panel = "Sitefinity/Admin/Modules.aspx?module=generic_content";
         private const string Workflow = "&DataProvider=Workflow_Content";
+        private const string News = "&DataProvider=News";
         private const string Service = "Sitefinity/Admin/Services/ContentService.asmx/";
         private const string Category = "Issue5 Quays";
         private readonly SiteFixture site;
@@ -77,6 +78,21 @@ namespace Telerik.Cms.Engine.Tests
             admin.Get(Panel + "&View1=ContentItemEdit&Param=" + id);
             Assert.Contains("selectedTags\" value=\"quay;works;\"", admin.Html);
             Assert.Contains("<option value=\"" + Category + "\" selected=\"selected\">", admin.Html);
+            admin.PostBack(new Dictionary<string, string>(), Target(admin, "CancelButton1"));
+        }
+
+        [Fact]
+        public void AnItemOfAnotherProviderGetsThatProvidersCategoriesAndTags()
+        {
+            SiteClient admin = site.Open("admin", "admin");
+            admin.Get(Panel + News + "&View=cat");
+            admin.PostBack(new Dictionary<string, string> { { admin.FieldName("categoryName"), "Issue15 Ferries" }, { admin.FieldName("addCategory"), "Add" } });
+            string id = Create(admin, News, "Ferry strike", "<p>No ferries.</p>", ("selectedTags", "ferry;"), ("categoriesList", "Issue15 Ferries"));
+            Assert.Contains("<dt>Category</dt><dd>Issue15 Ferries</dd>", admin.Html);
+
+            admin.Get(Panel + News + "&View1=ContentItemEdit&Param=" + id);
+            Assert.Contains("selectedTags\" value=\"ferry;\"", admin.Html);
+            Assert.DoesNotContain(Category, admin.Html);
             admin.PostBack(new Dictionary<string, string>(), Target(admin, "CancelButton1"));
         }
 
@@ -171,6 +187,23 @@ namespace Telerik.Cms.Engine.Tests
         }
 
         [Fact]
+        public void TheWorkflowMenuIsLiveOnlyWithTheRightOfTheNextStep()
+        {
+            SiteClient admin = site.Open("admin", "admin");
+            SiteClient editor = site.Open("editor", "editor");
+            Rights(admin, "View", "Create", "Modify");
+            Create(editor, Workflow, "Harbour dues", "<p>Raised.</p>");
+            Run(editor, "SendForApproval");
+            Assert.Empty(Commands(editor));
+
+            Rights(admin, "View", "Create", "Modify", "Approve");
+            editor.Get(editor.Url.PathAndQuery.Substring(1));
+            Run(editor, "Approve");
+            Assert.Empty(Commands(editor));
+            Assert.Contains("\"Status\":\"Approved\"", Items(admin, "Workflow_Content", "Name LIKE \"Harbour dues\""));
+        }
+
+        [Fact]
         public void PublishingThroughTheWorkflowNeedsThePublishRight()
         {
             ContentManager manager = new ContentManager();
@@ -252,6 +285,16 @@ namespace Telerik.Cms.Engine.Tests
             client.PostBack(form);
             Assert.Contains("View1=ContentItemPreview", client.Url.Query);
             return Regex.Match(client.Url.Query, "Param=(?<id>[0-9a-f-]{36})").Groups["id"].Value;
+        }
+
+        /// <summary>Gives the editors only these rights on the workflow provider.</summary>
+        private static void Rights(SiteClient admin, params string[] rights)
+        {
+            admin.Get(Panel + Workflow + "&View=globalPerm");
+            Dictionary<string, string> form = new Dictionary<string, string> { { admin.FieldName("save"), "Save" } };
+            foreach (string right in rights)
+                form[admin.FieldName("g_editors_" + right)] = "on";
+            admin.PostBack(form);
         }
 
         /// <summary>The items the list's script would get from the content service: its JSON answer.</summary>

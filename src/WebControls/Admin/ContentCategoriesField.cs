@@ -58,6 +58,9 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             set
             {
                 this.providerName = value;
+                // Another provider has other categories: the list is built again for it.
+                this.manager = null;
+                this.ChildControlsCreated = false;
             }
         }
 
@@ -90,7 +93,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         #region Contents
 
         /// <summary>
-        /// Created lazily for ProviderName; a provider change after first use has no effect.
+        /// Created lazily for ProviderName; setting ProviderName drops it.
         /// </summary>
         protected virtual ContentManager Manager
         {

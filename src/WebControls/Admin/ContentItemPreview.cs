@@ -698,11 +698,11 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                         ContentWorkflow currentwfState = (ContentWorkflow)currentWorkflow.Activity;
                         switch (currentwfState.ApprovalStatus)
                         {
-                            case ApprovalStatus.Pending:
+                            case ApprovalStatus.Draft:
                                 {
-                                    // Pending items need modify rights on the item itself;
-                                    // Approved and Published check the provider-wide approve and
-                                    // publish rights instead.
+                                    // Draft items need modify rights on the item itself; pending
+                                    // and approved items need the provider-wide rights of their
+                                    // next step, approve and publish.
                                     GlobalPermission permissions = this.Host.Manager.GetPermission(curItem);
 
                                     workflowMenu.Enabled =
@@ -710,7 +710,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 
                                     break;
                                 }
-                            case ApprovalStatus.Approved:
+                            case ApprovalStatus.Pending:
                                 {
                                     GlobalPermission permissions = this.Host.Manager.GetPermission();
 
@@ -719,7 +719,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 
                                     break;
                                 }
-                            case ApprovalStatus.Published:
+                            case ApprovalStatus.Approved:
                                 {
                                     GlobalPermission permissions = this.Host.Manager.GetPermission();
 

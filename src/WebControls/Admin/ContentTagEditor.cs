@@ -84,6 +84,9 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             set
             {
                 this.providerName = value;
+                // Another provider has other tags: the lists are built again for it.
+                this.manager = null;
+                this.ChildControlsCreated = false;
             }
         }
 
@@ -129,8 +132,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             {
                 if (this.manager == null)
                 {
-                    // Created once per control from providerName, so the provider must be set
-                    // before the first access.
+                    // Created from providerName; setting the provider drops it.
                     this.manager = new ContentManager(this.providerName);
                 }
                     
