@@ -281,7 +281,7 @@ namespace Telerik.Cms.Engine.Tests
                 form[name] = Attribute(attributes, "value") ?? (type == "checkbox" || type == "radio" ? "on" : string.Empty);
             }
             foreach (Match m in Regex.Matches(client.Html, "<textarea[^>]*name=\"(?<name>[^\"]*)\"[^>]*>\\r?\\n?(?<value>.*?)</textarea>", RegexOptions.Singleline))
-                form[WebUtility.HtmlDecode(m.Groups["name"].Value)] = WebUtility.HtmlDecode(m.Groups["value"].Value.TrimStart('\t'));
+                form[WebUtility.HtmlDecode(m.Groups["name"].Value)] = WebUtility.HtmlDecode(m.Groups["value"].Value);
             foreach (Match m in Regex.Matches(client.Html, "<select(?<attributes>[^>]*)>(?<options>.*?)</select>", RegexOptions.Singleline))
             {
                 Match option = Regex.Match(m.Groups["options"].Value, "<option selected=\"selected\" value=\"(?<value>[^\"]*)\"");

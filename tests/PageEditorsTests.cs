@@ -88,7 +88,7 @@ namespace Telerik.Cms.Engine.Tests
         /// <summary>
         /// HtmlContentEditor edits the block's HTML, shares it as a new item (ShareContentDialog with
         /// the item's meta fields and category), branches it back to local HTML, and selects the
-        /// shared item again (SelectContentDialog).
+        /// shared item again (SelectContentDialog), and then another item in its place.
         /// </summary>
         [Fact]
         public void TheHtmlEditorEditsSharesBranchesAndSelectsTheBlock()
@@ -112,7 +112,12 @@ namespace Telerik.Cms.Engine.Tests
                 { admin.FieldName("saveButton"), "Share" }
             });
             Assert.Contains(Resources.Messages.BranchContent, admin.Html);
-            PageEditingTests.Submit(admin, new Dictionary<string, string> { { "propertyEditor$save", "Save" } });
+            Assert.DoesNotContain(Resources.Messages.InsufficientPermissions, admin.Html);
+            PageEditingTests.Submit(admin, new Dictionary<string, string>
+            {
+                { admin.FieldName("RadEditor1"), "<p>The office opens at eleven.</p>" },
+                { "propertyEditor$save", "Save" }
+            });
             Assert.Contains(">" + name + "</a>", PageEditingTests.Block(site.Open().Get("News.aspx?CntCatID=" + site.PiersId), "items"));
 
             admin.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
@@ -130,7 +135,16 @@ namespace Telerik.Cms.Engine.Tests
             PageEditingTests.Submit(admin, new Dictionary<string, string> { { "__EVENTARGUMENT", "Select$" + PageEditingTests.Row(admin.Html, "contentList", name) } },
                 PageEditingTests.Target(admin.Html, "contentList"));
             PageEditingTests.Submit(admin, new Dictionary<string, string> { { "propertyEditor$save", "Save" } });
-            Assert.Equal("<p>The office opens at ten.</p>", PageEditingTests.Block(site.Open().Get("Default.aspx"), "notice"));
+            Assert.Equal("<p>The office opens at eleven.</p>", PageEditingTests.Block(site.Open().Get("Default.aspx"), "notice"));
+
+            // The editor shows the selected item's text as it is, and Save leaves it so.
+            admin.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
+            PageEditingTests.Submit(admin, new Dictionary<string, string>(), PageEditingTests.Target(admin.Html, "SelectContent"));
+            PageEditingTests.Submit(admin, new Dictionary<string, string> { { "__EVENTARGUMENT", "Select$" + PageEditingTests.Row(admin.Html, "contentList", site.Crane) } },
+                PageEditingTests.Target(admin.Html, "contentList"));
+            Assert.Matches("<textarea[^>]*>\\r?\\n&lt;p&gt;The crane is out of order.&lt;/p&gt;</textarea>", admin.Html);
+            PageEditingTests.Submit(admin, new Dictionary<string, string> { { "propertyEditor$save", "Save" } });
+            Assert.Equal("<p>The crane is out of order.</p>", PageEditingTests.Block(site.Open().Get("Default.aspx"), "notice"));
         }
 
         /// <summary>The designer's editor tools dialog (EditorOptionsDialog) lists the editor's tools and modules, checked while enabled.</summary>

@@ -248,7 +248,8 @@ namespace Telerik.Cms.Engine.WebControls
         public override void EditValue(string value)
         {
             // Runs only while no shared item is bound, so once contId is set (e.g. restored from
-            // control state) later calls leave the editor untouched.
+            // control state) later calls leave the editor untouched; selectDialog_Changed clears it
+            // to load the selected item.
             if (this.contId == Guid.Empty)
             {
                 this.EnsureChildControls();
@@ -274,9 +275,10 @@ namespace Telerik.Cms.Engine.WebControls
                             throw new InvalidOperationException(Resources.Messages.TypeContainerNotSpecified);
                         }
 
-                        // A missing item (null) means the shared block no longer exists, so the
-                        // editor branches to an empty inline copy instead.
-                        IContent content = this.Manager.GetCurrentState(this.contId, true);
+                        // An item without versions is read as stored; a missing item (null) means
+                        // the shared block no longer exists, so the editor branches to an empty
+                        // inline copy instead.
+                        IContent content = this.Manager.GetCurrentState(this.contId, true) ?? this.Manager.GetContent(this.contId);
                         if (content != null)
                         {
                             this.canModify = this.Manager.GetPermission(content, CrudRights.Modify).CheckDemand();
@@ -285,7 +287,6 @@ namespace Telerik.Cms.Engine.WebControls
                             // cancelled for them.
                             if (this.canModify)
                             {
-                                StagedContent sc = (StagedContent)content;
                                 content = this.Manager.GetStagedContent(this.contId);
                                 this.performCnacel = true;
                             }
@@ -583,6 +584,7 @@ namespace Telerik.Cms.Engine.WebControls
             // After sharing, the property value becomes the new item's ID and the editor switches
             // to shared mode.
             this.contId = staged.ID;
+            this.canModify = this.Manager.GetPermission(staged, CrudRights.Modify).CheckDemand();
             this.OnValueChanged(new ValueChangedEventArgs(this.contId.ToString(), this.ProviderName));
             this.ChildControlsCreated = false;
         }
@@ -596,8 +598,10 @@ namespace Telerik.Cms.Engine.WebControls
                 this.Manager.CancelChanges(this.contId);
             }
 
-            this.contId = this.selectDialog.SelectedItemID;
+            // The selected item's text, rights and staged copy are loaded as when the editor opens.
+            this.contId = Guid.Empty;
             this.ProviderName = this.selectDialog.ProviderName;
+            this.EditValue(this.selectDialog.SelectedItemID.ToString());
             this.OnValueChanged(new ValueChangedEventArgs(this.GetContentValue(this.Manager.GetContent(this.contId)), this.ProviderName));
             this.ChildControlsCreated = false;
         }

@@ -187,8 +187,8 @@ namespace Telerik.Web.UI
             if (this.IsEditable)
             {
                 // Browsers drop a newline right after <textarea>, so one is written to keep a
-                // leading newline of the content.
-                writer.WriteLine();
+                // leading newline of the content; not by WriteLine, whose indent would go into it.
+                writer.Write(writer.NewLine);
                 HttpUtility.HtmlEncode(this.Content, writer);
             }
             else
