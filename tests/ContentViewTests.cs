@@ -214,6 +214,29 @@ namespace Telerik.Cms.Engine.Tests
             Assert.Equal(site.Photo, Fetch(src.TrimStart('/')).Content.ReadAsByteArrayAsync().Result);
         }
 
+        [Fact]
+        public void ItemsPublishedOnTheAdminPageCountAtOnceInTheNewsArchivesAndCategories()
+        {
+            SiteClient admin = site.Open("admin", "admin");
+            admin.Get("News.aspx");
+            Assert.Contains(">Quay ferries</a> (2)", admin.Html);
+            foreach (string date in new[] { "2010-06-01", "" })
+            {
+                admin.Get("Sitefinity/Admin/Modules.aspx?module=generic_content&View1=ContentItemNew");
+                admin.PostBack(new Dictionary<string, string>
+                {
+                    { admin.FieldName("Name"), "Quay pier extension " + date }, { admin.FieldName("Publication_Date"), date },
+                    { admin.FieldName("categoriesList"), "Quay ferries" }, { admin.FieldName("SaveButton1"), "Save" }
+                });
+            }
+
+            admin.Get("News.aspx");
+            Assert.Equal(HttpStatusCode.OK, admin.Status);
+            Assert.Contains("class=\"rtIn\">2010 (1)</a>", admin.Html);
+            Assert.Contains(">June 2010 (1)</option>", admin.Html);
+            Assert.Contains(">Quay ferries</a> (4)", admin.Html);
+        }
+
         private static void AssertTitles(string html, string[] shown, string[] hidden)
         {
             foreach (string title in shown)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Telerik.Cms.Engine.Importers.Feed;
 using Xunit;
 
@@ -27,6 +28,11 @@ namespace Telerik.Cms.Engine.Tests
             Assert.Equal("http://news.example/ferry", channel.Feeds[0].Link);
             Assert.Equal(new DateTime(2009, 3, 3, 10, 30, 0), channel.Feeds[0].PublishDate);
             Assert.Contains("Trade", channel.Feeds[1].Categories);
+
+            // A feed written without whitespace between its elements.
+            string compact = "<rss version=\"2.0\"><channel><title>T</title><item><title>A</title><category>Trade</category><category>Fish</category></item></channel></rss>";
+            using (Stream stream = new MemoryStream(Encoding.UTF8.GetBytes(compact)))
+                Assert.Equal(new[] { "Trade", "Fish" }, new FeedQuery(stream).Parse().Feeds[0].Categories);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -153,6 +154,26 @@ namespace Telerik.Cms.Engine.Tests
         }
 
         [Fact]
+        public void ContentViewShowsAnItemWithItsLinksResolvedAndInMasterModeLinksToTheSingleItemPage()
+        {
+            SiteClient visitor = site.Open();
+            visitor.Get(site.Url(site.AnchorBay).TrimStart('/'));
+            Assert.Contains("see <a href=\"" + site.Url(site.BoatShow) + "\">the boat show</a>", visitor.Html);
+
+            SiteClient admin = site.Open("admin", "admin");
+            admin.Get("Default.aspx?cmsEdit=contentView");
+            const string Behavior = "summariesSettings$ctl02$behavior$ctl00$ctl00$";
+            PageEditingTests.Submit(admin, new Dictionary<string, string>
+            {
+                { admin.FieldName(Behavior + "behaviorModedesigner_ctl00_ctl00_summariesSettings_ctl02_behavior"), "listModeRadio" },
+                { admin.FieldName(Behavior + "singleItemUrl"), "~/News.aspx" }, { "cmsSave", "Save" }
+            });
+            visitor.Get("Default.aspx");
+            visitor.Get(WebUtility.HtmlDecode(Regex.Match(visitor.Html, "_Title_\\d+\" href=\"/(?<url>[^\"]*)\">Boat show</a>").Groups["url"].Value));
+            Assert.Contains("<div id=\"item\"><p>Boats of every size on the quay.</p></div>", visitor.Html);
+        }
+
+        [Fact]
         public void TheArchiveTreeCountsMonthsAndYearsAndAMonthLinkNarrowsTheList()
         {
             SiteClient visitor = site.Open();
@@ -250,6 +271,17 @@ namespace Telerik.Cms.Engine.Tests
 
             Assert.DoesNotContain("Win big at the casino", visitor.Html);
             Assert.False(SavedCommentVisible("Win big at the casino tonight"));
+
+            // With the spam service down the comment is taken.
+            string pidFile = Path.Combine(site.RunFolder, "spam-service.pid");
+            using (Process service = Process.GetProcessById(int.Parse(File.ReadAllText(pidFile))))
+            {
+                service.Kill();
+                service.WaitForExit();
+            }
+            File.Delete(pidFile);
+            PostComment(visitor, "Ada", "", "", "Seen while the checker sleeps.");
+            Assert.True(SavedCommentVisible("Seen while the checker sleeps."));
         }
 
         [Fact]

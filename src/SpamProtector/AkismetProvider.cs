@@ -31,14 +31,13 @@ namespace Telerik.Cms.Engine.SpamProtector
         /// </returns>
         bool IProvider.IsSpamContent(string url, string author, string text)
         {
-            // The key is verified on every call, and an unverified key means "not spam". This call
-            // sits outside the try, so an exception from it reaches the caller.
-            if (!api.VerifyKey())
-            {
-                return false;
-            }
             try
             {
+                // The key is verified on every call, and an unverified key means "not spam".
+                if (!api.VerifyKey())
+                {
+                    return false;
+                }
                 // GetComment takes its arguments in a different order from this method: text,
                 // author, url.
                 AkismetComment comment = this.GetComment(text, author, url);

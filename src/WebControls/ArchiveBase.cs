@@ -237,7 +237,8 @@ namespace Telerik.Cms.Engine.WebControls
 			{
 				IList contentToDisplay;
 				if (this.CustomDataSource == null)
-                    contentToDisplay = this.manager.GetContent(0, 0, this.PublicationDateMetaKey + " DESC", ContentStatus.Published);
+                    contentToDisplay = this.manager.GetContent(0, 0, this.PublicationDateMetaKey + " DESC", ContentStatus.Published,
+                        new MetaSearchInfo(MetaValueTypes.DateTime, this.PublicationDateMetaKey, null, SearchCondition.NotNull));
 				else
 					contentToDisplay = this.CustomDataSource;
 				
@@ -258,7 +259,7 @@ namespace Telerik.Cms.Engine.WebControls
 				DateTime publicationDate;
 				foreach (IContent content in contentToDisplay)
 				{
-					// Every item must carry a DateTime under this key, or the cast throws.
+					// The query leaves out undated items; a custom source must date every item.
 					publicationDate = (DateTime)content.GetMetaData(this.PublicationDateMetaKey);
 					currentItem++;
 					// A month entry for the previous month is written only when the month changes

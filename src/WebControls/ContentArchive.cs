@@ -8,6 +8,7 @@ using System.Web.Caching;
 using System.Web.UI;
 using Telerik.Cms;
 using Telerik.Cms.Engine;
+using Telerik.Cms.Engine.Caching;
 using Telerik.Cms.Engine.Configuration;
 using System.Text;
 using System.Web.UI.WebControls;
@@ -825,14 +826,14 @@ namespace Telerik.Cms.Engine.WebControls
 
             if (this.Context != null)
             {
-                // The cache holds the grouped counts for one day, so new content may not appear
-                // until the entry expires.
+                // The cache holds the grouped counts for one day or until the provider's content
+                // changes.
                 dates = (List<ContentArchive.ArchiveItem>)this.Context.Cache[key];
                 if (dates == null)
                 {
                     dates = GetDates();
                     if (dates != null)
-                        Context.Cache.Add(key, dates, null, DateTime.Now.AddDays(1.0), Cache.NoSlidingExpiration, CacheItemPriority.Normal, null);
+                        Context.Cache.Add(key, dates, new GCCacheDependency(this.Manager.Provider.Name), DateTime.Now.AddDays(1.0), Cache.NoSlidingExpiration, CacheItemPriority.Normal, null);
                 }
             }
 

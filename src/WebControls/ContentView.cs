@@ -14,6 +14,7 @@ using Telerik.Cms.Engine.Design;
 using Telerik.Cms.Engine.WebControls.Categories;
 using Telerik.Cms.Engine.WebControls.Design;
 using Telerik.Cms.Engine.WebControls.Design.Settings;
+using Telerik.Cms.Web;
 using Telerik.Cms.Web.UI;
 using Telerik.Web;
 
@@ -389,7 +390,7 @@ namespace Telerik.Cms.Engine.WebControls
             }
             ITextControl content = FindControl(container, "Content") as ITextControl;
             if (content != null)
-                content.Text = item.Content as string;
+                content.Text = LinkParser.ResolveLinks(item.Content as string, ContentManager.ResolveItemUrl);
         }
 
         /// <summary>
@@ -403,18 +404,18 @@ namespace Telerik.Cms.Engine.WebControls
         }
 
         /// <summary>
-        /// The URL of the item: its own URL when it has one ("~/..." as it is, any other joined
-        /// to the page's path), else the single item page (Master mode) or this page with the
-        /// provider and item keys in the query.
+        /// The URL of the item: the single item page (Master mode) or, for an item without a URL
+        /// of its own, this page, with the provider and item keys in the query; else its own URL
+        /// ("~/..." as it is, any other joined to the page's path).
         /// </summary>
         protected virtual string GetItemUrl(IContent item)
         {
-            string page = this.BehaviorMode == BehaviorModes.Master && this.SingleItemUrl.Length > 0
-                ? this.ResolveUrl(this.SingleItemUrl) : this.Context.Request.Path;
+            bool master = this.BehaviorMode == BehaviorModes.Master && this.SingleItemUrl.Length > 0;
+            string page = master ? this.ResolveUrl(this.SingleItemUrl) : this.Context.Request.Path;
             int query = page.IndexOf('?');
             if (query >= 0)
                 page = page.Substring(0, query);
-            if (string.IsNullOrEmpty(item.Url))
+            if (master || string.IsNullOrEmpty(item.Url))
                 return page + "?" + this.ContentProviderKey + "=" + HttpUtility.UrlEncode(item.ProviderName) + "&" + this.ContentItemKey + "=" + item.ID;
             string url = item.UrlWithExtension;
             if (url.StartsWith("~"))

@@ -365,10 +365,9 @@ namespace Telerik.Cms.Engine.Importers.Feed
             xmlWriter.WriteStartElement( itemNodeName );
 
             string itemName = reader.Name;
-            // ReadString and ReadInnerXml can leave the reader already on the next sibling
-            // element. In that case the loop handles that element without calling Read, which
-            // would otherwise skip it. itemName starts as the item's own name, so the first pass
-            // always reads.
+            // ReadInnerXml can leave the reader already on the next sibling element. In that case
+            // the loop handles that element without calling Read, which would otherwise skip it.
+            // itemName starts as the item's own name, so the first pass always reads.
             while ((reader.NodeType == XmlNodeType.Element && itemName != reader.Name) || reader.Read()) {
 
                 if (reader.NodeType == XmlNodeType.Element)
@@ -516,15 +515,6 @@ namespace Telerik.Cms.Engine.Importers.Feed
                     }
 
                     xmlWriter.WriteEndElement();
-
-                    // if your moved to the end of the node, reread it.
-                    if (reader.NodeType == XmlNodeType.EndElement)
-                    {
-                        if (reader.Name == itemNodeName)
-                            break; //we are out of our item node
-
-                        reader.ReadEndElement();
-                    }
                 }
 
                 if (reader.NodeType == XmlNodeType.EndElement)

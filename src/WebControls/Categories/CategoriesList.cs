@@ -17,6 +17,7 @@ using Telerik.Cms.Web.UI;
 using Telerik.Framework.Web;
 using System.Web.Caching;
 using Telerik.Web.UI;
+using Telerik.Cms.Engine.Caching;
 using Telerik.Cms.Engine.ContentViewFiltering;
 using Telerik.Cms.Engine.Resources;
 
@@ -527,8 +528,8 @@ namespace Telerik.Cms.Engine.WebControls.Categories
         }
 
         /// <summary>
-        /// Results are cached for one day without a sliding expiration. Without a Context nothing
-        /// is loaded and null is returned.
+        /// Results are cached for one day, or until the provider's content changes. Without a
+        /// Context nothing is loaded and null is returned.
         /// </summary>
         private List<ICategory> GetCachedCategories()
         {
@@ -545,7 +546,7 @@ namespace Telerik.Cms.Engine.WebControls.Categories
                     {
                         // Cache.Add keeps any entry another request stored first under the same
                         // key, and this request uses its own list.
-                        this.Context.Cache.Add(key, list, null, DateTime.Now.AddDays(1), System.Web.Caching.Cache.NoSlidingExpiration, CacheItemPriority.Normal, null);
+                        this.Context.Cache.Add(key, list, new GCCacheDependency(this.Manager.Provider.Name), DateTime.Now.AddDays(1), System.Web.Caching.Cache.NoSlidingExpiration, CacheItemPriority.Normal, null);
                     }
                 }
             }
