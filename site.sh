@@ -65,7 +65,8 @@ http {
     }
 }
 CONF
-    MONO_IOMAP=all nohup fastcgi-mono-server4 /socket=tcp:127.0.0.1:$fcgi /applications=/:"$run/site/" \
+    # What the site logs (to Trace) goes to fastcgi.log.
+    MONO_TRACE_LISTENER=Console.Error MONO_IOMAP=all nohup fastcgi-mono-server4 /socket=tcp:127.0.0.1:$fcgi /applications=/:"$run/site/" \
         > "$run/fastcgi.log" 2>&1 &
     echo $! > "$run/fastcgi.pid"
     nginx -c "$run/nginx.conf" -p "$run" 2> "$run/nginx-start.log" || { cat "$run/nginx-start.log"; stop; exit 1; }

@@ -82,7 +82,7 @@ namespace Telerik.Cms.Engine.Tests
         }
 
         [Fact]
-        public void AnItemOfAnotherProviderGetsThatProvidersCategoriesAndTags()
+        public void AnItemOfAnotherProviderGetsThatProvidersCategoriesTagsAndMetaFields()
         {
             SiteClient admin = site.Open("admin", "admin");
             admin.Get(Panel + News + "&View=cat");
@@ -93,6 +93,8 @@ namespace Telerik.Cms.Engine.Tests
             admin.Get(Panel + News + "&View1=ContentItemEdit&Param=" + id);
             Assert.Contains("selectedTags\" value=\"ferry;\"", admin.Html);
             Assert.DoesNotContain(Category, admin.Html);
+            Assert.Contains("Publication_Date", admin.Html);
+            Assert.DoesNotContain("Expiration_Date", admin.Html);
             admin.PostBack(new Dictionary<string, string>(), Target(admin, "CancelButton1"));
         }
 

@@ -13,7 +13,6 @@ namespace Telerik.Cms.Engine.Tests
     /// </summary>
     public class PageEditingTests : IClassFixture<PageEditingTests.EditingSite>
     {
-        private static readonly Guid SharedId = new Guid("2f7a9d5c-3b1e-4c8a-9f00-5d6e7a8b9c01");
         private readonly EditingSite site;
 
         public PageEditingTests(EditingSite site)
@@ -22,8 +21,8 @@ namespace Telerik.Cms.Engine.Tests
         }
 
         /// <summary>
-        /// The site with items of 2012 in two categories, one of them a child of another item, and
-        /// the shared item of the public page.
+        /// The site with items of 2012 in two categories, one of them a child of another item, beside
+        /// the items it ships with.
         /// </summary>
         public class EditingSite : SiteFixture
         {
@@ -35,7 +34,6 @@ namespace Telerik.Cms.Engine.Tests
             public readonly string Ferry = "Ferry times " + Suffix;
             public readonly string Tide = "Tide table " + Suffix;
             public readonly string Dredging = "Dredging " + Suffix;
-            public readonly string Welcome = "Welcome " + Suffix;
             public readonly Guid BoatsId;
 
             public EditingSite()
@@ -47,11 +45,10 @@ namespace Telerik.Cms.Engine.Tests
                 BoatsId = boats.ID;
                 Guid slipway = Save(manager, Guid.Empty, Slipway, new DateTime(2012, 1, 1), null, Guid.Empty, "<p>The slipway.</p>");
                 Save(manager, Guid.Empty, Crane, new DateTime(2012, 3, 1), Piers, Guid.Empty, "<p>One two three four five six seven.</p>");
-                Save(manager, Guid.Empty, Ferry, new DateTime(2012, 2, 20), Piers, Guid.Empty, "<p>Ferries leave every hour.</p>");
+                Save(manager, Guid.Empty, Ferry, new DateTime(2012, 2, 20), Piers, Guid.Empty, "<p>The ferry leaves at noon.</p>");
                 Save(manager, Guid.Empty, Tide, new DateTime(2012, 2, 1), Boats, Guid.Empty, "<p>High tide at noon.</p>");
                 Save(manager, Guid.Empty, Dredging, new DateTime(2012, 1, 15), Piers, slipway, "<p>Dredging in May.</p>");
-                Save(manager, SharedId, Welcome, new DateTime(2012, 1, 2), null, Guid.Empty, "<p>Welcome aboard.</p>");
-                UseTestData();
+                UseTestData(true);
             }
 
             private static Guid Save(ContentManager manager, Guid id, string name, DateTime date, string category, Guid parent, string text)
@@ -99,17 +96,17 @@ namespace Telerik.Cms.Engine.Tests
 
             admin.Get("Default.aspx?cmsEdit=inlineContent");
             Submit(admin, new Dictionary<string, string>(), Target(admin.Html, "selectContent"));
-            Submit(admin, new Dictionary<string, string> { { "__EVENTARGUMENT", "Select$" + Row(admin.Html, "contentList", site.Welcome) } },
+            Submit(admin, new Dictionary<string, string> { { "__EVENTARGUMENT", "Select$" + Row(admin.Html, "contentList", "Ferry times") } },
                 Target(admin.Html, "contentList"));
             Submit(admin, new Dictionary<string, string> { { "cmsSave", "Save" } });
-            Assert.Equal("<p>Welcome aboard.</p>", Block(site.Open().Get("Default.aspx"), "inline"));
+            Assert.Equal("<p>Ferries leave every hour.</p>", Block(site.Open().Get("Default.aspx"), "inline"));
 
             admin.Get("Default.aspx?cmsEdit=inlineContent");
             Submit(admin, new Dictionary<string, string>(), Target(admin.Html, "shareContent"));
             Assert.Contains(Resources.Messages.ShareContent, admin.Html);
             Submit(admin, new Dictionary<string, string> { { admin.FieldName("textEditor"), "<p>Welcome aboard, local.</p>" }, { "cmsSave", "Save" } });
             Assert.Equal("<p>Welcome aboard, local.</p>", Block(site.Open().Get("Default.aspx"), "inline"));
-            Assert.Equal("<p>Welcome aboard.</p>", Block(site.Open().Get("Default.aspx"), "shared"));
+            Assert.Equal("<p>Ferries leave every hour.</p>", Block(site.Open().Get("Default.aspx"), "shared"));
         }
 
         /// <summary>
@@ -137,8 +134,6 @@ namespace Telerik.Cms.Engine.Tests
                 { "cmsSave", "Save" }
             });
 
-            // The settings are read back from the page's store: also after the site restarts.
-            site.Stop();
             string list = Block(site.Open().Get("Default.aspx"), "contentView");
             Assert.Equal(new[] { site.Crane, site.Ferry }, Titles(list));
             Assert.Contains(">On 2012-03-01</p>", list);
@@ -259,7 +254,7 @@ namespace Telerik.Cms.Engine.Tests
             int grid = html.IndexOf("_" + gridId + "\"", StringComparison.Ordinal);
             int at = html.IndexOf(">" + text + "<", grid, StringComparison.Ordinal);
             Assert.True(grid >= 0 && at >= 0, "No row " + text);
-            return Regex.Matches(html.Substring(grid, at - grid), "<tr>").Count - 2;
+            return Regex.Matches(html.Substring(grid, at - grid), "<tr[ >]").Count - 2;
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ namespace Telerik.Cms.Engine.Tests
     /// </summary>
     public class PageEditorsTests : IClassFixture<PageEditorsTests.EditorsSite>
     {
-        private static readonly Guid SharedId = new Guid("2f7a9d5c-3b1e-4c8a-9f00-5d6e7a8b9c01");
         private readonly EditorsSite site;
 
         public PageEditorsTests(EditorsSite site)
@@ -20,7 +19,7 @@ namespace Telerik.Cms.Engine.Tests
             this.site = site;
         }
 
-        /// <summary>The site with items of 2013 in two categories and the shared item of the public page.</summary>
+        /// <summary>The site with items of 2013 in two categories, beside the items it ships with.</summary>
         public class EditorsSite : SiteFixture
         {
             private static readonly string Suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -28,7 +27,6 @@ namespace Telerik.Cms.Engine.Tests
             public readonly string Boats = "Boats " + Suffix;
             public readonly string Crane = "Crane notice " + Suffix;
             public readonly string Tide = "Tide table " + Suffix;
-            public readonly string Welcome = "Welcome " + Suffix;
             public readonly Guid PiersId;
 
             public EditorsSite()
@@ -41,8 +39,7 @@ namespace Telerik.Cms.Engine.Tests
                 manager.SaveCategory(boats);
                 Save(manager, Guid.NewGuid(), Crane, new DateTime(2013, 3, 1), Piers, "<p>The crane is out of order.</p>");
                 Save(manager, Guid.NewGuid(), Tide, new DateTime(2013, 2, 1), Boats, "<p>High tide at noon.</p>");
-                Save(manager, SharedId, Welcome, new DateTime(2013, 1, 2), null, "<p>Welcome aboard.</p>");
-                UseTestData();
+                UseTestData(true);
             }
 
             private static void Save(ContentManager manager, Guid id, string name, DateTime date, string category, string text)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -95,10 +96,20 @@ namespace Telerik.Cms.Engine.Tests
             }
         }
 
-        /// <summary>The test process's content (what the fixture saved) becomes the site's data.</summary>
-        protected void UseTestData()
+        /// <summary>
+        /// The test process's content (what the fixture saved) becomes the site's data, with the
+        /// items that the site ships with (site/App_Data) when asked.
+        /// </summary>
+        protected void UseTestData(bool withShippedItems = false)
         {
-            File.Copy(Path.Combine("TestData", "GenericContent.xml"), Path.Combine(DataFolder, "GenericContent.xml"), true);
+            string data = Path.Combine(DataFolder, "GenericContent.xml");
+            File.Copy(Path.Combine("TestData", "GenericContent.xml"), data, true);
+            if (!withShippedItems)
+                return;
+            DataSet records = new DataSet();
+            records.ReadXml(data);
+            records.ReadXml(Path.Combine(Root, "site", "App_Data", "GenericContent.xml"), XmlReadMode.IgnoreSchema);
+            records.WriteXml(data, XmlWriteMode.WriteSchema);
         }
 
         /// <summary>

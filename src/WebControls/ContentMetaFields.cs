@@ -312,6 +312,18 @@ namespace Telerik.Cms.Engine.WebControls
                 }
             }
 
+            // The template's fields for keys of other providers, which this one does not have,
+            // are hidden, with the list item they stand in when it is a server control.
+            foreach (ContentProviderBase provider in ContentManager.Providers.Values)
+            {
+                foreach (string key in provider.MetaKeys.Keys)
+                {
+                    Control field = manager.MetaKeys.ContainsKey(key) ? null : container.GetField(key, false);
+                    if (field != null)
+                        (field.Parent as HtmlGenericControl ?? field).Visible = false;
+                }
+            }
+
             Controls.Add(container);
             // "Pick" commands raised from the template open the property editor dialog for the
             // named field.

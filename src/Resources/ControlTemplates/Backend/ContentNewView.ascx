@@ -20,11 +20,11 @@
                         <asp:RequiredFieldValidator runat="server" ControlToValidate="Name" Display="Dynamic"
                             ErrorMessage="The name is required." Text="The name is required." />
                     </li>
-                    <li><sf:FieldLabel runat="server" TargetID="Title" Text="Title" /> <asp:TextBox ID="Title" runat="server" MaxLength="256" /></li>
-                    <li><sf:FieldLabel runat="server" TargetID="Author" Text="Author" /> <asp:TextBox ID="Author" runat="server" MaxLength="256" /></li>
-                    <li><sf:FieldLabel runat="server" TargetID="Publication_Date" Text="Publication date" /> <telerik:RadDatePicker ID="Publication_Date" runat="server" /></li>
-                    <li><sf:FieldLabel runat="server" TargetID="Expiration_Date" Text="Expiration date" /> <telerik:RadDatePicker ID="Expiration_Date" runat="server" /></li>
-                    <li><sf:FieldLabel runat="server" Text="Category" /> <sfGcAdmin:ContentCategoriesField ID="Category" runat="server" /></li>
+                    <li runat="server"><sf:FieldLabel runat="server" TargetID="Title" Text="Title" /> <asp:TextBox ID="Title" runat="server" MaxLength="256" /></li>
+                    <li runat="server"><sf:FieldLabel runat="server" TargetID="Author" Text="Author" /> <asp:TextBox ID="Author" runat="server" MaxLength="256" /></li>
+                    <li runat="server"><sf:FieldLabel runat="server" TargetID="Publication_Date" Text="Publication date" /> <telerik:RadDatePicker ID="Publication_Date" runat="server" /></li>
+                    <li runat="server"><sf:FieldLabel runat="server" TargetID="Expiration_Date" Text="Expiration date" /> <telerik:RadDatePicker ID="Expiration_Date" runat="server" /></li>
+                    <li runat="server"><sf:FieldLabel runat="server" Text="Category" /> <sfGcAdmin:ContentCategoriesField ID="Category" runat="server" /></li>
                 </ul>
             </ItemTemplate>
         </sfGc:ContentMetaFields>
