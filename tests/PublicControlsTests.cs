@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
-using Telerik.Cms.Engine.Data;
 using Xunit;
 
 namespace Telerik.Cms.Engine.Tests
@@ -28,13 +27,10 @@ namespace Telerik.Cms.Engine.Tests
 
         /// <summary>
         /// The site with published news items of March and January 2024 and December 2023, a draft,
-        /// tags, two categories (one with a sub-category) and a comment. Only
-        /// these records go into the site's data.
+        /// tags, two categories (one with a sub-category) and a comment.
         /// </summary>
         public class NewsSite : SiteFixture
         {
-            private readonly List<Guid> items = new List<Guid>();
-            private readonly List<Guid> categories = new List<Guid>();
             private readonly ContentManager manager = new ContentManager();
 
             public NewsSite()
@@ -57,9 +53,7 @@ namespace Telerik.Cms.Engine.Tests
                 comment.Visible = true;
                 manager.SaveComment(comment);
 
-                string data = Path.Combine(DataFolder, "GenericContent.xml");
-                File.Copy(Path.Combine("TestData", "GenericContent.xml"), data, true);
-                KeepOnlyOwnRecords(data);
+                UseTestData();
             }
 
             public Guid AnchorBay { get; private set; }
@@ -85,16 +79,10 @@ namespace Telerik.Cms.Engine.Tests
 
             private void Category(string name, string parent)
             {
-                // The test data file keeps the categories of earlier runs.
-                ICategory category = manager.GetCategory(name);
-                if (category == null)
-                {
-                    category = manager.CreateCategory(name);
-                    if (parent != null)
-                        category.ParentCategoryID = manager.GetCategory(parent).ID;
-                    manager.SaveCategory(category);
-                }
-                categories.Add(category.ID);
+                ICategory category = manager.CreateCategory(name);
+                if (parent != null)
+                    category.ParentCategoryID = manager.GetCategory(parent).ID;
+                manager.SaveCategory(category);
             }
 
             private Guid Item(string name, DateTime published, string category, ContentStatus status, string html, params string[] tags)
@@ -111,26 +99,7 @@ namespace Telerik.Cms.Engine.Tests
                 // category counts that the site caches.
                 manager.Provider.SaveContent(content);
                 manager.SaveTags(content.ID, new List<string>(tags));
-                items.Add(content.ID);
                 return content.ID;
-            }
-
-            /// <summary>The data file holds the records of every test; the site gets only these.</summary>
-            private void KeepOnlyOwnRecords(string path)
-            {
-                ContentStore store = ContentStore.Open(path);
-                foreach (Guid id in new List<Guid>(store.Contents.Keys))
-                    if (!items.Contains(id))
-                        store.Contents.Remove(id);
-                foreach (CommentItem comment in new List<CommentItem>(store.Comments.Values))
-                    if (!items.Contains(comment.ContentID))
-                        store.Comments.Remove(comment.ID);
-                store.Links.RemoveAll(link => !items.Contains(link.ContentID));
-                store.Tags.RemoveAll(tag => !store.Links.Exists(link => link.TagID == tag.ID));
-                foreach (CategoryItem category in new List<CategoryItem>(store.Categories.Values))
-                    if (!categories.Contains(category.ID))
-                        store.Categories.Remove(category.ID);
-                store.Save();
             }
         }
 
