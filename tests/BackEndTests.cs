@@ -241,7 +241,7 @@ namespace Telerik.Cms.Engine.Tests
         public void RightsSavedOnThePermissionsViewAreEnforced()
         {
             SiteClient admin = site.Open("admin", "admin");
-            SetEditorRights(admin, "g_editors_View", "g_editors_Modify");
+            SetEditorRights(admin, Panel, "g_editors_View", "g_editors_Modify");
             Assert.Contains(Resources.Messages.PermissionsChanged_Message, admin.Html);
 
             // View and Modify without Delete: the comments can be hidden, not deleted.
@@ -252,7 +252,7 @@ namespace Telerik.Cms.Engine.Tests
             Assert.DoesNotContain("deleteBulk", editor.Html);
 
             // Without Modify, saving an edited comment is refused.
-            SetEditorRights(admin, "g_editors_View", "g_editors_Modify", "d_editors_Modify");
+            SetEditorRights(admin, Panel, "g_editors_View", "g_editors_Modify", "d_editors_Modify");
             editor.Get(Panel + "&View=comments");
             Assert.DoesNotMatch("\\$(hide|makeVisible)\\b", editor.Html);
             editor.Get(WebUtility.HtmlDecode(Regex.Match(Row(editor.Html, "Bob" + site.Key), "href=\"([^\"]*View1=CommentsEdit[^\"]*)\"").Groups[1].Value));
@@ -385,9 +385,10 @@ namespace Telerik.Cms.Engine.Tests
             });
         }
 
-        private void SetEditorRights(SiteClient admin, params string[] boxes)
+        /// <summary>Gives the editors only the rights of these boxes on the panel's provider.</summary>
+        internal static void SetEditorRights(SiteClient admin, string panel, params string[] boxes)
         {
-            admin.Get(Panel + "&View=globalPerm");
+            admin.Get(panel + "&View=globalPerm");
             Dictionary<string, string> fields = new Dictionary<string, string> { { admin.FieldName("save"), "Save" } };
             foreach (string box in boxes)
                 fields[admin.FieldName(box)] = "on";

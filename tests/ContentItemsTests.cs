@@ -122,8 +122,7 @@ namespace Telerik.Cms.Engine.Tests
             string edit = Panel + "&View1=ContentItemEdit&Param=" + id;
             string preview = Panel + "&View1=ContentItemPreview&Param=" + id;
 
-            admin.Get(Panel + "&View=globalPerm");
-            admin.PostBack(new Dictionary<string, string> { { admin.FieldName("g_editors_View"), "on" }, { admin.FieldName("save"), "Save" } });
+            BackEndTests.SetEditorRights(admin, Panel, "g_editors_View");
             admin.Get(edit);
             editor.Get(preview);
             Assert.Contains("This item is being edited by admin.", editor.Html);
@@ -190,12 +189,12 @@ namespace Telerik.Cms.Engine.Tests
         {
             SiteClient admin = site.Open("admin", "admin");
             SiteClient editor = site.Open("editor", "editor");
-            Rights(admin, "View", "Create", "Modify");
+            BackEndTests.SetEditorRights(admin, Panel + Workflow, "g_editors_View", "g_editors_Create", "g_editors_Modify");
             Create(editor, Workflow, "Harbour dues", "<p>Raised.</p>");
             Run(editor, "SendForApproval");
             Assert.Empty(Commands(editor));
 
-            Rights(admin, "View", "Create", "Modify", "Approve");
+            BackEndTests.SetEditorRights(admin, Panel + Workflow, "g_editors_View", "g_editors_Create", "g_editors_Modify", "g_editors_Approve");
             editor.Get(editor.Url.PathAndQuery.Substring(1));
             Run(editor, "Approve");
             Assert.Empty(Commands(editor));
@@ -284,16 +283,6 @@ namespace Telerik.Cms.Engine.Tests
             client.PostBack(form);
             Assert.Contains("View1=ContentItemPreview", client.Url.Query);
             return Regex.Match(client.Url.Query, "Param=(?<id>[0-9a-f-]{36})").Groups["id"].Value;
-        }
-
-        /// <summary>Gives the editors only these rights on the workflow provider.</summary>
-        private static void Rights(SiteClient admin, params string[] rights)
-        {
-            admin.Get(Panel + Workflow + "&View=globalPerm");
-            Dictionary<string, string> form = new Dictionary<string, string> { { admin.FieldName("save"), "Save" } };
-            foreach (string right in rights)
-                form[admin.FieldName("g_editors_" + right)] = "on";
-            admin.PostBack(form);
         }
 
         /// <summary>The items the list's script would get from the content service: its JSON answer.</summary>
