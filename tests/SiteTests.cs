@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using Xunit;
 
 namespace Telerik.Cms.Engine.Tests
@@ -24,6 +25,16 @@ namespace Telerik.Cms.Engine.Tests
         [Fact]
         public void ThePublicPageShowsInlineAndSharedContentAndLinksToTheItemAndImageItNames()
         {
+            // The shipped items are exported whole, and an import of that export leaves them as they were.
+            SiteClient admin = site.Open("admin", "admin");
+            admin.Get("Sitefinity/Admin/Export.aspx");
+            admin.PostBack(new Dictionary<string, string> { { "Modules", "generic_content" }, { "Download", "Download" } });
+            string export = admin.Html;
+            Assert.Contains("<Name>Ferry times</Name>", export);
+            admin.Get("Sitefinity/Admin/Export.aspx");
+            admin.PostBackFile(new Dictionary<string, string> { { "Modules", "generic_content" }, { "Upload", "Import" } },
+                "File", "generic_content.xml", Encoding.UTF8.GetBytes(export));
+
             SiteClient visitor = site.Open();
             visitor.Get("Default.aspx");
 

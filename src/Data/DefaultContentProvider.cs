@@ -162,6 +162,12 @@ namespace Telerik.Cms.Engine.Data
 				item.ID = Guid.NewGuid();
 			StreamContent(item);
 
+			// An item saved over a stored one with no URL of its own (Import) keeps the stored URL,
+			// so that it does not clash with itself.
+			ContentData stored;
+			lock (store)
+				if (string.IsNullOrEmpty(item.Url) && store.Contents.TryGetValue(item.ID, out stored))
+					item.Url = stored.Url;
 			// The URL is computed outside the lock: the rewriter service looks the URL up in
 			// every provider to keep it unique.
 			string url = null;
