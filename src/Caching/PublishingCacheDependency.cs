@@ -30,6 +30,7 @@ namespace Telerik.Cms.Engine.Caching
 			key = this.providerName.GetHashCode();
 			// The subscription holds this instance until DependencyDispose unsubscribes it.
 			CacheDependencyHandler.Current.Subscribe(key, new EventHandler(OnChanged), this);
+			FinishInit();
 		}
 		#endregion
 
