@@ -165,6 +165,14 @@ namespace Telerik.Cms.Engine.Configuration
 		#endregion
 
 		#region localizable
+		private bool localizableInConfig;
+
+		protected override void DeserializeElement(System.Xml.XmlReader reader, bool serializeCollectionKey)
+		{
+			localizableInConfig = reader.GetAttribute("localizable") != null;
+			base.DeserializeElement(reader, serializeCollectionKey);
+		}
+
 		[ConfigurationProperty("localizable", IsRequired=false, DefaultValue=false)]
 		public bool Localizable
 		{
@@ -173,8 +181,8 @@ namespace Telerik.Cms.Engine.Configuration
 				object val = this["localizable"];
 				// Without an explicit value, text fields (ShortText or LongText) are localizable
 				// and all other types are not; the declared default of false therefore is not what
-				// an unset attribute returns when the value reaches here as null.
-				if (val == null)
+				// an unset attribute returns when the value is null or comes from that default.
+				if (val == null || (ElementInformation.Properties["localizable"].ValueOrigin == PropertyValueOrigin.Default && !localizableInConfig))
 				{
 					if(ValueType == MetaValueTypes.ShortText || ValueType == MetaValueTypes.LongText)
 						return true;
