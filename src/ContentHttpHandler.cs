@@ -262,23 +262,32 @@ namespace Telerik.Cms.Engine
 		/// <returns>Resized image as byte[]</returns>
 		protected virtual byte[] ResizeImage( byte[] imageData, string mimeType, HttpRequest request ) {
 			System.Drawing.Image sourceImage = Image.FromStream( new MemoryStream( imageData ) );
-			int width = int.Parse( request.QueryString[ "width" ] );
-			int height = int.Parse( request.QueryString[ "height" ] );
-			MemoryStream ms = new MemoryStream();
-			bool decreaseOnly = false ;
-			if ( "true".Equals( request.QueryString[ "decreaseOnly" ], StringComparison.OrdinalIgnoreCase ) )
-			{
-				decreaseOnly = true;
+			Image newImage = null;
+			try {
+				int width = int.Parse( request.QueryString[ "width" ] );
+				int height = int.Parse( request.QueryString[ "height" ] );
+				MemoryStream ms = new MemoryStream();
+				bool decreaseOnly = false ;
+				if ( "true".Equals( request.QueryString[ "decreaseOnly" ], StringComparison.OrdinalIgnoreCase ) )
+				{
+					decreaseOnly = true;
+				}
+				bool proportional = true;
+				if ( "false".Equals( request.QueryString[ "proportional" ], StringComparison.OrdinalIgnoreCase ) )
+				{
+					proportional = false;
+				}
+				newImage = ImagesHelper.GenerateThumbnail( width, height, sourceImage, proportional, decreaseOnly );
+				ImagesHelper.SaveImageToStream( newImage, ms, mimeType );
+				byte[] data = ms.ToArray();
+				return data;
 			}
-			bool proportional = true;
-			if ( "false".Equals( request.QueryString[ "proportional" ], StringComparison.OrdinalIgnoreCase ) )
-			{
-				proportional = false;
+			finally {
+				if ( newImage != null && newImage != sourceImage ) {
+					newImage.Dispose();
+				}
+				sourceImage.Dispose();
 			}
-			Image newImage = ImagesHelper.GenerateThumbnail( width, height, sourceImage, proportional, decreaseOnly );
-			ImagesHelper.SaveImageToStream( newImage, ms, mimeType );
-			byte[] data = ms.ToArray();
-			return data;
 		}
 
 		private void StreamingResponseWriter( HttpResponse response, object data ) {
