@@ -356,9 +356,8 @@ namespace Telerik.Cms.Engine
 		/// <param name="culture">The culture.</param>
 		protected virtual string GetItemUrl(IContent contentItem, string singleItemUrl, CultureInfo culture)
 		{
-			// When baseUrl was not configured, url is null here and calling IndexOf or LastIndexOf
-			// on it throws.
-			String url = singleItemUrl;
+			// When baseUrl was not configured, an empty base URL is used.
+			String url = singleItemUrl ?? string.Empty;
 
 			// Items without their own URL are addressed by query string on the base page, e.g.
 			// "/news/?CntProv=Default&CntItem=<id>"; any query already on the base URL is dropped.
