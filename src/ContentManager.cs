@@ -256,10 +256,12 @@ namespace Telerik.Cms.Engine
                         {
                             // Capacity is the total provider count, although hidden providers are
                             // skipped below and never added.
-                            securityRoots = new Dictionary<string, ISecured>(Providers.Count);
+                            Dictionary<string, ISecured> roots = new Dictionary<string, ISecured>(Providers.Count);
                             foreach (ContentProviderBase provider in Providers.Values)
                                 if (provider.Visible) //Hidden provider doesn't appear in administration
-                                    securityRoots.Add(provider.Name, (ISecured)provider.Permissions);
+                                    roots.Add(provider.Name, (ISecured)provider.Permissions);
+                            Thread.MemoryBarrier();
+                            securityRoots = roots;
                         }
                 return securityRoots;
             }
