@@ -66,7 +66,15 @@ namespace Telerik.Cms.Engine
             if (e.Data is IContent)
             {
                 IContent content = (IContent)e.Data;
-                UrlRewriteData data = new ContentUrlRewriteData(this.ItemKey, content.ID);
+                string key = this.ItemKey;
+                ContentProviderBase provider = null;
+                if (!String.IsNullOrEmpty(content.ProviderName)
+                    && ContentManager.Providers.TryGetValue(content.ProviderName, out provider)
+                    && !String.IsNullOrEmpty(provider.ContentItemKey))
+                {
+                    key = provider.ContentItemKey;
+                }
+                UrlRewriteData data = new ContentUrlRewriteData(key, content.ID);
                 this.RemoveUrlData(data);
             }
         }
@@ -171,15 +179,16 @@ namespace Telerik.Cms.Engine
             if (content != null)
             {
                 ContentProviderBase provider = null;
+                string key = this.ItemKey;
                 //get the correct itemKey
                 if (ContentManager.Providers.TryGetValue(content.ProviderName, out provider))
                 {
-                    // Overwrites the shared item key with the provider's, affecting every later
-                    // ItemKey read on this instance.
-                    this.itemKey = provider.ContentItemKey;
+                    // Uses the provider's item key for this lookup only.
+                    if (!String.IsNullOrEmpty(provider.ContentItemKey))
+                        key = provider.ContentItemKey;
                 }
 
-                retVal = new ContentUrlRewriteData(this.ItemKey, content.ID, content.ProviderName);
+                retVal = new ContentUrlRewriteData(key, content.ID, content.ProviderName);
                 // Caches only hits; a URL with no item is searched again on each request.
                 this.Cache(itemUrl, retVal);
             }
@@ -222,7 +231,8 @@ namespace Telerik.Cms.Engine
         /// <returns>The content item.</returns>
         protected virtual IContent GetContentItemImpl(string path, string query)
         {
-            return this.GetContentItem(new CmsHttpRequest());
+            string url = String.IsNullOrEmpty(query) ? path : (query.StartsWith("?") ? path + query : path + "?" + query);
+            return this.GetContentItem(new CmsHttpRequest(url));
         }
 
         /// <summary>
@@ -256,8 +266,8 @@ namespace Telerik.Cms.Engine
                     string url = (provider.UrlRewriteFormat.StartsWith("~") ? "~" + itemUrl : itemUrl);
                     // Second attempt rebuilds the path with each segment URL-encoded; empty
                     // segments are dropped, so doubled slashes collapse.
-                    string[] urlSegments = url.Split('/');
-                    url = String.Empty;
+                    string[] urlSegments = itemUrl.Split('/');
+                    url = (url.StartsWith("~") ? "~" : String.Empty);
                     for (int urlIndex = 0; urlIndex < urlSegments.Length; urlIndex++)
                     {
                         if (!String.IsNullOrEmpty(urlSegments[urlIndex]))
@@ -287,8 +297,8 @@ namespace Telerik.Cms.Engine
 
                         //try encoding the string
                         string url = (p.UrlRewriteFormat.StartsWith("~") ? "~" + itemUrl : itemUrl);
-                        string[] urlSegments = url.Split('/');
-                        url = String.Empty;
+                        string[] urlSegments = itemUrl.Split('/');
+                        url = (url.StartsWith("~") ? "~" : String.Empty);
                         for (int urlIndex = 0; urlIndex < urlSegments.Length; urlIndex++)
                         {
                             if (!String.IsNullOrEmpty(urlSegments[urlIndex]))
