@@ -46,6 +46,7 @@ namespace Telerik.Cms.Engine.ContentViewFiltering
         {
             get 
             {
+                this.FilterErrors.Clear();
                 this.ParseCategories();
                 this.ParseMetaFieldsFilter();
                 this.ParseParentsFilter();
@@ -584,7 +585,15 @@ namespace Telerik.Cms.Engine.ContentViewFiltering
                     switch (statement.Condition)
                     {
                         case ContentFilter.Condition.Equal:
-                            guids.Add(new Guid(statement.RightOperand));
+                            try
+                            {
+                                guids.Add(new Guid(statement.RightOperand));
+                            }
+                            catch (Exception ex)
+                            {
+                                this.FilterErrors.Add(ex.Message);
+                                return null;
+                            }
                             break;
                         case ContentFilter.Condition.Null:
                             guids.Add(Guid.Empty);
@@ -593,7 +602,15 @@ namespace Telerik.Cms.Engine.ContentViewFiltering
                             string[] parsedGuids = statement.GetRightOperandWithoutSyntax().Split(',');
                             foreach (string parsedGuid in parsedGuids)
                             {
-                                guids.Add(new Guid(parsedGuid));
+                                try
+                                {
+                                    guids.Add(new Guid(parsedGuid));
+                                }
+                                catch (Exception ex)
+                                {
+                                    this.FilterErrors.Add(ex.Message);
+                                    return null;
+                                }
                             }
                             break;
                         case ContentFilter.Condition.NotEqual:
@@ -746,7 +763,7 @@ namespace Telerik.Cms.Engine.ContentViewFiltering
             statement.Condition = condition;
             if ((condition == ContentFilter.Condition.Null) || (condition == ContentFilter.Condition.NotNull))
             {
-                return ContentFilter.ExpressionElement.JoinType;
+                return ContentFilter.ExpressionElement.StatementEnd;
             }
             return ContentFilter.ExpressionElement.RightOperand;
         }
@@ -1079,7 +1096,7 @@ namespace Telerik.Cms.Engine.ContentViewFiltering
             {
                 return false;
             }
-            if (metaFilter.Value.ToString() != statement.GetRightOperandWithoutSyntax())
+            if (metaFilter.Value == null ? !string.IsNullOrEmpty(statement.RightOperand) : metaFilter.Value.ToString() != statement.GetRightOperandWithoutSyntax())
             {
                 return false;
             }
