@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.ComponentModel.Design.Serialization;
 using System.Data;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
@@ -49,9 +48,9 @@ namespace Telerik.Cms.Engine.Design
         /// </returns>
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            // InstanceDescriptor is advertised here, but ConvertTo handles only string itself and
-            // leaves every other target to the base converter.
-            return destinationType == typeof(InstanceDescriptor) || base.CanConvertTo(context, destinationType);
+            // ConvertTo handles only string itself and leaves every other target to the base
+            // converter, so only the targets the base converter supports are advertised.
+            return base.CanConvertTo(context, destinationType);
         }
 
         /// <summary>
@@ -149,6 +148,7 @@ namespace Telerik.Cms.Engine.Design
                     // Types not already cached are appended, so the order of earlier types is kept
                     // and no type is added twice.
                     List<Type> l = new List<Type>(st);
+                    types = st;
                     foreach (Type n in t)
                     {
                         bool found = false;
@@ -246,7 +246,7 @@ namespace Telerik.Cms.Engine.Design
                 else
                 {
                     List<Type> l = new List<Type>(st);
-
+                    types = st;
                     foreach (Type n in t)
                     {
                         bool found = false;
