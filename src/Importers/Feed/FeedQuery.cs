@@ -67,6 +67,8 @@ namespace Telerik.Cms.Engine.Importers.Feed
 
             // Get all feeds
             var channel = Parse();
+            if (channel == null)
+                return null;
 
             // Remove those that don't match our filter
             FeedItem[] items = new FeedItem[channel.Feeds.Count];
