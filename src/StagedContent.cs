@@ -553,9 +553,9 @@ namespace Telerik.Cms.Engine
             // Save the data into the item
             VersionData[] data = new VersionData[dummyProvider.MetaKeys.Count + 7];
             data[0] = new VersionData("MimeType", this.mimeType);
-            // Reads the field directly, so with lazy loading and no prior read of Content a null
-            // content is written to the version.
-            data[1] = new VersionData("Content", content);
+            // Reads through the Content property, so lazily loaded content is fetched before it
+            // is written to the version.
+            data[1] = new VersionData("Content", this.Content);
             data[2] = new VersionData("WorkflowInstanceId", this.workflowInstanceId);
             data[3] = new VersionData("ParentID", this.parentId);
             data[4] = new VersionData("ItemInfo", this.itemInfo);
@@ -571,7 +571,7 @@ namespace Telerik.Cms.Engine
 
             // Only applys to text/Html!
             if (this.MimeType.StartsWith("text/html"))
-                isDynamicContent = Web.LinkParser.ContainsDynamicLinks(content as string);
+                isDynamicContent = Web.LinkParser.ContainsDynamicLinks(this.Content as string);
             else isDynamicContent = false;
 
             data[6] = new VersionData("ContainsRelativeLinks", isDynamicContent);
