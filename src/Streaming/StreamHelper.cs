@@ -124,7 +124,15 @@ namespace Telerik.Cms.Engine.Streaming
 
             // optimization if the original stream is a memory stream return its buffer.
             if (source is System.IO.MemoryStream)
-                return ((MemoryStream)source).GetBuffer();
+            {
+                MemoryStream memSource = (MemoryStream)source;
+                long startPos = memSource.Position;
+                byte[] data = new byte[Math.Max(0L, memSource.Length - startPos)];
+                memSource.Read(data, 0, data.Length);
+                if (resetSource)
+                    memSource.Position = startPos;
+                return data;
+            }
 
             // if not copy the stream
             using (MemoryStream ms = new MemoryStream())
