@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection;
 using System.Net;
 using System.Text.RegularExpressions;
-using System.Xml;
 using System.Web;
 using Telerik.Framework;
 using System.Diagnostics;
@@ -29,25 +28,18 @@ namespace Telerik.Cms.Engine.Trackback
 				data = "<html>" + data + "</html>";
 				data = HttpUtility.HtmlDecode(data);
 
-				XmlDocument xdoc = new XmlDocument();
-				xdoc.Load(XmlReader.Create(new StringReader(data)));
-				XmlNodeList nl = xdoc.GetElementsByTagName("a");
+				MatchCollection nl = Regex.Matches(data, "<a\\s[^>]*?href\\s*=\\s*[\"']([^\"']*)[\"']", RegexOptions.IgnoreCase);
 
-				foreach (XmlNode node in nl)
+				foreach (Match node in nl)
 				{
-					if (node is XmlElement)
+					if (node.Success)
 					{
-						XmlAttribute att = node.Attributes["href"];
-
-						if (att != null)
+						String href = node.Groups[1].Value;
+						if (href.IndexOf('?') > 0)
 						{
-							String href = att.InnerXml;
-							if (href.IndexOf('?') > 0)
-							{
-								href = href.Split(new char[] { '?' }, StringSplitOptions.RemoveEmptyEntries)[0];
-							}
-							SendTrackbackPing_Begin(href, title, url, excerpt, siteName);
+							href = href.Split(new char[] { '?' }, StringSplitOptions.RemoveEmptyEntries)[0];
 						}
+						SendTrackbackPing_Begin(href, title, url, excerpt, siteName);
 					}
 				}
 			}
@@ -84,9 +76,16 @@ namespace Telerik.Cms.Engine.Trackback
 				requestWriter = new StreamWriter(request.GetRequestStream());
 				requestWriter.AutoFlush = true;
 				requestWriter.Write(queryString);
+				requestWriter.Close();
+				using (WebResponse response = request.GetResponse())
+				{
+				}
 			}
 			catch (Exception e)
 			{
+				WebException webException = e as WebException;
+				if (webException != null && webException.Response != null)
+					webException.Response.Close();
 				Trace.WriteLine("An exception occured posting a trackback:" + e.ToString());
 			}
 			finally
@@ -94,7 +93,6 @@ namespace Telerik.Cms.Engine.Trackback
 				if (requestWriter != null)
 					requestWriter.Close();
 			}
-			request.GetResponse().Close();
 		}
 
 		private static string MakeHttpGetRequest(String uri)
