@@ -201,7 +201,8 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             commentsSource.Selecting += new ObjectDataSourceSelectingEventHandler(commentsSource_Selecting);
             // A specific content item limits the list to its comments. Otherwise it falls back to
             // GroupID with ParentId, e.g. "GroupID:" followed by the Guid and ";".
-            if (this.DataItemId != Guid.Empty)
+            if (this.DataItemId != Guid.Empty &&
+                (this.commentsFilterExp == null || !this.commentsFilterExp.StartsWith("ParentID:" + this.DataItemId.ToString() + ";", StringComparison.Ordinal)))
                 this.commentsFilterExp = "ParentID:" + this.DataItemId.ToString() + ";";
             if (String.IsNullOrEmpty(commentsFilterExp))
                 this.commentsFilterExp = "GroupID:" + this.ParentId.ToString() + ";";
