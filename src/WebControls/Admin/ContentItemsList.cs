@@ -365,12 +365,14 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             base.InitializeControls(viewContainer);
 
             // Without delete rights the group-operations link is hidden and the group delete
-            // button is disabled. Both casts assume WebControl instances, and DeleteGroupButton is
-            // fetched as optional, so a template without it fails here.
+            // button is disabled. The link cast assumes a WebControl instance, and DeleteGroupButton
+            // is fetched as optional, so it is skipped when the template lacks it.
             if (!this.Manager.GetPermission(Telerik.Security.Permissions.CrudRights.Delete).CheckDemand())
             {
                 (this.GroupOperationsLink as WebControl).Visible = false;
-                (this.DeleteGroupButton as WebControl).Enabled = false;
+                WebControl deleteGroupButton = this.DeleteGroupButton as WebControl;
+                if (deleteGroupButton != null)
+                    deleteGroupButton.Enabled = false;
             }
 
             if (this.CultureInfoField != null)
