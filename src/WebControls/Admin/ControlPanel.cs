@@ -2062,6 +2062,10 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                 if (editTemplate == null)
                 {
                     editTemplate = ControlUtils.GetTemplate<DefaultEditTemplate>(this.EditTemplatePath);
+                    if (editTemplate is DefaultEditTemplate)
+                    {
+                        editTemplate = new DefaultEditTemplate(this);
+                    }
                 }
                 return editTemplate;
             }
@@ -2312,7 +2316,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                         }
                         if (!string.IsNullOrEmpty(this.categoryFilter))
                         {
-                            this.listCnt.Title.Text = Messages.Category + " : " + this.categoryFilter;
+                            this.listCnt.Title.Text = Messages.Category + " : " + System.Web.HttpUtility.HtmlEncode(this.categoryFilter);
                         }
                     }
                 }
