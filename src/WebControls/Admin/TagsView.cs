@@ -620,7 +620,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 				if (tagLabel == null)
 					throw new Exception(string.Format(Telerik.Cms.Engine.Resources.Messages.CannotFindControl, "LinkButton 'tag'", "'rptTags' ItemTemplate"));
 
-				tagLabel.Text = tag.TagName;
+				tagLabel.Text = System.Web.HttpUtility.HtmlEncode(tag.TagName);
 				
 				tagLabel.CommandName = "OpenContent";
 				tagLabel.CommandArgument = tag.ID.ToString();
