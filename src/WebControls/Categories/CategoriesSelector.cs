@@ -140,6 +140,9 @@ namespace Telerik.Cms.Engine.WebControls.Categories
 
 		protected override void CreateChildControls()
 		{
+			this.Controls.Clear();
+			container = null;
+
 			if (string.IsNullOrEmpty(providerName) && TypeContainer != null)
 			{
 				ICategorizedControl catContainer = (ICategorizedControl)TypeContainer;
