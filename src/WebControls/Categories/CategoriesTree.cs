@@ -428,11 +428,11 @@ namespace Telerik.Cms.Engine.WebControls.Categories
 
 			//Normalized loop
 			int normalizedCount = manCategories.Count;
+			List<string> skippedCategoryIds = new List<string>();
 			bool isCompleted = this.CategoriesTreeView.GetAllNodes().Count == manCategories.Count;
 			
 			// Each pass rescans all nodes; the loop only ends once the node count reaches
-			// normalizedCount. If a category's parent is never added, no pass reaches it and the
-			// loop repeats.
+			// normalizedCount, from which the categories that are never added are taken.
 			while (!isCompleted)
 			{
 				foreach (Telerik.Web.UI.RadTreeNode treeNode in this.CategoriesTreeView.GetAllNodes())
@@ -455,9 +455,13 @@ namespace Telerik.Cms.Engine.WebControls.Categories
 								}
 								else
 								{
-									// A skipped child lowers the target count so the loop can
-									// still finish.
-									normalizedCount--;
+									// A skipped child lowers the target count once, by its whole
+									// subtree, so the loop can still finish.
+									if (!skippedCategoryIds.Contains(manCategory.ID.ToString()))
+									{
+										skippedCategoryIds.Add(manCategory.ID.ToString());
+										normalizedCount -= this.Manager.GetCategoriesTree(manCategory).Count;
+									}
 								}
 								
 								int allNodesCount = this.CategoriesTreeView.GetAllNodes().Count;
