@@ -55,8 +55,8 @@ namespace Telerik.Cms.Engine.WebControls
             {
                 get
                 {
-                    // Optional lookup, yet CreateChildControls uses it without a null check when
-                    // the site is not a link.
+                    // Optional lookup; CreateChildControls checks it for null when the site is
+                    // not a link.
                     if ( authorName == null )
                         authorName = this.GetControl<ITextControl>( "authorName", false );
                     return authorName;
@@ -127,10 +127,13 @@ namespace Telerik.Cms.Engine.WebControls
                     if ( string.IsNullOrEmpty( comment.WebSite ) || !IsWebSiteUrl( comment.WebSite ) )
                     {
                         authorControl = ( Control )this.container.AuthorName;
-                        authorControl.Visible = true;
-                        // Author and text are HTML-encoded here because text controls may write
-                        // their value out as raw markup.
-                        this.container.AuthorName.Text = HttpUtility.HtmlEncode( comment.Author );
+                        if ( authorControl != null )
+                        {
+                            authorControl.Visible = true;
+                            // Author and text are HTML-encoded here because text controls may write
+                            // their value out as raw markup.
+                            this.container.AuthorName.Text = HttpUtility.HtmlEncode( comment.Author );
+                        }
                     }
                     else
                     {
@@ -144,7 +147,8 @@ namespace Telerik.Cms.Engine.WebControls
                     if ( string.IsNullOrEmpty( this.container.CommentDate.DateFormatString ) )
                         this.container.CommentDate.DateFormatString = "dd MMM";
 
-                    this.container.Text.Text = HttpUtility.HtmlEncode( comment.Text );
+                    if ( this.container.Text != null )
+                        this.container.Text.Text = HttpUtility.HtmlEncode( comment.Text );
                 }
 
                 this.Controls.Add( this.container );
