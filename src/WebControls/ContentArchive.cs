@@ -65,7 +65,7 @@ namespace Telerik.Cms.Engine.WebControls
                 // Setting parents rebuilds the filter, first removing the old parents statement so
                 // the legacy property replaces it instead of stacking.
                 var builder = new ContentFilterBuilder(this);
-                builder.RemoveFilter(new ContentFilterStatement("ParentIDs", string.Empty, ContentFilter.Condition.In, ContentFilter.JoinType.And));
+                builder.RemoveFilter(new ContentFilterStatement("ParentID", string.Empty, ContentFilter.Condition.In, ContentFilter.JoinType.And));
                 BuildFilterFromLegacyProperties();
             } // set          				
         }
@@ -630,6 +630,8 @@ namespace Telerik.Cms.Engine.WebControls
         protected virtual void BindArchive(ListControl list)
         {
             List<ArchiveItem> dates = (this.Context != null) ? GetCachedDates() : GetDates();
+            if (dates == null)
+                return;
 
             int month = 0;
             int year = 0;
