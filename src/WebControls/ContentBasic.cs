@@ -353,7 +353,7 @@ namespace Telerik.Cms.Engine.WebControls
 			{
 				if (String.IsNullOrEmpty(providerNameImpl))
 				{
-					if (!String.IsNullOrEmpty(ProviderName))
+					if (!String.IsNullOrEmpty((string)this.ViewState["ProviderName"]))
 					{
 						providerNameImpl = ProviderName;
 					}
@@ -423,6 +423,7 @@ namespace Telerik.Cms.Engine.WebControls
         protected virtual int SelectContentCount()
         {
             var filterBuilder = new ContentFilterBuilder(this);
+            AddHierarchicalCategoriesFilter(filterBuilder);
 
             IMetaSearchInfo[] metaFilters = filterBuilder.ParseMetaFieldsFilter();
 
