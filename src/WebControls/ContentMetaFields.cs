@@ -207,9 +207,7 @@ namespace Telerik.Cms.Engine.WebControls
                                     dt = (DateTime)value;
                                 }
 
-                                // A RadDateInput is not treated as done here, so the checks below
-                                // still run and the date may also be written by SetTextControl
-                                // when the control is an ITextControl.
+                                // A RadDateInput has its value set, so text assignment is skipped.
                                 if (ctrl is RadDateInput)
                                 {
                                     RadDateInput dinput = ctrl as RadDateInput;
@@ -224,6 +222,7 @@ namespace Telerik.Cms.Engine.WebControls
                                     }
 
                                     (ctrl as RadDateInput).SelectedDate = dt;
+                                    break;
                                 }
 
                                 if (ctrl is RadDatePicker)
@@ -363,9 +362,9 @@ namespace Telerik.Cms.Engine.WebControls
             // created, container is null and this throws.
             foreach (IMetaInfo metaInfo in manager.GetMetaKeys(this.content).Values)
             {
-                if (this.container.GetField(metaInfo.Key, false) != null)
+                if (metaInfo.Visible && this.container.GetField(metaInfo.Key, false) != null)
                 {
-                    // Here a key is required only if it is mandatory, visible or not.
+                    // Here a key is required only if it is mandatory.
                     Control ctrl = container.GetField(metaInfo.Key, metaInfo.Mandatory);
                     object value = null;
 
@@ -552,7 +551,7 @@ namespace Telerik.Cms.Engine.WebControls
 
         /// <summary>
         /// Used when no template is given: one list item for each visible key, with a label and
-        /// text box for text types or a check box for Boolean.
+        /// text box for text, number and date types or a check box for Boolean.
         /// </summary>
         private class DefaultTemplate : ITemplate
         {
@@ -584,6 +583,9 @@ namespace Telerik.Cms.Engine.WebControls
                         {
                             case MetaValueTypes.ShortText:
                             case MetaValueTypes.LongText:
+                            case MetaValueTypes.Integer:
+                            case MetaValueTypes.FloatingPoint:
+                            case MetaValueTypes.DateTime:
                                 FieldLabel label = new FieldLabel();
                                 label.TargetID = info.Key;
                                 // Mandatory fields are marked with an asterisk, so a key "Author"
