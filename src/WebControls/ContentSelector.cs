@@ -310,6 +310,8 @@ namespace Telerik.Cms.Engine.WebControls
             this.itemId = Guid.Empty;
             ListControl listControl = sender as ListControl;
             this.providerName = listControl.SelectedValue;
+            this.Controls.Clear();
+            this.container = null;
             this.RecreateChildControls();
         }
     }
