@@ -453,7 +453,8 @@ namespace Telerik.Cms.Engine.WebControls.Design.Settings
         {
             ((TextSettingValue)Value).TargetControlVisible = this.VisibilityCheckBox.Checked;
             ((TextSettingValue)Value).LabelText = this.FieldLabel.Text;
-            ((TextSettingValue)Value).FormatExpression = this.DateTimeFieldFormat.SelectedValue;
+            if (this.FormatType == FormatTypes.DateTime)
+                ((TextSettingValue)Value).FormatExpression = this.DateTimeFieldFormat.SelectedValue;
             // The handler copies the label text, visibility and selected format together, so the
             // raised value always carries the full editor state.
             OnChanged(new BaseSettingEventArgs(Value));
@@ -468,7 +469,8 @@ namespace Telerik.Cms.Engine.WebControls.Design.Settings
         {
             ((TextSettingValue)Value).LabelText = this.FieldLabel.Text;
             ((TextSettingValue)Value).TargetControlVisible = this.VisibilityCheckBox.Checked;
-            ((TextSettingValue)Value).FormatExpression = this.DateTimeFieldFormat.SelectedValue;
+            if (this.FormatType == FormatTypes.DateTime)
+                ((TextSettingValue)Value).FormatExpression = this.DateTimeFieldFormat.SelectedValue;
             // Same full-state copy as the visibility handler, started by a label edit.
             OnChanged(new BaseSettingEventArgs(Value));
         }
