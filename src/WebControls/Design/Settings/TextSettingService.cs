@@ -132,8 +132,7 @@ namespace Telerik.Cms.Engine.WebControls.Design.Settings
 
                 case FormatTypes.Number:
                     decimal val;
-                    decimal.TryParse(text, out val);
-                    if (val != decimal.MinValue)
+                    if (decimal.TryParse(text, out val))
                     {
                         text = val.ToString(formatExpression);
                     }
