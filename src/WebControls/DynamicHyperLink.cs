@@ -339,8 +339,8 @@ namespace Telerik.Cms.Engine.WebControls
             }
 
             int idx = val.IndexOf("]");
-            // Values without "]" count as plain URLs and are returned as they are.
-            if (idx < 0)
+            // Values that do not start with "[" or lack "]" count as plain URLs and are returned as they are.
+            if (idx < 0 || !val.StartsWith("["))
             {
                 return val;
             }
