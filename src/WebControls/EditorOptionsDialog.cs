@@ -411,6 +411,8 @@ namespace Telerik.Cms.Engine.WebControls
             int index = 0;
             foreach (EditorToolGroup group in ed.Tools)
             {
+                // Each group's own checkbox comes before its tools in boxes.
+                index++;
                 foreach (EditorTool tool in group.Tools)
                 {
                     if (!String.IsNullOrEmpty(tool.Name))
