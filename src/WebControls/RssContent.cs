@@ -299,7 +299,7 @@ namespace Telerik.Cms.Engine.WebControls
                     // A relative page is made absolute using the request's SERVER_NAME and the
                     // http scheme, because feed readers need full URLs; this also rewrites the
                     // stored field.
-                    if (!this.singleItemPage.StartsWith(@"http://") && this.Page != null)
+                    if (!this.singleItemPage.StartsWith(@"http://") && !this.singleItemPage.StartsWith(@"https://") && this.Page != null)
                     {
                         this.singleItemPage = "http://" + this.Page.Request.ServerVariables["SERVER_NAME"] + this.ResolveUrl(this.singleItemPage);
                     }
@@ -469,9 +469,18 @@ namespace Telerik.Cms.Engine.WebControls
             if (this.Page != null)
             {
                 string fileUrl = this.Page.Request.RawUrl;
+                int queryIndex = fileUrl.IndexOf('?');
+                if (queryIndex >= 0)
+                {
+                    fileUrl = fileUrl.Substring(0, queryIndex);
+                }
                 // The page extension is replaced by "/ID.rss": "/news.aspx" with ID Feed1 gives
-                // "/news/Feed1.rss". Throws if the raw URL has no dot.
-                fileUrl = fileUrl.Substring(0, fileUrl.LastIndexOf("."));
+                // "/news/Feed1.rss". A URL without an extension is kept as is.
+                int extIndex = fileUrl.LastIndexOf(".");
+                if (extIndex > fileUrl.LastIndexOf("/"))
+                {
+                    fileUrl = fileUrl.Substring(0, extIndex);
+                }
                 fileUrl = fileUrl + @"/" + this.ID + ".rss";
 
                 return fileUrl;
