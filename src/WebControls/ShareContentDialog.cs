@@ -46,6 +46,11 @@ namespace Telerik.Cms.Engine.WebControls
         private ITemplate dialogTemplate;
 
         /// <summary>
+        /// Indicates whether the layout template was assigned through the DialogTemplate setter.
+        /// </summary>
+        private bool dialogTemplateAssigned;
+
+        /// <summary>
         /// Holds the path to the file with the widget dialog layout template.
         /// </summary>
         private string dialogTemplatePath;
@@ -111,6 +116,7 @@ namespace Telerik.Cms.Engine.WebControls
             set
             {
                 this.dialogTemplate = value;
+                this.dialogTemplateAssigned = value != null;
             }
         }
 
@@ -288,12 +294,15 @@ namespace Telerik.Cms.Engine.WebControls
         /// </summary>
         protected override void CreateChildControls()
         {
-            // The old children and the cached container and template are discarded, so the next
-            // access rebuilds them from the current provider's template rather than reusing the
-            // previous one.
+            // The old children and the cached container are discarded, as is the cached template
+            // unless one was assigned explicitly, so the next access rebuilds them rather than
+            // reusing the previous ones.
             this.Controls.Clear();
             this.container = null;
-            this.dialogTemplate = null;
+            if (!this.dialogTemplateAssigned)
+            {
+                this.dialogTemplate = null;
+            }
 
             // While hidden, the dialog has no child controls and renders nothing.
             if (!binding)
