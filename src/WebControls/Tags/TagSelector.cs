@@ -74,13 +74,14 @@ namespace Telerik.Cms.Engine.WebControls.Tags
 		}
 		
 		/// <summary>
-		/// Reading Value first scans the repeater, so a posted-back checkbox state overrides
-		/// whatever was assigned earlier.
+		/// Once child controls exist, reading Value first scans the repeater, so a posted-back
+		/// checkbox state overrides whatever was assigned earlier.
 		/// </summary>
 		public override Guid Value
         {
 			get {
-				UpdateSelectedId();
+				if (container != null)
+					UpdateSelectedId();
 				return value;
 			}
 			set { this.value = value; }
