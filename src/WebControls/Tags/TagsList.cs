@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.ComponentModel;
@@ -324,9 +325,9 @@ namespace Telerik.Cms.Engine.WebControls.Tags
                 // Template bindings
                 HyperLink hyperlink = (HyperLink)e.Item.FindControl("tagLink");
                 hyperlink.Text = tag.TagName;
-                // The key value is either the tag ID or the raw tag name, appended after a literal
+                // The key value is either the tag ID or the URL-encoded tag name, appended after a literal
                 // "?"; a TaggedContentUrl that already has a query string gets a second "?".
-                hyperlink.NavigateUrl = this.TagKeyType == TagKeyTypes.ID ? ResolveUrl(this.TaggedContentUrl + "?" + this.TagItemKey + "=" + tag.ID.ToString()) : ResolveUrl(this.TaggedContentUrl + "?" + this.TagItemKey + "=" + tag.TagName);
+                hyperlink.NavigateUrl = this.TagKeyType == TagKeyTypes.ID ? ResolveUrl(this.TaggedContentUrl + "?" + this.TagItemKey + "=" + tag.ID.ToString()) : ResolveUrl(this.TaggedContentUrl + "?" + this.TagItemKey + "=" + HttpUtility.UrlEncode(tag.TagName));
                 Telerik.Web.IUrlService languageService = Telerik.Web.UrlServices.GetLanguageService();
                 if (languageService != null)
                 {
@@ -348,7 +349,7 @@ namespace Telerik.Cms.Engine.WebControls.Tags
                 // Template bindings
                 HyperLink hyperlink = (HyperLink)e.Item.FindControl("tagLink");
                 hyperlink.Text = tag.TagName;
-                hyperlink.NavigateUrl = this.TagKeyType == TagKeyTypes.ID ? ResolveUrl(this.TaggedContentUrl + "?" + this.TagItemKey + "=" + tag.ID.ToString()) : ResolveUrl(this.TaggedContentUrl + "?" + this.TagItemKey + "=" + tag.TagName);
+                hyperlink.NavigateUrl = this.TagKeyType == TagKeyTypes.ID ? ResolveUrl(this.TaggedContentUrl + "?" + this.TagItemKey + "=" + tag.ID.ToString()) : ResolveUrl(this.TaggedContentUrl + "?" + this.TagItemKey + "=" + HttpUtility.UrlEncode(tag.TagName));
                 Telerik.Web.IUrlService languageService = Telerik.Web.UrlServices.GetLanguageService();
                 if (languageService != null)
                 {
