@@ -659,8 +659,8 @@ namespace Telerik.Cms.Engine.WebControls.Tags
                 RadTabStrip tagsTabStrip = new RadTabStrip();
                 tagsTabStrip.Align = TabStripAlign.Right;
                 tagsTabStrip.CssClass = "tabstrip RadTabStrip_SitefinityPages";
-                // The tab strip has no ID here, while the container requires a control named
-                // "tagsTabStrip".
+                // The container requires a control named "tagsTabStrip".
+                tagsTabStrip.ID = "tagsTabStrip";
                 tagsTabStrip.MultiPageID = "RadMultiPage1";
                 tagsTabStrip.SelectedIndex = 0;
                 tagsTabStrip.CausesValidation = false;
@@ -672,6 +672,9 @@ namespace Telerik.Cms.Engine.WebControls.Tags
                 _tabMyTags.Text = Telerik.Cms.Engine.Resources.Messages.MyTags;
                 tagsTabStrip.Tabs.Add(_tabMyTags);
                 container.Controls.Add(tagsTabStrip);
+                Telerik.Cms.Web.UI.MessageControl message1 = new Telerik.Cms.Web.UI.MessageControl();
+                message1.ID = "message1";
+                container.Controls.Add(message1);
 
                 HtmlGenericControl clearDivider = new HtmlGenericControl("div");
                 clearDivider.Style.Add("class", "clear");
@@ -705,35 +708,43 @@ namespace Telerik.Cms.Engine.WebControls.Tags
                 HtmlGenericControl hr = new HtmlGenericControl("hr");
                 container.Controls.Add(hr);
 
+                Label emptyWindow = new Label();
+                emptyWindow.ID = "emptyWindow";
+                emptyWindow.Text = Telerik.Cms.Engine.Resources.Messages.NoTags;
+                container.Controls.Add(emptyWindow);
+                PlaceHolder viewTagsAsOption = new PlaceHolder();
+                viewTagsAsOption.ID = "viewTagsAsOption";
+                container.Controls.Add(viewTagsAsOption);
+
                 Label lblViewTagsAs = new Label();
                 lblViewTagsAs.Text = Telerik.Cms.Engine.Resources.Messages.ViewTagsAs;
-                container.Controls.Add(lblViewTagsAs);
+                viewTagsAsOption.Controls.Add(lblViewTagsAs);
 
                 LinkButton showAlphatbeticalList = new LinkButton();
                 showAlphatbeticalList.ID = "showAlphabeticalList";
                 showAlphatbeticalList.Text = Telerik.Cms.Engine.Resources.Messages.AlphabeticalList;
-                container.Controls.Add(showAlphatbeticalList);
+                viewTagsAsOption.Controls.Add(showAlphatbeticalList);
 
                 HtmlGenericControl span = new HtmlGenericControl("span");
                 span.InnerHtml = " | ";
-                container.Controls.Add(span);
+                viewTagsAsOption.Controls.Add(span);
 
                 LinkButton showPopularityList = new LinkButton();
                 showPopularityList.ID = "showPopularityList";
                 showPopularityList.Text = Telerik.Cms.Engine.Resources.Messages.PopularityList;
-                container.Controls.Add(showPopularityList);
+                viewTagsAsOption.Controls.Add(showPopularityList);
 
                 span = new HtmlGenericControl("span");
                 span.InnerHtml = " | ";
-                container.Controls.Add(span);
+                viewTagsAsOption.Controls.Add(span);
 
                 LinkButton showTagsCloud = new LinkButton();
                 showTagsCloud.ID = "showTagCloud";
                 showTagsCloud.Text = Telerik.Cms.Engine.Resources.Messages.TagCloud;
-                container.Controls.Add(showTagsCloud);
+                viewTagsAsOption.Controls.Add(showTagsCloud);
 
                 HtmlGenericControl br = new HtmlGenericControl("br");
-                container.Controls.Add(br);
+                viewTagsAsOption.Controls.Add(br);
 
                 MultiView mviewTags = new MultiView();
                 mviewTags.ID = "mviewTags";
@@ -791,6 +802,7 @@ namespace Telerik.Cms.Engine.WebControls.Tags
                     HtmlGenericControl br = new HtmlGenericControl("br");
                     container.Controls.Add(br);
                     Repeater rpt = new Repeater();
+                    rpt.ID = "rptTags";
                     rpt.ItemTemplate = new RptTagsItemTemplate();
                     container.Controls.Add(rpt);
                 }
@@ -812,9 +824,8 @@ namespace Telerik.Cms.Engine.WebControls.Tags
 
                     //  <strong><a href="#">T3</a></strong>
                     HtmlGenericControl strong = new HtmlGenericControl("strong");
-                    HtmlGenericControl bold = new HtmlGenericControl("a");
+                    LinkButton bold = new LinkButton();
                     bold.ID = "tag";
-                    bold.Attributes.Add("href", "#");
                     strong.Controls.Add(bold);
                     li.Controls.Add(strong);
 
@@ -900,10 +911,9 @@ namespace Telerik.Cms.Engine.WebControls.Tags
                     //  <strong><a href="#" class="tagCloudItem s">T3</a></strong>
 
                     HtmlGenericControl strong = new HtmlGenericControl("strong");
-                    HtmlGenericControl bold = new HtmlGenericControl("a");
+                    LinkButton bold = new LinkButton();
                     bold.ID = "tag";
-                    bold.Attributes.Add("href", "#");
-                    bold.Attributes.Add("class", "tagCloudItem s");
+                    bold.CssClass = "tagCloudItem s";
                     strong.Controls.Add(bold);
                     li.Controls.Add(strong);
 
