@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.ComponentModel.Design.Serialization;
 using System.Globalization;
 using System.Text;
 using System.Web.UI;
@@ -26,10 +25,6 @@ namespace Telerik.Cms.Engine.WebControls
 
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            if (destinationType == typeof(InstanceDescriptor))
-            {
-                return true;
-            }
             return base.CanConvertTo(context, destinationType);
         }
 

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Web.UI.WebControls;
 using Telerik.Cms.Engine.Resources;
 using System.Globalization;
-using System.ComponentModel.Design.Serialization;
 
 namespace Telerik.Cms.Engine.WebControls.Categories
 {
@@ -18,7 +17,7 @@ namespace Telerik.Cms.Engine.WebControls.Categories
 
 		public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
 		{
-			return destinationType == typeof (InstanceDescriptor) || base.CanConvertTo(context, destinationType);
+			return base.CanConvertTo(context, destinationType);
 		}
 
 		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
