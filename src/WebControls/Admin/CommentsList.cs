@@ -146,9 +146,9 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             bool canDelete = Host.Manager.GetPermission().CheckDemand(CrudRights.Delete);
             bool canModify = Host.Manager.GetPermission().CheckDemand(CrudRights.Modify);
 
-            // Delete and the modify buttons are cast to Control without a null check, so the
-            // template has to contain them even though their getters do not require them.
-            if (!canDelete)
+            // The modify buttons are cast to Control without a null check, so the template has
+            // to contain them even though their getters do not require them.
+            if (!canDelete && DeleteBulk != null)
                 ((Control)DeleteBulk).Visible = false;
 
             if (!canModify)
