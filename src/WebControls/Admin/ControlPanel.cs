@@ -2312,7 +2312,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                         }
                         if (!string.IsNullOrEmpty(this.tagFilter))
                         {
-                            this.listCnt.Title.Text = Messages.Tag + " : " + this.tagFilter;
+                            this.listCnt.Title.Text = Messages.Tag + " : " + System.Web.HttpUtility.HtmlEncode(this.tagFilter);
                         }
                         if (!string.IsNullOrEmpty(this.categoryFilter))
                         {

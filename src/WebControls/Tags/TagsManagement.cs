@@ -531,7 +531,7 @@ namespace Telerik.Cms.Engine.WebControls.Tags
 
                 LinkButton btnTag = (LinkButton)e.Item.FindControl("tag");
                 if (btnTag == null) throw new Exception(string.Format(Telerik.Cms.Engine.Resources.Messages.CannotFindControl, "LinkButton 'tag'", "'rptTags' ItemTemplate"));
-                btnTag.Text = tag.TagName;
+                btnTag.Text = System.Web.HttpUtility.HtmlEncode(tag.TagName);
                 btnTag.CommandName = "OpenContent";
                 // The tag name, not its ID, is sent as the filter argument; rptTags_ItemCommand
                 // passes it on to TagFilter handlers.
