@@ -69,11 +69,11 @@ namespace Telerik.Cms.Engine.WebControls
                 return this.ResolveUrl(val);
 
             int idBegin = val.IndexOf("]");
-            // A value without a closing bracket is returned unchanged.
-            if (idBegin < 0)
+            // A value that does not start with "[" or lacks a closing bracket is returned unchanged.
+            if (idBegin < 0 || !val.StartsWith("["))
                 return val;
 
-            // Assumes the value starts with "["; "[Html]0f..." yields provider "Html" and the text
+            // "[Html]0f..." yields provider "Html" and the text
             // after "]" as the ID.
             string providerName = val.Substring(1, idBegin - 1);
             string itemId = val.Substring(idBegin + 1);
