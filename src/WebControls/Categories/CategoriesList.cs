@@ -601,7 +601,7 @@ namespace Telerik.Cms.Engine.WebControls.Categories
                 // is appended without URL encoding.
                 linkControl.NavigateUrl = this.CategoryKeyType == CategoryKeyTypes.ID
                     ? this.ResolveUrl(this.CategoryContentUrl + "?" + this.CategoryKey + "=" + category.ID.ToString())
-                    : this.ResolveUrl(this.CategoryContentUrl + "?" + this.CategoryKey + "=" + category.CategoryName);
+                    : this.ResolveUrl(this.CategoryContentUrl + "?" + this.CategoryKey + "=" + HttpUtility.UrlEncode(category.CategoryName));
 
 
                 // When a language URL service is present, the link is rewritten to include the

@@ -503,7 +503,7 @@ namespace Telerik.Cms.Engine.WebControls.Categories
 			// CategoryKeyType.
 			string url = this.CategoryKeyType == CategoryKeyTypes.ID ?
 				this.ResolveUrl(this.CategoryContentUrl + "?" + this.CategoryKey + "=" + categoryId) :
-				this.ResolveUrl(this.CategoryContentUrl + "?" + this.CategoryKey + "=" + categoryName);
+				this.ResolveUrl(this.CategoryContentUrl + "?" + this.CategoryKey + "=" + System.Web.HttpUtility.UrlEncode(categoryName));
 
 			var service = Telerik.Web.UrlServices.GetLanguageService();
 			if (service != null)
