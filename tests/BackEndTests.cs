@@ -106,6 +106,11 @@ namespace Telerik.Cms.Engine.Tests
             Search(admin, "Author", ann);
             Assert.Contains(ann, admin.Html);
             Assert.DoesNotContain(bob, admin.Html);
+            // The comments of one item are searched the same way.
+            admin.Get(Panel + "&View=comments&Param=" + site.QuayId);
+            Search(admin, "Author", ann);
+            Assert.Contains(ann, admin.Html);
+            Assert.DoesNotContain(bob, admin.Html);
 
             admin.Get(Panel + "&View=comments");
             admin.PostBack(new Dictionary<string, string>(), Control(admin.Html, "tr", bob, "hide"));

@@ -79,6 +79,10 @@ namespace Telerik.Cms.Engine.Tests
             Assert.Contains("selectedTags\" value=\"quay;works;\"", admin.Html);
             Assert.Contains("<option value=\"" + Category + "\" selected=\"selected\">", admin.Html);
             admin.PostBack(new Dictionary<string, string>(), Target(admin, "CancelButton1"));
+
+            // A name with letters that are encoded in the URL.
+            Create(admin, "", "Café on the quay", "<p>Coffee by the water.</p>");
+            Assert.Contains("Coffee by the water.", site.Open().Get("Café-on-the-quay.aspx"));
         }
 
         [Fact]
@@ -96,6 +100,12 @@ namespace Telerik.Cms.Engine.Tests
             Assert.Contains("Publication_Date", admin.Html);
             Assert.DoesNotContain("Expiration_Date", admin.Html);
             admin.PostBack(new Dictionary<string, string>(), Target(admin, "CancelButton1"));
+
+            // Published, the item is shown at its URL.
+            admin.Get(Panel + News + "&View1=ContentItemPreview&Param=" + id);
+            foreach (string command in new[] { "SendForApproval", "Approve", "Publish" })
+                Run(admin, command);
+            Assert.Contains("No ferries.", site.Open().Get("News/Ferry-strike.aspx"));
         }
 
         [Fact]

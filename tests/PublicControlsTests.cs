@@ -27,7 +27,8 @@ namespace Telerik.Cms.Engine.Tests
 
         /// <summary>
         /// The site with published news items of March and January 2024 and December 2023, a draft,
-        /// tags, two categories (one with a sub-category) and a comment.
+        /// tags, two categories (one with an empty sub-category and one with a sub-category of two
+        /// levels) and a comment.
         /// </summary>
         public class NewsSite : SiteFixture
         {
@@ -36,12 +37,14 @@ namespace Telerik.Cms.Engine.Tests
             public NewsSite()
             {
                 Category("Quayside", null);
+                Category("Berths", "Quayside");
                 Category("Freight yard", "Quayside");
+                Category("Cranes", "Freight yard");
                 Category("Harbour events", null);
                 BoatShow = Item("Boat show", new DateTime(2024, 3, 20), "Harbour events", ContentStatus.Published, "<p>Boats of every size on the quay.</p>", "regatta");
                 AnchorBay = Item("Anchor bay reopens", new DateTime(2024, 3, 10), "Quayside", ContentStatus.Published,
                     "<p>The bay is open again; see <a href=\"[Generic_Content]" + BoatShow + "\">the boat show</a>.</p>", "regatta", "tugboats");
-                CargoRecord = Item("Cargo record", new DateTime(2024, 1, 5), "Freight yard", ContentStatus.Published, "<p>More freight than ever.</p>", "freight");
+                CargoRecord = Item("Cargo record", new DateTime(2024, 1, 5), "Cranes", ContentStatus.Published, "<p>More freight than ever.</p>", "freight");
                 Item("Winter storm", new DateTime(2023, 12, 2), "Quayside", ContentStatus.Published, "<p>The pier held.</p>");
                 Item("Year end fireworks", new DateTime(2023, 12, 28), "Harbour events", ContentStatus.Published, "<p>Lights over the water.</p>", "pyrotechnics");
                 Draft = Item("Dredging plan", new DateTime(2024, 3, 15), "Quayside", ContentStatus.Draft, "<p>Not decided yet.</p>", "regatta");
@@ -274,10 +277,10 @@ namespace Telerik.Cms.Engine.Tests
             visitor.Get("News.aspx");
             string quayside = "/News.aspx?" + ContentManager.CategoryKey + "=" + site.CategoryId("Quayside");
 
-            Assert.Equal(new[] { "Harbour events (2)", "Quayside (3)", "Freight yard (1)" },
+            Assert.Equal(new[] { "Harbour events (2)", "Quayside (3)", "Freight yard (1)", "Cranes (1)" },
                 Texts(Block(visitor.Html, "categoriesTree"), "class=\"rtIn\">(?<text>[^<]*)</a>"));
             Assert.Contains("<a href=\"" + quayside + "\" class=\"rtIn\">Quayside (3)</a>", visitor.Html);
-            Assert.Equal(new[] { "Freight yard (1)", "Harbour events (2)", "Quayside (3)" },
+            Assert.Equal(new[] { "Cranes (1)", "Harbour events (2)", "Quayside (3)" },
                 Regex.Matches(Block(visitor.Html, "categoriesList"), ">(?<name>[^<]*)</a> (?<count>\\(\\d+\\))").Cast<Match>()
                     .Select(m => m.Groups["name"].Value + " " + m.Groups["count"].Value));
 
@@ -316,6 +319,8 @@ namespace Telerik.Cms.Engine.Tests
             SiteClient visitor = site.Open();
             visitor.Get("News.aspx");
             Assert.Contains("<link rel=\"alternate\" type=\"application/rss+xml\" title=\"newsFeed\" href=\"/News/newsFeed.rss\"></link>", visitor.Html);
+            visitor.Get("News.aspx?from=www.example.org");
+            Assert.Contains("title=\"newsFeed\" href=\"/News/newsFeed.rss\"", visitor.Html);
 
             visitor.Get("News/newsFeed.rss");
             XElement channel = XDocument.Parse(visitor.Html).Root.Element("channel");

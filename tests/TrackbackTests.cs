@@ -102,7 +102,7 @@ namespace Telerik.Cms.Engine.Tests
         {
             site.Start();
             string links = string.Concat(site.Linked.Select(item => "<a href=\"" + site.BaseUrl + item.Url.Substring(2) + ".aspx?from=post\">timetable</a> "));
-            TrackbackHelper.PingBackContent("<p>Read " + links + "</p>", "Timetable notes", "http://127.0.0.1/notes", "The timetables changed.", "Notes");
+            TrackbackHelper.PingBackContent("<p>Tides &amp; fares<br>Read " + links + "</p>", "Timetable notes", "http://127.0.0.1/notes", "The timetables changed.", "Notes");
 
             foreach (IContent item in site.Linked)
             {
