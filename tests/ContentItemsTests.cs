@@ -18,7 +18,7 @@ namespace Telerik.Cms.Engine.Tests
         private const string Workflow = "&DataProvider=Workflow_Content";
         private const string News = "&DataProvider=News";
         private const string Service = "Sitefinity/Admin/Services/ContentService.asmx/";
-        private const string Category = "Issue5 Quays";
+        private const string Category = "Quay repairs";
         private readonly SiteFixture site;
 
         public ContentItemsTests(Site site)
@@ -90,9 +90,9 @@ namespace Telerik.Cms.Engine.Tests
         {
             SiteClient admin = site.Open("admin", "admin");
             admin.Get(Panel + News + "&View=cat");
-            admin.PostBack(new Dictionary<string, string> { { admin.FieldName("categoryName"), "Issue15 Ferries" }, { admin.FieldName("addCategory"), "Add" } });
-            string id = Create(admin, News, "Ferry strike", "<p>No ferries.</p>", ("selectedTags", "ferry;"), ("categoriesList", "Issue15 Ferries"));
-            Assert.Contains("<dt>Category</dt><dd>Issue15 Ferries</dd>", admin.Html);
+            admin.PostBack(new Dictionary<string, string> { { admin.FieldName("categoryName"), "Ferry services" }, { admin.FieldName("addCategory"), "Add" } });
+            string id = Create(admin, News, "Ferry strike", "<p>No ferries.</p>", ("selectedTags", "ferry;"), ("categoriesList", "Ferry services"));
+            Assert.Contains("<dt>Category</dt><dd>Ferry services</dd>", admin.Html);
 
             admin.Get(Panel + News + "&View1=ContentItemEdit&Param=" + id);
             Assert.Contains("selectedTags\" value=\"ferry;\"", admin.Html);

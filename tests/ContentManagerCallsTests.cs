@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Telerik.Cms.Engine.Tests
 {
-    /// <summary>Job 37: ContentManager's calls that no page uses, through the configured provider.</summary>
+    /// <summary>ContentManager's calls that no page uses, through the configured provider.</summary>
     public class ContentManagerCallsTests
     {
         private readonly ContentManager manager = new ContentManager();

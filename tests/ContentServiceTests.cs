@@ -10,7 +10,7 @@ using Xunit;
 namespace Telerik.Cms.Engine.Tests
 {
     /// <summary>
-    /// The content web service (job 31), called the way the admin page's script proxy calls it:
+    /// The content web service, called the way the admin page's script proxy calls it:
     /// JSON posted to ContentService.asmx/&lt;method&gt; in the signed-in user's session.
     /// </summary>
     public class ContentServiceTests : IClassFixture<ContentServiceTests.ServiceSite>

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Telerik.Cms.Engine.Tests
 {
-    /// <summary>Job 15: the older control panel (ControlPanel with CommandPanel) on its admin page.</summary>
+    /// <summary>The older control panel (ControlPanel with CommandPanel) on its admin page.</summary>
     public class ControlPanelTests : IClassFixture<ControlPanelTests.PanelSite>
     {
         private const string PanelPage = "Sitefinity/Admin/ControlPanel.aspx?provider=Generic_Content";

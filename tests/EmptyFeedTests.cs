@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Telerik.Cms.Engine.Tests
 {
-    /// <summary>Feed import (job 34): a feed without items.</summary>
+    /// <summary>Feed import: a feed without items.</summary>
     public class EmptyFeedTests
     {
         [Fact]

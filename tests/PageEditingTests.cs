@@ -8,7 +8,7 @@ using Xunit;
 namespace Telerik.Cms.Engine.Tests
 {
     /// <summary>
-    /// Jobs 28 and 29: the page editor's stand-in (a page's "?cmsEdit=" mode) with the designers
+    /// The page editor's stand-in (a page's "?cmsEdit=" mode) with the designers
     /// of GenericContent and ContentView, and the rules they rest on.
     /// </summary>
     public class PageEditingTests : IClassFixture<PageEditingTests.EditingSite>
@@ -68,7 +68,7 @@ namespace Telerik.Cms.Engine.Tests
             }
         }
 
-        /// <summary>Job 28: edit, share, edit the shared item in place, select a shared item, branch.</summary>
+        /// <summary>Edit, share, edit the shared item in place, select a shared item, branch.</summary>
         [Fact]
         public void TheGenericContentDesignerEditsSharesSelectsAndBranchesTheBlock()
         {
@@ -110,7 +110,7 @@ namespace Telerik.Cms.Engine.Tests
         }
 
         /// <summary>
-        /// Job 29: the ContentView designer's settings, mode and filters, kept by the page and applied
+        /// The ContentView designer's settings, mode and filters, kept by the page and applied
         /// by the control; a category renamed on the admin page keeps filtering the list.
         /// </summary>
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 namespace Telerik.Cms.Engine.Tests
 {
     /// <summary>
-    /// Job 30: the module's property editors and dialogs, opened by the page editor's stand-in
+    /// The module's property editors and dialogs, opened by the page editor's stand-in
     /// ("?cmsEdit=&lt;control&gt;&amp;cmsProperty=&lt;property&gt;"), and the tag editor of the older panel.
     /// </summary>
     public class PageEditorsTests : IClassFixture<PageEditorsTests.EditorsSite>

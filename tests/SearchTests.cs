@@ -8,7 +8,7 @@ using Xunit;
 namespace Telerik.Cms.Engine.Tests
 {
     /// <summary>
-    /// Search indexing (job 33): the host's search service makes its index of the module's items
+    /// Search indexing: the host's search service makes its index of the module's items
     /// with ContentIndexProvider and answers word queries on the site's page Search.aspx.
     /// </summary>
     public class SearchTests : IClassFixture<SearchTests.SearchSite>

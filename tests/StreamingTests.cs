@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Telerik.Cms.Engine.Tests
 {
-    /// <summary>Job 36: large items stored in chunks and sent back by ContentHttpHandler.</summary>
+    /// <summary>Large items stored in chunks and sent back by ContentHttpHandler.</summary>
     public class StreamingTests : IClassFixture<StreamingTests.StreamedSite>
     {
         private readonly StreamedSite site;

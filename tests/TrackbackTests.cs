@@ -11,7 +11,7 @@ using Xunit;
 namespace Telerik.Cms.Engine.Tests
 {
     /// <summary>
-    /// Trackbacks (job 32): the site's handler at Trackback.ashx takes pings for an item, and
+    /// Trackbacks: the site's handler at Trackback.ashx takes pings for an item, and
     /// TrackbackHelper sends them to the address that the item's page names in its RDF.
     /// </summary>
     public class TrackbackTests : IClassFixture<TrackbackTests.TrackbackSite>
