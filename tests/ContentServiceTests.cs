@@ -75,12 +75,11 @@ namespace Telerik.Cms.Engine.Tests
 
         private object[] ItemsIn(SiteClient client, Guid folder)
         {
-            object grid = Call(client, "GetContentItems", new
+            IDictionary<string, object> data = (IDictionary<string, object>)Call(client, "GetContentItems", new
             {
                 startRowIndex = 0, maximumRows = 10, sortExpression = "", filterExpression = "ParentID = " + folder,
                 requiredMetaFields = new[] { "Name" }, currentCulture = "", provider = "Generic_Content"
             });
-            IDictionary<string, object> data = (IDictionary<string, object>)grid;
             object[] items = (object[])data["Data"];
             Assert.Equal(items.Length, (int)data["Count"]);
             return Array.ConvertAll(items, delegate(object item) { return ((IDictionary<string, object>)item)["ID"]; });

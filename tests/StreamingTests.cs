@@ -70,7 +70,7 @@ namespace Telerik.Cms.Engine.Tests
             site.Start();
             using (HttpClient http = new HttpClient())
             {
-                HttpResponseMessage response = http.GetAsync(site.BaseUrl + ((IContent)site.LargeItem).UrlWithExtension.Substring(2)).Result;
+                HttpResponseMessage response = http.GetAsync(site.BaseUrl + site.LargeItem.UrlWithExtension.Substring(2)).Result;
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 Assert.Equal(site.Large, response.Content.ReadAsByteArrayAsync().Result);
             }

@@ -240,13 +240,13 @@ namespace Telerik.Cms.Web
         private string PageUrl()
         {
             string url = Request.RawUrl;
-            int q = url.IndexOf('?');
-            System.Collections.Specialized.NameValueCollection query = HttpUtility.ParseQueryString(q < 0 ? string.Empty : url.Substring(q + 1));
+            int queryStart = url.IndexOf('?');
+            System.Collections.Specialized.NameValueCollection query = HttpUtility.ParseQueryString(queryStart < 0 ? string.Empty : url.Substring(queryStart + 1));
             query.Remove(EditKey);
             query.Remove(PropertyKey);
             query.Remove(EditorKey);
             string rest = query.ToString();
-            return (q < 0 ? url : url.Substring(0, q)) + (rest.Length == 0 ? string.Empty : "?" + rest);
+            return (queryStart < 0 ? url : url.Substring(0, queryStart)) + (rest.Length == 0 ? string.Empty : "?" + rest);
         }
 
         /// <summary>

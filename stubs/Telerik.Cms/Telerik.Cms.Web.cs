@@ -25,11 +25,11 @@ namespace Telerik.Cms.Web
         {
             url = url ?? string.Empty;
             string queryString = string.Empty;
-            int q = url.IndexOf('?');
-            if (q >= 0)
+            int queryStart = url.IndexOf('?');
+            if (queryStart >= 0)
             {
-                queryString = url.Substring(q + 1);
-                url = url.Substring(0, q);
+                queryString = url.Substring(queryStart + 1);
+                url = url.Substring(0, queryStart);
             }
             if (url.StartsWith("~"))
                 url = url.Substring(1);

@@ -501,8 +501,7 @@ namespace Telerik.Web.UI
 
         private string GetString(string key)
         {
-            string value = (string)this.ViewState[key];
-            return value ?? String.Empty;
+            return (string)this.ViewState[key] ?? String.Empty;
         }
 
         private void SetDataProperty(string key, object value)
