@@ -55,9 +55,9 @@ namespace Telerik.Cms.Engine.WebControls
         {
             get
             {
-                string text1 = (string)this.ViewState["ImageUrl"];
-                if (text1 != null)
-                    return text1;
+                string imageUrl = (string)this.ViewState["ImageUrl"];
+                if (imageUrl != null)
+                    return imageUrl;
                 return string.Empty;
             }
             set
@@ -135,9 +135,9 @@ namespace Telerik.Cms.Engine.WebControls
         {
             get
             {
-                string text1 = (string)this.ViewState["Target"];
-                if (text1 != null)
-                    return text1;
+                string target = (string)this.ViewState["Target"];
+                if (target != null)
+                    return target;
                 return string.Empty;
             }
             set
@@ -164,9 +164,9 @@ namespace Telerik.Cms.Engine.WebControls
         {
             get
             {
-                object obj1 = this.ViewState["Text"];
-                if (obj1 != null)
-                    return (string)obj1;
+                object text = this.ViewState["Text"];
+                if (text != null)
+                    return (string)text;
                 return string.Empty;
             }
             set
@@ -192,22 +192,22 @@ namespace Telerik.Cms.Engine.WebControls
                 writer.AddAttribute(HtmlTextWriterAttribute.Disabled, "disabled");
 
             base.AddAttributesToRender(writer);
-            string text1 = this.NavigateUrl;
+            string value = this.NavigateUrl;
             // No href is written when NavigateUrl is empty or the link is disabled, even if PageId
             // is set.
-            if ((text1.Length > 0) && this.IsEnabled)
+            if ((value.Length > 0) && this.IsEnabled)
             {
                 // A dynamic link with a PageId becomes a bracketed provider token followed by the
                 // id. GetItemUrl splits that token back apart to look up the page.
-                string absoluteUrl = !useAsDynamicLink || this.PageId == Guid.Empty ? text1 : String.Format("[Sitefinity]{0}", this.PageId.ToString());
+                string absoluteUrl = !useAsDynamicLink || this.PageId == Guid.Empty ? value : String.Format("[Sitefinity]{0}", this.PageId.ToString());
                 string renderedUrl = this.GetItemUrl(absoluteUrl, true);
                 
                 writer.AddAttribute(HtmlTextWriterAttribute.Href, renderedUrl);  
             }
 
-            text1 = this.Target;
-            if (text1.Length > 0)
-                writer.AddAttribute(HtmlTextWriterAttribute.Target, text1);
+            value = this.Target;
+            if (value.Length > 0)
+                writer.AddAttribute(HtmlTextWriterAttribute.Target, value);
         }
 
 
@@ -233,12 +233,12 @@ namespace Telerik.Cms.Engine.WebControls
                 {
                     // When a non-literal child arrives, any earlier Text is moved into a leading
                     // LiteralControl first, which keeps the markup order.
-                    string text1 = this.Text;
+                    string text = this.Text;
 
-                    if (text1.Length != 0)
+                    if (text.Length != 0)
                     {
                         this.Text = string.Empty;
-                        base.AddParsedSubObject(new LiteralControl(text1));
+                        base.AddParsedSubObject(new LiteralControl(text));
                     }
 
                     base.AddParsedSubObject(obj);
@@ -256,9 +256,9 @@ namespace Telerik.Cms.Engine.WebControls
             if (savedState != null)
             {
                 base.LoadViewState(savedState);
-                string text1 = (string)this.ViewState["Text"];
-                if (text1 != null)
-                    this.Text = text1;
+                string text = (string)this.ViewState["Text"];
+                if (text != null)
+                    this.Text = text;
             }
         }
 
@@ -269,14 +269,14 @@ namespace Telerik.Cms.Engine.WebControls
         /// <param name="writer">A <see cref="T:System.Web.UI.HtmlTextWriter"></see> that represents the output stream to render HTML content on the client.</param>
         protected override void RenderContents(HtmlTextWriter writer)
         {
-            string text1 = this.ImageUrl;
+            string imageUrl = this.ImageUrl;
             // ImageUrl takes precedence over both Text and child controls. The image is rendered
             // with no alternate text.
-            if (text1.Length > 0)
+            if (imageUrl.Length > 0)
             {
-                Image image1 = new Image();
-                image1.ImageUrl = this.GetItemUrl(text1, true);
-                image1.RenderControl(writer);
+                Image image = new Image();
+                image.ImageUrl = this.GetItemUrl(imageUrl, true);
+                image.RenderControl(writer);
             }
             else
             {
