@@ -473,12 +473,12 @@ namespace Telerik.Cms.Engine.WebControls.Design
                 // deleted categories drop out of the selection.
                 List<string> categories = new List<string>(builder.ParseCategories().Length);
                 ICategory category;
-                foreach (string provider in builder.ParseCategories())
+                foreach (string categoryName in builder.ParseCategories())
                 {
-                    category = this.Manager.GetCategory(provider);
+                    category = this.Manager.GetCategory(categoryName);
                     if (category != null)
                     {
-                        categories.Add(provider);
+                        categories.Add(categoryName);
                     }
                 }
                 this.container.CategorySelectorControl.SelectedValues = categories;
