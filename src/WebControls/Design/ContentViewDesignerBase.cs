@@ -711,7 +711,7 @@ namespace Telerik.Cms.Engine.WebControls.Design
             }
             set
             {
-                this.container = (ContentViewDesignerBaseContainer)value;
+                this.container = value;
             }
         }
 
@@ -727,7 +727,7 @@ namespace Telerik.Cms.Engine.WebControls.Design
             }
             set
             {
-                this.component = (ContentView)value;
+                this.component = value;
             }
         }
 
@@ -743,7 +743,7 @@ namespace Telerik.Cms.Engine.WebControls.Design
             }
             set
             {
-                this.manager = (ContentManager)value;
+                this.manager = value;
             }
         }
 
