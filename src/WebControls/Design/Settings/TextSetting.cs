@@ -537,20 +537,20 @@ namespace Telerik.Cms.Engine.WebControls.Design.Settings
 
             // Reading Value here goes through the getter, so a null assignment yields the defaults
             // rather than skipping the load.
-            TextSettingValue file = Value as TextSettingValue;
+            TextSettingValue textValue = Value as TextSettingValue;
             
-            if (file != null)
+            if (textValue != null)
             {
                 // The target id follows the loaded value, so the setting retargets to whatever
                 // control the value names.
-                this.TargetID = file.TargetControlId;
-                this.VisibilityCheckBox.Checked = file.TargetControlVisible;
+                this.TargetID = textValue.TargetControlId;
+                this.VisibilityCheckBox.Checked = textValue.TargetControlVisible;
                 
-                this.FieldLabel.Text = file.LabelText;
+                this.FieldLabel.Text = textValue.LabelText;
 
-                if (file.PerformFormatting)
+                if (textValue.PerformFormatting)
                 {
-                    switch (file.FormatType)
+                    switch (textValue.FormatType)
                     {
                         case FormatTypes.DateTime:
                             // The match is an exact string comparison against item values. If
@@ -558,7 +558,7 @@ namespace Telerik.Cms.Engine.WebControls.Design.Settings
                             // only when format editing is allowed.
                             for (int i = 0; i < DateTimeFieldFormat.Items.Count; i++)
                             {
-                                if (DateTimeFieldFormat.Items[i].Value == file.FormatExpression)
+                                if (DateTimeFieldFormat.Items[i].Value == textValue.FormatExpression)
                                 {
                                     DateTimeFieldFormat.SelectedIndex = i;
                                     break;
@@ -568,7 +568,7 @@ namespace Telerik.Cms.Engine.WebControls.Design.Settings
                         case FormatTypes.Number:
                             for (int i = 0; i < NumberFieldFormat.Items.Count; i++)
                             {
-                                if (NumberFieldFormat.Items[i].Value == file.FormatExpression)
+                                if (NumberFieldFormat.Items[i].Value == textValue.FormatExpression)
                                 {
                                     NumberFieldFormat.SelectedIndex = i;
                                     break;
@@ -578,7 +578,7 @@ namespace Telerik.Cms.Engine.WebControls.Design.Settings
                         case FormatTypes.String:
                             // No list is involved here. The expression goes into the text box
                             // unchanged, including null.
-                            StringFieldFormat.Text = file.FormatExpression;
+                            StringFieldFormat.Text = textValue.FormatExpression;
                             break;
                     }
                 }
@@ -726,25 +726,25 @@ namespace Telerik.Cms.Engine.WebControls.Design.Settings
         /// </summary>
         private void PopulateNumberFormats()
         {
-            decimal now = 1258.7m;
+            decimal sample = 1258.7m;
 
 
-            ListItem formatItem = new ListItem(now.ToString("c"), "c");
+            ListItem formatItem = new ListItem(sample.ToString("c"), "c");
             this.NumberFieldFormat.Items.Add(formatItem);
 
-            formatItem = new ListItem(now.ToString("e"), "e");
+            formatItem = new ListItem(sample.ToString("e"), "e");
             this.NumberFieldFormat.Items.Add(formatItem);
 
-            formatItem = new ListItem(now.ToString("f"), "f");
+            formatItem = new ListItem(sample.ToString("f"), "f");
             this.NumberFieldFormat.Items.Add(formatItem);
 
-            formatItem = new ListItem(now.ToString("g"), "g");
+            formatItem = new ListItem(sample.ToString("g"), "g");
             this.NumberFieldFormat.Items.Add(formatItem);
 
-            formatItem = new ListItem(now.ToString("n"), "n");
+            formatItem = new ListItem(sample.ToString("n"), "n");
             this.NumberFieldFormat.Items.Add(formatItem);
 
-            formatItem = new ListItem(now.ToString("p"), "p");
+            formatItem = new ListItem(sample.ToString("p"), "p");
             this.NumberFieldFormat.Items.Add(formatItem);
         }
         #endregion
