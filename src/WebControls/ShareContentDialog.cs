@@ -27,7 +27,7 @@ namespace Telerik.Cms.Engine.WebControls
         /// <summary>
         /// Either display or hide the content of the dialog, based upon whether a provider name has been supplied.
         /// </summary>
-        private bool binding;
+        private bool shown;
 
         /// <summary>
         /// The name of the current content provider used by this container. Used to obtain the manager for it
@@ -271,10 +271,10 @@ namespace Telerik.Cms.Engine.WebControls
             if (savedState != null)
             {
                 // The slot order must match SaveControlState: index 0 holds the provider name and
-                // index 1 holds the binding flag.
+                // index 1 holds the shown flag.
                 var state = (object[])savedState;
                 this.providerName = (string)state[0];
-                this.binding = (bool)state[1];
+                this.shown = (bool)state[1];
             }
         }
 
@@ -286,7 +286,7 @@ namespace Telerik.Cms.Engine.WebControls
         /// </returns>
         protected override object SaveControlState()
         {
-            return new object[] { this.providerName, this.binding };
+            return new object[] { this.providerName, this.shown };
         }
 
         /// <summary>
@@ -305,7 +305,7 @@ namespace Telerik.Cms.Engine.WebControls
             }
 
             // While hidden, the dialog has no child controls and renders nothing.
-            if (!binding)
+            if (!shown)
             {
                 return;
             }
@@ -345,7 +345,7 @@ namespace Telerik.Cms.Engine.WebControls
         /// <param name="provider">Name of the provider.</param>
         public void Show(string provider)
         {
-            this.binding = true;
+            this.shown = true;
             this.providerName = provider;
             // Clearing this flag forces CreateChildControls to run again, so the dialog is rebuilt
             // for the new provider.
@@ -357,7 +357,7 @@ namespace Telerik.Cms.Engine.WebControls
         /// </summary>
         public void Hide()
         {
-            this.binding = false;
+            this.shown = false;
             this.providerName = null;
             // Clearing the flag drops the current children. The empty rebuild then renders
             // nothing.
