@@ -63,13 +63,13 @@ namespace Telerik.Cms.Engine.WebControls
             // the trailing empty entry.
             if (destinationType == typeof(String) && value is Guid[])
             {
-                StringBuilder sCategoriesAllowedDirectSelect = new StringBuilder();
+                StringBuilder builder = new StringBuilder();
                 foreach (Guid id in (Guid[])value)
                 {
-                    sCategoriesAllowedDirectSelect.Append(id.ToString());
-                    sCategoriesAllowedDirectSelect.Append(';');
+                    builder.Append(id.ToString());
+                    builder.Append(';');
                 }
-                return sCategoriesAllowedDirectSelect.ToString();
+                return builder.ToString();
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
