@@ -19,7 +19,6 @@ using Telerik.Cms.Web.UI;
 using Telerik.Web.UI;
 using Telerik.Web;
 using Telerik.Workflow;
-using NObjectBinder = Telerik.Cms.Engine.Resources.Messages;
 
 using System.ComponentModel.Design;
 using System.ComponentModel.Design.Serialization;
