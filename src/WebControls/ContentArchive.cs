@@ -767,23 +767,23 @@ namespace Telerik.Cms.Engine.WebControls
             // A placeholder node absorbs the first count suffix appended before any real year
             // exists; it is never added to the tree.
             RadTreeNode yearNode = new RadTreeNode();
-            foreach (ArchiveItem archiveItem1 in dates)
+            foreach (ArchiveItem archiveItem in dates)
             {
                 // Year nodes are created only when years are shown; in Months mode every month
                 // node goes straight to the root.
-                if (archiveItem1.Year != preYear && TimeDisplay != MonthAndYearMode.Months)
+                if (archiveItem.Year != preYear && TimeDisplay != MonthAndYearMode.Months)
                 {
                     if (DisplayContentCount)
                         yearNode.Text += " (" + countYear + ")";
 
-                    yearNode = new RadTreeNode(archiveItem1.Year.ToString(), archiveItem1.Year.ToString());
-                    yearNode.NavigateUrl = CreateArchiveItemValue(archiveItem1.Year, 0);
+                    yearNode = new RadTreeNode(archiveItem.Year.ToString(), archiveItem.Year.ToString());
+                    yearNode.NavigateUrl = CreateArchiveItemValue(archiveItem.Year, 0);
                     countYear = 0;
 
                     yearNode.Expanded = (TimeDisplay == MonthAndYearMode.MonthsAndYears);
 
-                    preYear = archiveItem1.Year;
-                    if (year == archiveItem1.Year)
+                    preYear = archiveItem.Year;
+                    if (year == archiveItem.Year)
                     {
                         yearNode.Selected = true;
                     }
@@ -791,11 +791,11 @@ namespace Telerik.Cms.Engine.WebControls
                 }
 
                 RadTreeNode monthNode = new RadTreeNode(CreateArchiveItemText(
-                    archiveItem1.Year, archiveItem1.Month, archiveItem1.Count), CreateArchiveItemValue(
-                    archiveItem1.Year, archiveItem1.Month));
+                    archiveItem.Year, archiveItem.Month, archiveItem.Count), CreateArchiveItemValue(
+                    archiveItem.Year, archiveItem.Month));
 
-                monthNode.NavigateUrl = CreateArchiveItemValue(archiveItem1.Year, archiveItem1.Month);
-                if (month == archiveItem1.Month && year == archiveItem1.Year)
+                monthNode.NavigateUrl = CreateArchiveItemValue(archiveItem.Year, archiveItem.Month);
+                if (month == archiveItem.Month && year == archiveItem.Year)
                 {
                     monthNode.Selected = true;
                 }
@@ -811,7 +811,7 @@ namespace Telerik.Cms.Engine.WebControls
                         break;
                 }
 
-                countYear += archiveItem1.Count;
+                countYear += archiveItem.Count;
             }
 
             // The total for the final year is appended after the loop because no later year
@@ -849,10 +849,10 @@ namespace Telerik.Cms.Engine.WebControls
             if (!this.Manager.MetaKeys.ContainsKey(this.PublicationDateMetaKey) && this.CustomDataSource == null)
                 return tempList;
 
-            IList allPages;
+            IList items;
             if (CustomDataSource != null)
             {
-                allPages = CustomDataSource;
+                items = CustomDataSource;
             }
             else
             {
@@ -868,7 +868,7 @@ namespace Telerik.Cms.Engine.WebControls
                 {
                     // Offset 0 and count 0 are passed so every matching published item is loaded;
                     // the whole result is then walked in memory to build the month counts.
-                    allPages = Manager.GetContent(
+                    items = Manager.GetContent(
                         0, // start at very first offset
                         0,
                         sortExpr, // sorting param
@@ -897,13 +897,13 @@ namespace Telerik.Cms.Engine.WebControls
             int monthCount = 0;
             int itemsCounted = 0;
 
-            foreach (IContent page in allPages)
+            foreach (IContent item in items)
             {
-                // The grouping below assumes allPages is ordered by publication date descending,
+                // The grouping below assumes items are ordered by publication date descending,
                 // so each month's items are contiguous; a custom data source must keep that order
                 // or months will repeat. The cast throws if an item lacks a DateTime value under
                 // this key.
-                DateTime publicationDate = (DateTime)page.GetMetaData(this.PublicationDateMetaKey);
+                DateTime publicationDate = (DateTime)item.GetMetaData(this.PublicationDateMetaKey);
                 itemsCounted++;
                 // A change of month or year closes the previous run. The very first item lands in
                 // the else branch, so monthCount becomes 1 without emitting an empty entry for
@@ -926,7 +926,7 @@ namespace Telerik.Cms.Engine.WebControls
                 // The last run is flushed here because no later item triggers it. Example: dates
                 // Mar, Mar, Feb give Mar(2) on the Feb item, then Feb(1) here. An empty list emits
                 // nothing.
-                if (itemsCounted == allPages.Count)
+                if (itemsCounted == items.Count)
                     tempList.Add(new ArchiveItem(currentYear, currentMonth, monthCount == 0 ? 1 : monthCount));
             }
 
