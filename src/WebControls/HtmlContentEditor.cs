@@ -571,20 +571,20 @@ namespace Telerik.Cms.Engine.WebControls
 
             //select content type. here we have only html content
 
-            IContent staged = this.Manager.CreateContent("text/html");
-            staged.Content = this.Editor.Content;
+            IContent item = this.Manager.CreateContent("text/html");
+            item.Content = this.Editor.Content;
 
-            ContentMetaFields content = (ContentMetaFields)sender;
+            ContentMetaFields metaFields = (ContentMetaFields)sender;
             // The dialog's meta fields are written onto the new item before the item itself is
             // saved.
-            content.Content = staged;
-            content.SaveContent();
-            this.Manager.SaveContent(staged);
+            metaFields.Content = item;
+            metaFields.SaveContent();
+            this.Manager.SaveContent(item);
 
             // After sharing, the property value becomes the new item's ID and the editor switches
             // to shared mode.
-            this.contId = staged.ID;
-            this.canModify = this.Manager.GetPermission(staged, CrudRights.Modify).CheckDemand();
+            this.contId = item.ID;
+            this.canModify = this.Manager.GetPermission(item, CrudRights.Modify).CheckDemand();
             this.OnValueChanged(new ValueChangedEventArgs(this.contId.ToString(), this.ProviderName));
             this.ChildControlsCreated = false;
         }
