@@ -316,8 +316,7 @@ namespace Telerik.Cms.Engine.WebControls
                 }
                 // Links stored in unresolved form are turned into real URLs for display;
                 // radEditor_TextChanged unresolves them again before storing.
-                var resolvedData = LinkParser.ResolveLinks(value, new GetItemUrl(ContentManager.ResolveItemUrl), null, true, false);
-                this.Editor.Content = resolvedData;
+                this.Editor.Content = LinkParser.ResolveLinks(value, new GetItemUrl(ContentManager.ResolveItemUrl), null, true, false);
             }
         }
 
