@@ -150,7 +150,7 @@ namespace Telerik.Cms.Engine.WebControls
 
             // The hint after a field shows the UI language in parentheses; for an English UI it
             // reads "(en)".
-            string template2 = "({0})";
+            string hintFormat = "({0})";
             string languageCode = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
 
             foreach (IMetaInfo metaInfo in manager.MetaKeys.Values)
@@ -279,14 +279,14 @@ namespace Telerik.Cms.Engine.WebControls
                                 {
                                     // For a localizable field the hint is the current language,
                                     // such as "(en)".
-                                    labelControl.InnerText = String.Format(template2, languageCode);
+                                    labelControl.InnerText = String.Format(hintFormat, languageCode);
                                 }
                                 else
                                 {
                                     // A non-localizable field gets a hint on a new line saying it
                                     // applies to all languages, with the allLang class used for
                                     // styling.
-                                    labelControl.InnerHtml = "<br />" + String.Format(template2, Messages.ForAllLanguages);
+                                    labelControl.InnerHtml = "<br />" + String.Format(hintFormat, Messages.ForAllLanguages);
                                     labelControl.Attributes.Add("class", "allLang");
                                 }
                             }
