@@ -221,7 +221,7 @@ namespace Telerik.Cms.Engine.WebControls
                                         dt = dinput.MaxDate;
                                     }
 
-                                    (ctrl as RadDateInput).SelectedDate = dt;
+                                    dinput.SelectedDate = dt;
                                     break;
                                 }
 
@@ -238,7 +238,7 @@ namespace Telerik.Cms.Engine.WebControls
                                         dt = dp.MaxDate;
                                     }
 
-                                    (ctrl as RadDatePicker).SelectedDate = dt;
+                                    dp.SelectedDate = dt;
                                     // The picker has its value set, so text assignment is skipped.
                                     break;
                                 }
