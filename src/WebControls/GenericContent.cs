@@ -161,8 +161,8 @@ namespace Telerik.Cms.Engine.WebControls
         {
             get
             {
-                object allowRollback = this.ViewState["AllowRollback"];
-                return allowRollback != null && (bool)allowRollback;
+                object useStagedVersion = this.ViewState["AllowRollback"];
+                return useStagedVersion != null && (bool)useStagedVersion;
             }
             set
             {
