@@ -359,7 +359,7 @@ namespace Telerik.Cms.Engine.WebControls.Tags
                 int size = tag.ContentsTagged;
 
                 // Set the size of the tag to be relative to the application's most popular tag.
-                double divider;
+                double fontSize;
                 // MaxContentTagged stays zero when there are no tags or the top tag has no
                 // content, so this guard avoids division by zero and leaves the font size unset.
                 if (this.MaxContentTagged != 0)
@@ -368,8 +368,8 @@ namespace Telerik.Cms.Engine.WebControls.Tags
                     // to double, so sizes run from 75% up to 300% in whole steps. Example: size 4,
                     // max 10 gives 75 + 900/10 = 165%. A tag used more often than MaxContentTagged
                     // exceeds 300%.
-                    divider = 75 + 225 * size / this.MaxContentTagged;
-                    hyperlink.Style.Add(HtmlTextWriterStyle.FontSize, divider.ToString() + "%");
+                    fontSize = 75 + 225 * size / this.MaxContentTagged;
+                    hyperlink.Style.Add(HtmlTextWriterStyle.FontSize, fontSize.ToString() + "%");
                 }
             }
         }
