@@ -425,9 +425,9 @@ namespace Telerik.Cms.Engine.WebControls.Design.Settings
         /// <summary>
         /// The first argument is stored as UserMode, using the same 0 or 1 values as UserModes.
         /// </summary>
-        public BehaviorSettingEventArgs(int useAutoMode, string singleItemUrl)
+        public BehaviorSettingEventArgs(int userMode, string singleItemUrl)
         {
-            this.userMode = useAutoMode;
+            this.userMode = userMode;
             this.singleItemUrl = singleItemUrl;
         }
 
