@@ -577,10 +577,10 @@ namespace Telerik.Cms.Engine.WebControls
         /// comma on is cut off, so the final entry keeps a trailing space. An empty list gives an
         /// empty string.
         /// </summary>
-        private string ConvertListToCommaDelimitedString(List<string> str)
+        private string ConvertListToCommaDelimitedString(List<string> values)
         {
             string retval = string.Empty;
-            foreach (string s in str)
+            foreach (string s in values)
             {
                 retval += s + " ,";
             }
