@@ -516,11 +516,9 @@ namespace Telerik.Cms.Engine.WebControls
 
             AddHierarchicalCategoriesFilter(filterBuilder);
 
-            IList retVal = Manager.GetContent(startIndex, itemsPerPage
+            return Manager.GetContent(startIndex, itemsPerPage
                 , SortExpression, filterBuilder.ParseTagFilter()
                 , ContentStatus.Published, null, filterBuilder.ParseParentsFilter(), filterBuilder.ParseMetaFieldsFilter());
-
-            return retVal;
         }
 
         /// <summary>
