@@ -39,14 +39,14 @@ namespace Telerik.Cms.Engine.WebControls.Design.Selectors
             {
                 // The default application path is used whenever no path has been stored in
                 // ViewState.
-                object templateName = this.ViewState["TemplatePath"];
-                if (templateName == null)
+                object templatePath = this.ViewState["TemplatePath"];
+                if (templatePath == null)
                 {
                     return "~/Sitefinity/Admin/ControlTemplates/Selectors/ParentSelectorTemplate.ascx";
                 }
                 else
                 {
-                    return (string)templateName;
+                    return (string)templatePath;
                 }
             }
             set
