@@ -195,7 +195,7 @@ namespace Telerik.Cms.Engine.WebControls
 		{
 			// Control state keeps these settings across postbacks even with view state off; the
 			// order must match LoadControlState.
-			object[] state = new object[] 
+			return new object[] 
 			{ 
 				this.providerName,
 				this.archiveMode,
@@ -204,7 +204,6 @@ namespace Telerik.Cms.Engine.WebControls
 				this.publicationDateMetaKey,
 				this.archivePageUrl
 			};
-			return state;
 		}
 
 		/// <summary>

@@ -129,11 +129,10 @@ namespace Telerik.Cms.Engine.WebControls
 
         protected override object SaveControlState()
         {
-            object[] state = new object[] {
+            return new object[] {
                 selectedIds,
                 feedProviderName
             };
-            return state;
         }
 
         protected override void CreateChildControls()

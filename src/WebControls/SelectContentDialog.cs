@@ -259,13 +259,12 @@ namespace Telerik.Cms.Engine.WebControls
 
 		protected override object SaveControlState()
 		{
-			object[] state = new object[] 
+			return new object[] 
                             {
                                 this.providerName, 
                                 this.filterExp,
                                 this.providers
                             };
-			return state;
 		}
 
 		protected override void OnPreRender(EventArgs e)
