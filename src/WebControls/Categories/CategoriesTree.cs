@@ -566,8 +566,7 @@ namespace Telerik.Cms.Engine.WebControls.Categories
 				categoryMetaSeachInfos.Add(new MetaSearchInfo(MetaValueTypes.ShortText, "Category", categoryItem.CategoryName, SearchCondition.Equal, JoinType.And));
 			}
 
-			int result = this.Manager.GetContent(0, 0, string.Empty, ContentStatus.Published, categoryMetaSeachInfos.ToArray()).Count;
-			return result;
+			return this.Manager.GetContent(0, 0, string.Empty, ContentStatus.Published, categoryMetaSeachInfos.ToArray()).Count;
 		}
 
 		/// <summary>
