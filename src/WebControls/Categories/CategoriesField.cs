@@ -56,7 +56,7 @@ namespace Telerik.Cms.Engine.WebControls.Categories
                 // returned rather than null.
                 if (container != null)
                 {
-                    return container.CategoriesList.SelectedValue as string;
+                    return container.CategoriesList.SelectedValue;
                 }
                 return String.Empty;
             }
