@@ -503,7 +503,7 @@ namespace Telerik.Cms.Engine.WebControls.Tags
             {
                 KeyValuePair<string, List<ITag>> dataItem = (KeyValuePair<string, List<ITag>>)e.Item.DataItem;
                 string key = dataItem.Key;
-                IList<ITag> value = ((KeyValuePair<string, List<ITag>>)e.Item.DataItem).Value;
+                IList<ITag> value = dataItem.Value;
 
                 ITextControl letterControl = (ITextControl)e.Item.FindControl("lblLetter");
                 // The letter label and the nested repeater are required by every alphabetical-list
