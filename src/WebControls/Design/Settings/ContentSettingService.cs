@@ -55,9 +55,9 @@ namespace Telerik.Cms.Engine.WebControls.Design.Settings
 					string htmlToStripText = value.TagsToStrip;
 
 					//strip ALL HTML?
-					if(value.HtmlStripMode == HtmlStripModes.StripAll || value.HtmlStripMode == 0)
+					if(value.HtmlStripMode == HtmlStripModes.StripAll || value.HtmlStripMode == HtmlStripModes.NoStrip)
 					{
-						// When stripping all HTML, or when the mode is the enum's zero value, the
+						// When stripping all HTML, or when the mode is NoStrip, the
 						// listed tags are ignored. Stripping all tags is signalled by the flag
 						// below instead.
 						htmlToStripText = string.Empty;
