@@ -1400,7 +1400,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             private RadEditor commText;
             private IEditableTextControl authText;
             private IEditableTextControl emailText;
-            private IEditableTextControl webSText;
+            private IEditableTextControl webSiteText;
             private ListControl visibleComment;
             private IButtonControl saveBtn;
             private IButtonControl cancelBtn;
@@ -1501,11 +1501,11 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             {
                 get
                 {
-                    if (webSText == null)
+                    if (webSiteText == null)
                     {
-                        webSText = (IEditableTextControl)FindControl(typeof(IEditableTextControl), "webSiteTxt", true);
+                        webSiteText = (IEditableTextControl)FindControl(typeof(IEditableTextControl), "webSiteTxt", true);
                     }
-                    return webSText;
+                    return webSiteText;
                 }
             }
 
@@ -2737,8 +2737,8 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         /// <param name="stg">The current state.</param>
         protected virtual void SetEditContainer(int idx, StagedContent stg)
         {
-            GlobalPermission disableEditPermission = GetPermission(stg);
-            bool modify = disableEditPermission.CheckDemand(Permissions.Modify);
+            GlobalPermission modifyPermission = GetPermission(stg);
+            bool modify = modifyPermission.CheckDemand(Permissions.Modify);
 
             this.editTemplate = this.EditTemplate;
 
@@ -2827,13 +2827,13 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             this.ShowMetaData(content, metaKeysData);
 
             bool modify = this.GetPermission(itemId).CheckDemand(Permissions.Modify);
-            bool isDisabled = !IsDisabled(content);
+            bool isEnabled = !IsDisabled(content);
 
             if (this.edtrCnt.EditCommand1 != null)
             {
                 WebControl control = (WebControl)this.edtrCnt.EditCommand1;
                 control.Visible = modify;
-                control.Enabled = isDisabled;
+                control.Enabled = isEnabled;
                 this.edtrCnt.EditCommand1.CommandName = "Edit";
                 this.edtrCnt.EditCommand1.Command += new CommandEventHandler(this.button_Command);
             }
@@ -2841,7 +2841,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             {
                 WebControl control = (WebControl)this.edtrCnt.EditCommand2;
                 control.Visible = modify;
-                control.Enabled = isDisabled;
+                control.Enabled = isEnabled;
                 this.edtrCnt.EditCommand2.CommandName = "Edit";
                 this.edtrCnt.EditCommand2.Command += new CommandEventHandler(this.button_Command);
             }
@@ -2921,8 +2921,8 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                     switch (cwf.ApprovalStatus)
                     {
                         case ApprovalStatus.Draft:
-                            GlobalPermission per1 = GetPermission(content);
-                            wfMenu.Enabled = per1.CheckDemand(Permissions.Modify);
+                            GlobalPermission modifyPermission = GetPermission(content);
+                            wfMenu.Enabled = modifyPermission.CheckDemand(Permissions.Modify);
                             break;
                         case ApprovalStatus.ApprovalPending:
                             GlobalPermission approvalPermission = GetPermission();
@@ -3384,11 +3384,11 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 
             if (cmnt != null)
             {
-                object parensTitle = cmnt.Parent.GetMetaData(this.manager.Provider.DefaultMetaField);
+                object parentTitle = cmnt.Parent.GetMetaData(this.manager.Provider.DefaultMetaField);
 
-                if (parensTitle != null)
+                if (parentTitle != null)
                 {
-                    this.cmntsEditCnt.ParentLink.Text = parensTitle.ToString();
+                    this.cmntsEditCnt.ParentLink.Text = parentTitle.ToString();
                 }
                 this.cmntsEditCnt.CommentText.Text = cmnt.Text;
                 this.cmntsEditCnt.AuthorText.Text = cmnt.Author;
@@ -3475,35 +3475,35 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         {
             Dictionary<object, object> metaKeys = new Dictionary<object, object>();
 
-            IMetaInfo[] mi = new IMetaInfo[manager.GetMetaKeys(stg).Values.Count];
-            manager.GetMetaKeys(stg).Values.CopyTo(mi, 0);
-            Array.Sort(mi, new ValueTypeComparer());
+            IMetaInfo[] metaInfos = new IMetaInfo[manager.GetMetaKeys(stg).Values.Count];
+            manager.GetMetaKeys(stg).Values.CopyTo(metaInfos, 0);
+            Array.Sort(metaInfos, new ValueTypeComparer());
                      
-            foreach (IMetaInfo _mi in mi)
+            foreach (IMetaInfo metaInfo in metaInfos)
             {
-                if (_mi.Key == "Name" || _mi.Key == "Title")
+                if (metaInfo.Key == "Name" || metaInfo.Key == "Title")
                 {
-                    object tempKey = stg.GetMetaData(_mi.Key);
+                    object tempKey = stg.GetMetaData(metaInfo.Key);
                     if (tempKey != null)
                     {
                         this.edtrCnt.ItemName.Text = tempKey.ToString();
                     }
                 }
-                else if (_mi.Key != "BlogID" && _mi.Visible)
+                else if (metaInfo.Key != "BlogID" && metaInfo.Visible)
                 {
-                    object tempKey = _mi.Key;
+                    object tempKey = metaInfo.Key;
                     object tempValue = "";
                     tempKey = tempKey.ToString().Replace("_", " ");
 
-                    if (stg.GetMetaData(_mi.Key) != null)
+                    if (stg.GetMetaData(metaInfo.Key) != null)
                     {
-                        if (_mi.ValueType == MetaValueTypes.DateTime)
+                        if (metaInfo.ValueType == MetaValueTypes.DateTime)
                         {
-                            tempValue = Convert.ToDateTime(stg.GetMetaData(_mi.Key)).ToString("dd MMM yyyy, hh:mm:tt");
+                            tempValue = Convert.ToDateTime(stg.GetMetaData(metaInfo.Key)).ToString("dd MMM yyyy, hh:mm:tt");
                         }
                         else
                         {
-                            tempValue = stg.GetMetaData(_mi.Key);
+                            tempValue = stg.GetMetaData(metaInfo.Key);
                         }
                     }
                     metaKeys.Add(tempKey, tempValue);
@@ -3615,8 +3615,8 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                     this.statusRowIndex = -1;
                     for (int i = 0; i < e.Row.Cells.Count; i++)
                     {
-                        TableCell index = e.Row.Cells[i];
-                        Control statusControl = index.FindControl("statusMessage");
+                        TableCell cell = e.Row.Cells[i];
+                        Control statusControl = cell.FindControl("statusMessage");
 
                         if (statusControl != null)
                         {
@@ -4126,8 +4126,8 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                     this.chekcRowIndex = -1;
                     for (int i = 0; i < e.Row.Cells.Count; i++)
                     {
-                        TableCell index = e.Row.Cells[i];
-                        Control temp = index.FindControl("rowCheck");
+                        TableCell cell = e.Row.Cells[i];
+                        Control temp = cell.FindControl("rowCheck");
                         if (temp != null)
                         {
                             this.chekcRowIndex = i;
@@ -4160,11 +4160,11 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                                 IButtonControl btn = control as IButtonControl;
                                 btn.CommandArgument = row.Parent.ID.ToString();
 
-                                object Title = row.Parent.GetMetaData(this.manager.Provider.DefaultMetaField);
+                                object parentTitle = row.Parent.GetMetaData(this.manager.Provider.DefaultMetaField);
 
-                                if (Title != null)
+                                if (parentTitle != null)
                                 {
-                                    string title = Title.ToString();
+                                    string title = parentTitle.ToString();
                                     
                                     if (string.IsNullOrEmpty(title))
                                     {
