@@ -140,13 +140,13 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         protected virtual void SetEditContainer(int idx, StagedContent stg)
         {
             // The Edit tab is shown only to users allowed to modify the current state.
-            bool isStaged = this.Host.Manager.GetPermission((IContent)stg).CheckDemand(CrudRights.Modify);
+            bool canModify = this.Host.Manager.GetPermission((IContent)stg).CheckDemand(CrudRights.Modify);
 
             // show or hide versioning controls
             if (this.TabStrip != null)
             {
                 RadTabStrip radTabs = this.TabStrip;
-                if (!isStaged)
+                if (!canModify)
                 {
                     radTabs.Tabs[(int)ContentItemTabs.Edit].Visible = false;
                 }
