@@ -531,7 +531,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         /// </summary>
         protected virtual void SaveContent()
         {
-            IContent encToEdit;
+            IContent itemToEdit;
             Guid itemId = Guid.Empty;
 
             if (!IsNewItem())
@@ -544,28 +544,28 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                 DemandPermission(CrudRights.Create);
                 // A new item gets its id here, so the redirect below goes to the newly created
                 // item.
-                encToEdit = this.Manager.CreateContent("text/html");
-                itemId = encToEdit.ID;
+                itemToEdit = this.Manager.CreateContent("text/html");
+                itemId = itemToEdit.ID;
             }
             else
             {
                 //edit existing item
-                encToEdit = this.Manager.GetStagedContent(itemId);
-                DemandPermission(CrudRights.Modify, encToEdit);
+                itemToEdit = this.Manager.GetStagedContent(itemId);
+                DemandPermission(CrudRights.Modify, itemToEdit);
             }
 
-            encToEdit.Content = LinkParser.UnresolveLinks(this.Editor.Text);
+            itemToEdit.Content = LinkParser.UnresolveLinks(this.Editor.Text);
 
             // sitemap
             if (this.ParentId != Guid.Empty && IsNewItem())
             {
-                encToEdit.ParentID = this.ParentId;
+                itemToEdit.ParentID = this.ParentId;
             }
 
             // The category count cache is cleared using the category held before the meta fields
             // are saved.
-            if (this.Manager.MetaKeys.ContainsKey("Category") && encToEdit.GetMetaData("Category") != null)
-                this.Manager.InvalidateCategoryCountCache(encToEdit.GetMetaData("Category").ToString());
+            if (this.Manager.MetaKeys.ContainsKey("Category") && itemToEdit.GetMetaData("Category") != null)
+                this.Manager.InvalidateCategoryCountCache(itemToEdit.GetMetaData("Category").ToString());
 
             // Only the first "Name" or "Title" key found is copied from its text field; the loop
             // stops after that one.
@@ -578,7 +578,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                     ITextControl txt = ctrl as ITextControl;
                     if (txt != null)
                     {
-                        encToEdit.SetMetaData(mf.Key, txt.Text);
+                        itemToEdit.SetMetaData(mf.Key, txt.Text);
                     }
                     cancelLoop = true;
                 }
@@ -590,13 +590,13 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 
 
             this.MetaFields.ContentManager = this.Manager;
-            this.MetaFields.Content = encToEdit;
+            this.MetaFields.Content = itemToEdit;
             this.MetaFields.SaveContent();
 
             // SelectedTags is null when the tag editor raised no Changed event during this
             // postback.
-            this.Host.Manager.SaveTags(encToEdit.ID, SelectedTags);
-            this.Manager.SaveContent(encToEdit);
+            this.Host.Manager.SaveTags(itemToEdit.ID, SelectedTags);
+            this.Manager.SaveContent(itemToEdit);
 
             /* Redirect the page to the first view */
             HttpContext.Current.Response.Redirect(this.GetPreviewCommand(itemId));
