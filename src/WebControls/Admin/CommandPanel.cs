@@ -65,11 +65,11 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             {
                 // Both null and empty stored values come back as String.Empty, so callers test
                 // only for empty.
-                string test = (string)this.ViewState["ItemTemplatePath"];
+                string itemTemplatePath = (string)this.ViewState["ItemTemplatePath"];
 
-                if ((!String.IsNullOrEmpty(test)))
+                if ((!String.IsNullOrEmpty(itemTemplatePath)))
                 {
-                    return test;
+                    return itemTemplatePath;
                 }
 
                 return String.Empty;
@@ -162,9 +162,9 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                 {
                     // The cast to GlobalPermissions assumes the security root of the default
                     // provider is a global permission root.
-                    ISecured defaultPageRoot = ContentManager.SecurityRoots[ConfigHelper.Handler.DefaultProvider];
-                    GlobalPermission defaultPageProviderDemandRight = new GlobalPermission((GlobalPermissions)defaultPageRoot, Telerik.Security.Permissions.CrudRights.View);
-                    if (defaultPageProviderDemandRight.CheckDemand())
+                    ISecured defaultProviderRoot = ContentManager.SecurityRoots[ConfigHelper.Handler.DefaultProvider];
+                    GlobalPermission defaultProviderViewRight = new GlobalPermission((GlobalPermissions)defaultProviderRoot, Telerik.Security.Permissions.CrudRights.View);
+                    if (defaultProviderViewRight.CheckDemand())
                     {
                         this.providerName = ConfigHelper.Handler.DefaultProvider;
                     }
