@@ -413,8 +413,8 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                     {
                         uiParentItem.NavigateUrl = GetParentItemCommand(comment.Parent.ID.ToString());
                         this.CreateHostViewCommand<ContentItemPreview<ContentItemsView>>(comment.Parent.ID.ToString());
-                        object ot = comment.Parent.GetMetaData(Host.Manager.Provider.DefaultMetaField);
-                        uiParentItem.Text = ot == null ? Messages.ParentItem : ot.ToString();
+                        object parentName = comment.Parent.GetMetaData(Host.Manager.Provider.DefaultMetaField);
+                        uiParentItem.Text = parentName == null ? Messages.ParentItem : parentName.ToString();
                     }
 
                     //mark it visually
