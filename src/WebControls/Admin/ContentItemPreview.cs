@@ -375,20 +375,20 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         {
             // When the item passed in is not staged, its current state is looked up so permission,
             // lock and workflow checks run against the staged copy if one exists.
-            IContent cmpContentItem = cnt;
-            StagedContent cmpStgContentItem = cnt as StagedContent;
-            if (cmpStgContentItem == null)
+            IContent currentItem = cnt;
+            StagedContent stagedItem = cnt as StagedContent;
+            if (stagedItem == null)
             {
-                cmpStgContentItem = this.Manager.GetCurrentState(cnt.ID);
-                if (cmpStgContentItem != null)
+                stagedItem = this.Manager.GetCurrentState(cnt.ID);
+                if (stagedItem != null)
                 {
-                    cmpContentItem = cmpStgContentItem;
+                    currentItem = stagedItem;
                 }
             }
 
             // Permission is checked on the staged copy where present, because that is what an edit
             // would change.
-            bool hasModifyRights = this.Manager.GetPermission(cmpContentItem).CheckDemand(CrudRights.Modify);
+            bool hasModifyRights = this.Manager.GetPermission(currentItem).CheckDemand(CrudRights.Modify);
 
             if (this.TabStrip != null)
             {
@@ -419,14 +419,14 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             Control lockWarning = (Control)this.LockedWarning;
             if (lockWarning != null)
             {
-                if (cmpStgContentItem != null)
+                if (stagedItem != null)
                 {
                     // A lock held by the current user (compared case-insensitively) sends them
                     // straight to the edit view; Redirect with true ends the response, so the
                     // lines after it do not run in a request.
-                    if (cmpStgContentItem.Locked)
+                    if (stagedItem.Locked)
                     {
-                        if (SecurityManager.GetCurrentUserName().Equals(cmpStgContentItem.Modifier, StringComparison.OrdinalIgnoreCase))
+                        if (SecurityManager.GetCurrentUserName().Equals(stagedItem.Modifier, StringComparison.OrdinalIgnoreCase))
                         {
                             if (HttpContext.Current != null)
                             {
@@ -447,12 +447,12 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                 }
 
                 // The warning text is a format string whose {0} receives the lock holder's name;
-                // it is visible only when a staged copy exists, so cmpStgContentItem is not null
+                // it is visible only when a staged copy exists, so stagedItem is not null
                 // here.
                 if (lockWarning.Visible)
                 {
                     string text = this.LockedWarning.Text;
-                    this.LockedWarning.Text = string.Format(text, cmpStgContentItem.Modifier);
+                    this.LockedWarning.Text = string.Format(text, stagedItem.Modifier);
                 }
             }
 
@@ -510,18 +510,18 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                 {
                     if (!this.Host.Manager.Provider.AllowLocalization && this.WorkAreaSection != null)
                     {
-                        string materialAreaClass = this.WorkAreaSection.Attributes["class"];
-                        if (string.IsNullOrEmpty(materialAreaClass))
+                        string workAreaCssClass = this.WorkAreaSection.Attributes["class"];
+                        if (string.IsNullOrEmpty(workAreaCssClass))
                         {
-                            materialAreaClass = string.Empty;
+                            workAreaCssClass = string.Empty;
                         }
 
-                        if (!materialAreaClass.Contains("noInfoColumn"))
+                        if (!workAreaCssClass.Contains("noInfoColumn"))
                         {
-                            materialAreaClass += " noInfoColumn";
+                            workAreaCssClass += " noInfoColumn";
                         }
 
-                        this.WorkAreaSection.Attributes["class"] = materialAreaClass;
+                        this.WorkAreaSection.Attributes["class"] = workAreaCssClass;
                     }
                 }
             }
@@ -560,9 +560,9 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 
             #region Setup Workflow Menu
 
-            // NOTE: operating with 'cmpContentItem' variable
+            // NOTE: operating with 'currentItem' variable
 
-            this.SetWorkflow(cmpContentItem);
+            this.SetWorkflow(currentItem);
 
             #endregion
         }
