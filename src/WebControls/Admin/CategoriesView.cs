@@ -275,15 +275,15 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             if (this.FaqSection != null)
             {
                 // get the value
-                bool value = PersonalizationManager.DefaultInstance.GetGlobalValue<bool>("showFaq", true);
+                bool showFaq = PersonalizationManager.DefaultInstance.GetGlobalValue<bool>("showFaq", true);
 
                 // set the value
-                this.FaqSection.Visible = value;
+                this.FaqSection.Visible = showFaq;
 
                 // The noInfoColumn class is added only when the FAQ is hidden and the provider
                 // does not allow localization. The Contains check keeps repeated initialization
                 // from adding the class twice.
-                if (!value)
+                if (!showFaq)
                 {
                     if (!this.Host.Manager.Provider.AllowLocalization && this.WorkAreaSection != null)
                     {
