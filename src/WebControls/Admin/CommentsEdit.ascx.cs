@@ -41,8 +41,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         {
             get
             {
-                THost host = this.Host;
-                return host.Manager;
+                return this.Host.Manager;
             }
         }
         #endregion
@@ -108,8 +107,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         {
             get
             {
-                THost host = this.Host;
-                return host.Manager.Provider.Name;
+                return this.Host.Manager.Provider.Name;
             }
         }
 
@@ -126,8 +124,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             if (Page.Request.QueryString[ParameterKey] != null)
             {
                 id = new Guid(Page.Request.QueryString[ParameterKey]);
-                THost host = this.Host;
-                comment = host.Manager.GetComment(id);
+                comment = this.Host.Manager.GetComment(id);
             }
 
             this.BackButton.NavigateUrl = GetCancelCommand();
@@ -192,15 +189,13 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             Guid id = new Guid(e.CommandArgument.ToString());
             IComment comment;
             
-            THost host1 = this.Host;
-            comment = host1.Manager.GetComment(id);
+            comment = this.Host.Manager.GetComment(id);
             switch (e.CommandName)
             {
                 case "Save":
-                    THost host2 = this.Host;
                     // Demand throws when the user lacks modify rights, so nothing is changed or
                     // saved in that case.
-                    host2.Manager.GetPermission(CrudRights.Modify).Demand();
+                    this.Host.Manager.GetPermission(CrudRights.Modify).Demand();
 
                     if (comment != null)
                     {
@@ -211,9 +206,8 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                         comment.Visible = this.CommentVisibility.SelectedValue == "Visible";
                     }
 
-                    THost host3 = this.Host;
                     // SaveComment is called even when no comment was found for the ID.
-                    host3.Manager.SaveComment(comment);
+                    this.Host.Manager.SaveComment(comment);
 
                     RedirectOnSave(Res.Messages.CommentSave_Message);
                     break;

@@ -50,8 +50,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             {
                 // The template depends on the host provider's workflow setting, so each provider
                 // may get a different layout.
-                THost host = Host;
-                if (host.Manager.Provider.AllowWorkflow)
+                if (Host.Manager.Provider.AllowWorkflow)
                 {
                     return PermissionsViewWithWorkflowTemplateName;
                 }
@@ -136,8 +135,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             {
                 // The provider name is part of the cache key because the chosen template differs
                 // per provider.
-                THost host = Host;
-                return host.Manager.Provider.Name;
+                return Host.Manager.Provider.Name;
             }
         }
 
@@ -166,11 +164,10 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 				{
 					// if the FAQ section is hidden AND localization is disabled, we need to check if there is nothing in the WorkArea next to it and apply additional CSS classes to show the area correctly
 					string classValue;
-					THost host = this.Host;
 					// The extra class is added only when localization is off and the work area
 					// exists; the Contains check stops it being appended twice on repeated
 					// initialization.
-					if (!host.Manager.Provider.AllowLocalization && WorkAreaSection != null)
+					if (!this.Host.Manager.Provider.AllowLocalization && WorkAreaSection != null)
 					{
 						classValue = WorkAreaSection.Attributes["class"];
 						if (String.IsNullOrEmpty(classValue))
@@ -214,8 +211,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 		/// </summary>
 		protected virtual GlobalPermissions GetPermissions()
 		{
-			THost host = Host;
-			return host.Manager.Permissions;
+			return Host.Manager.Permissions;
 		}
 
 		/// <summary>
@@ -223,8 +219,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 		/// </summary>
 		protected virtual GlobalPermission GetPermission()
 		{
-			THost host = Host;
-			return host.Manager.GetPermission();
+			return Host.Manager.GetPermission();
 		}
 
 		///<summary>
@@ -233,8 +228,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 		///<param name="requestRights">The request rights.</param>
 		protected virtual GlobalPermission GetPermission(Int32 requestRights)
         {
-			THost host = Host;
-			return host.Manager.GetPermission(requestRights);
+			return Host.Manager.GetPermission(requestRights);
 		}
 
 		///<summary>
@@ -243,8 +237,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 		///<param name="contentOwnerId">The content owner id.</param>
 		protected virtual GlobalPermission GetPermission(Guid contentOwnerId)
         {
-			THost host = Host;
-			return host.Manager.GetPermission(contentOwnerId);
+			return Host.Manager.GetPermission(contentOwnerId);
 		}
 
 		///<summary>
@@ -254,8 +247,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 		///<param name="requestRights">The request rights.</param>
 		protected virtual GlobalPermission GetPermission(Guid contentOwnerId, Int32 requestRights)
         {
-			THost host = Host;
-			return host.Manager.GetPermission(contentOwnerId, requestRights);
+			return Host.Manager.GetPermission(contentOwnerId, requestRights);
 		}
 
 		///<summary>
@@ -264,8 +256,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 		///<param name="contentOwner">The content entity.</param>
 		protected virtual GlobalPermission GetPermission(IContent contentOwner)
         {
-			THost host = Host;
-			return host.Manager.GetPermission(contentOwner);
+			return Host.Manager.GetPermission(contentOwner);
 		}
 
 		/// <summary>
@@ -275,8 +266,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 		/// <param name="requestRights">The request rights.</param>
 		protected virtual GlobalPermission GetPermission(IContent contentOwner, Int32 requestRights)
 		{
-			THost host = Host;
-			return host.Manager.GetPermission(contentOwner, requestRights);
+			return Host.Manager.GetPermission(contentOwner, requestRights);
 		}
 
 		/// <summary>
