@@ -406,7 +406,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                 // current user is not unrestricted.
                 if (this.IsDisabled(cnt))
                 {
-                    ((WebControl)tabStrip.Tabs[1]).Enabled = false;
+                    tabStrip.Tabs[1].Enabled = false;
                 }
 
                 tabStrip.SelectedIndex = 0;
@@ -770,12 +770,9 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 
         private void workflowMenu_Command(object sender, CommandEventArgs e)
         {
-            IContent item;
             // Reloads the current state after a workflow command so the menu reflects the new
             // status.
-            item = this.Host.Manager.GetCurrentState(this.DataItemId, true);
-
-            this.SetWorkflow(item);
+            this.SetWorkflow(this.Host.Manager.GetCurrentState(this.DataItemId, true));
 
         }
     }
