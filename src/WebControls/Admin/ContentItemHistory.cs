@@ -140,7 +140,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         protected virtual void SetEditContainer(int idx, StagedContent stg)
         {
             // The Edit tab is shown only to users allowed to modify the current state.
-            bool canModify = this.Host.Manager.GetPermission((IContent)stg).CheckDemand(CrudRights.Modify);
+            bool canModify = this.Host.Manager.GetPermission(stg).CheckDemand(CrudRights.Modify);
 
             // show or hide versioning controls
             if (this.TabStrip != null)
