@@ -587,7 +587,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
 			{
 				KeyValuePair<string, List<ITag>> item = (KeyValuePair<string, List<ITag>>)e.Item.DataItem;
 				string letter = item.Key;
-				IList<ITag> tags = ((KeyValuePair<string, List<ITag>>)e.Item.DataItem).Value;
+				IList<ITag> tags = item.Value;
 				
 				ITextControl lblLetter = (ITextControl)e.Item.FindControl("lblLetter");				
 				
@@ -799,7 +799,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             ITag tag = this.Host.Manager.GetTag(tagId);
             // The filter builder is expected to update filterExpression through
             // IFilterableContentControl before the redirect reads it.
-            this.FilterBuilder.AddFilter(new ContentFilterStatement("Tag.Name", tag.TagName, ContentFilter.Condition.Equal, ContentFilter.JoinType.And) as IContentFilterStatement);
+            this.FilterBuilder.AddFilter(new ContentFilterStatement("Tag.Name", tag.TagName, ContentFilter.Condition.Equal, ContentFilter.JoinType.And));
 
 			this.RedirectOnOpenContent(this.filterExpression);	
 		}
