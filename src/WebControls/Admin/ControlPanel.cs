@@ -3812,7 +3812,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                     break;
                 case "Search":
                     this.filterExp = string.Empty;
-                    ITextControl search = (this.listCnt.SearchWords as ITextControl);
+                    ITextControl search = this.listCnt.SearchWords;
                     ListControl searchField = this.listCnt.SearchField;
                     if (searchField != null && search != null && search.Text.Length > 0)
                     {
@@ -4242,7 +4242,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                 commentsFilterExp = string.Empty;
             }
 
-            IEditableTextControl text = (this.cmntsListCnt.SearchWords as IEditableTextControl);
+            IEditableTextControl text = this.cmntsListCnt.SearchWords;
             ListControl searchField = this.cmntsListCnt.SearchList;
             if (searchField != null && text != null && text.Text.Length > 0)
             {
