@@ -399,21 +399,21 @@ namespace Telerik.Cms.Engine.WebControls.Admin
                 // is history; fewer throws on the index.
                 if (!hasModifyRights)
                 {
-                    tabStrip.Tabs[1].Visible = false;
+                    tabStrip.Tabs[(int)ContentItemTabs.Edit].Visible = false;
                 }
 
                 // The edit tab stays visible but disabled when another user holds the lock and the
                 // current user is not unrestricted.
                 if (this.IsDisabled(cnt))
                 {
-                    tabStrip.Tabs[1].Enabled = false;
+                    tabStrip.Tabs[(int)ContentItemTabs.Edit].Enabled = false;
                 }
 
-                tabStrip.SelectedIndex = 0;
+                tabStrip.SelectedIndex = (int)ContentItemTabs.Preview;
                 tabStrip.AutoPostBack = true;
-                tabStrip.Tabs[0].NavigateUrl = GetPreviewCommand(this.DataItemId);
-                tabStrip.Tabs[1].NavigateUrl = GetEditCommand(this.DataItemId);
-                tabStrip.Tabs[2].NavigateUrl = GetHistoryCommand(this.DataItemId);
+                tabStrip.Tabs[(int)ContentItemTabs.Preview].NavigateUrl = GetPreviewCommand(this.DataItemId);
+                tabStrip.Tabs[(int)ContentItemTabs.Edit].NavigateUrl = GetEditCommand(this.DataItemId);
+                tabStrip.Tabs[(int)ContentItemTabs.History].NavigateUrl = GetHistoryCommand(this.DataItemId);
             }
 
             Control lockWarning = (Control)this.LockedWarning;
