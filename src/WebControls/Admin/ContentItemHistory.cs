@@ -219,7 +219,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
             if (this.TabStrip != null)
             {
                 // Index 2 is the history tab; it is hidden when the provider keeps no versions.
-                this.TabStrip.Tabs[2].Visible = showHistory;
+                this.TabStrip.Tabs[(int)ContentItemTabs.History].Visible = showHistory;
             }
         }
 
