@@ -346,10 +346,10 @@ namespace Telerik.Cms.Engine
             {
                 ContentProviderBase provider = ContentManager.Providers[content.ProviderName];
                 url = ContentUrlRewriterService.FormatURL(content, provider, FormatOptions.Path);
-                CmsHttpRequest newtRequest = new CmsHttpRequest(url);
+                CmsHttpRequest request = new CmsHttpRequest(url);
                 // Removes the extension so the URL matches the extensionless form stored and
                 // looked up.
-                url = url.Substring(0, url.Length - newtRequest.LongExtension.Length);
+                url = url.Substring(0, url.Length - request.LongExtension.Length);
 
                 // A changed URL is checked for clashes; the item's current URL is kept as is,
                 // since it would otherwise collide with itself.
@@ -510,16 +510,16 @@ namespace Telerik.Cms.Engine
             // Relies on the static instance; GetUrlData returns null when no item owns the URL.
             if (instance.GetUrlData(lowerUrl) != null)
             {
-                // Despite the name this finds the last dot, so the suffix goes before the
-                // extension: "/a/b.aspx" becomes "/a/b-123.aspx", and "/a/b" becomes "/a/b-123".
-                int lastSlash = path.LastIndexOf('.');
+                // The suffix goes before the extension: "/a/b.aspx" becomes "/a/b-123.aspx", and
+                // "/a/b" becomes "/a/b-123".
+                int lastDot = path.LastIndexOf('.');
                 // Unsigned so the suffix has no minus sign; hash codes can collide, so uniqueness
                 // is not guaranteed.
                 string hash = ((UInt32)item.ID.GetHashCode()).ToString();
-                if (lastSlash == 0)
-                    path = path.Insert(lastSlash, hash);
-                else if (lastSlash > 0)
-                    path = path.Insert(lastSlash, "-" + hash);
+                if (lastDot == 0)
+                    path = path.Insert(lastDot, hash);
+                else if (lastDot > 0)
+                    path = path.Insert(lastDot, "-" + hash);
                 else
                     path = path + "-" + hash;
             }
