@@ -549,9 +549,9 @@ namespace Telerik.Cms.Engine
             if (item.ID == Guid.Empty)
                 item.ID = this.id;
 
-            ContentProviderBase dummyProvider = ContentManager.Providers[this.providerName];
+            ContentProviderBase provider = ContentManager.Providers[this.providerName];
             // Save the data into the item
-            VersionData[] data = new VersionData[dummyProvider.MetaKeys.Count + 7];
+            VersionData[] data = new VersionData[provider.MetaKeys.Count + 7];
             data[0] = new VersionData("MimeType", this.mimeType);
             // Reads through the Content property, so lazily loaded content is fetched before it
             // is written to the version.
@@ -578,7 +578,7 @@ namespace Telerik.Cms.Engine
 
             int counter = 7;
             object val;
-            foreach (string key in dummyProvider.MetaKeys.Keys)
+            foreach (string key in provider.MetaKeys.Keys)
             {
                 if (this.metaData.TryGetValue(key, out val))
                 {
