@@ -135,7 +135,7 @@ namespace Telerik.Cms.Engine
             else
             {
                 if (this.orgContObj != null)
-                    this.parentId = ((IContent)this.orgContObj).ParentID;
+                    this.parentId = this.orgContObj.ParentID;
             }
 
             if (this.orgContObj != null)
