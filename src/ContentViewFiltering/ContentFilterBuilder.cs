@@ -681,7 +681,7 @@ namespace Telerik.Cms.Engine.ContentViewFiltering
             StringReader reader = new StringReader(str);
             StringBuilder builder = new StringBuilder();
             ContentFilter.ExpressionElement state = ContentFilter.ExpressionElement.LeftOperand;
-            ContentFilterStatement currentStatemnet = new ContentFilterStatement();
+            ContentFilterStatement currentStatement = new ContentFilterStatement();
 
             int i;
             do
@@ -696,17 +696,17 @@ namespace Telerik.Cms.Engine.ContentViewFiltering
                     switch (state)
                     {
                         case ContentFilter.ExpressionElement.LeftOperand:
-                            state = this.AddLeftOperandToStatement(currentStatemnet, builder.ToString());
+                            state = this.AddLeftOperandToStatement(currentStatement, builder.ToString());
                             builder.Remove(0, builder.Length);
                             break;
 
                         case ContentFilter.ExpressionElement.Condition:
-                            state = this.AddConditionToStatement(currentStatemnet, builder.ToString());
+                            state = this.AddConditionToStatement(currentStatement, builder.ToString());
                             builder.Remove(0, builder.Length);
                             break;
 
                         case ContentFilter.ExpressionElement.RightOperand:
-                            state = this.AddRightOperandToStatement(currentStatemnet, builder.ToString());
+                            state = this.AddRightOperandToStatement(currentStatement, builder.ToString());
                             if (state != ContentFilter.ExpressionElement.RightOperand)
                             {
                                 builder.Remove(0, builder.Length);
@@ -714,21 +714,21 @@ namespace Telerik.Cms.Engine.ContentViewFiltering
                             break;
 
                         case ContentFilter.ExpressionElement.JoinType:
-                            state = this.AddJoinTypeToStatement(currentStatemnet, builder.ToString());
+                            state = this.AddJoinTypeToStatement(currentStatement, builder.ToString());
                             builder.Remove(0, builder.Length);
                             break;
                     }
                     if (state == ContentFilter.ExpressionElement.StatementEnd)
                     {
-                        statementsInternal.Add(currentStatemnet);
-                        currentStatemnet = new ContentFilterStatement();
+                        statementsInternal.Add(currentStatement);
+                        currentStatement = new ContentFilterStatement();
                         state = ContentFilter.ExpressionElement.JoinType;
                         builder.Remove(0, builder.Length);
                     }
                 }
-                if ((i < 0) && !string.IsNullOrEmpty(currentStatemnet.LeftOperand))
+                if ((i < 0) && !string.IsNullOrEmpty(currentStatement.LeftOperand))
                 {
-                    statementsInternal.Add(currentStatemnet);
+                    statementsInternal.Add(currentStatement);
                 }
             }
             while (i > -1);
@@ -1186,8 +1186,8 @@ namespace Telerik.Cms.Engine.ContentViewFiltering
             Regex endOperandRegex = new Regex(@"\)+");
             result = startOperandRegex.Replace(result, "(");
             result = endOperandRegex.Replace(result, ")");
-            Regex doubleQuatesRegex = new Regex("\"+");
-            result = doubleQuatesRegex.Replace(result, "\"");
+            Regex doubleQuotesRegex = new Regex("\"+");
+            result = doubleQuotesRegex.Replace(result, "\"");
             return result;
         }
         #endregion
