@@ -807,8 +807,7 @@ namespace Telerik.Cms.Engine.ContentViewFiltering
         /// <returns></returns>
         private ContentFilter.ExpressionElement AddJoinTypeToStatement(ContentFilterStatement statement, string s)
         {
-            ContentFilter.JoinType joinType = this.ParseJoinType(s);
-            statement.JoinType = joinType;
+            statement.JoinType = this.ParseJoinType(s);
             return ContentFilter.ExpressionElement.LeftOperand;
         }
 
