@@ -64,7 +64,7 @@ namespace Telerik.Cms.Engine
         /// <summary>
         /// Used by the GetComments overloads whenever the caller passes an empty sort expression.
         /// </summary>
-        private string commentsSortExpresstion = default(string); //Used when creating the UI for selecting comments
+        private string commentsSortExpression = default(string); //Used when creating the UI for selecting comments
         
         #endregion
 
@@ -150,11 +150,11 @@ namespace Telerik.Cms.Engine
         {
             get
             {
-                return commentsSortExpresstion;
+                return commentsSortExpression;
             }
             set
             {
-                commentsSortExpresstion = value;
+                commentsSortExpression = value;
             }
         }
 
@@ -1547,7 +1547,7 @@ namespace Telerik.Cms.Engine
             using (new Counter("DAL Operations/Sec"))
             {
                 if (String.IsNullOrEmpty(sortExp))
-                    sortExp = commentsSortExpresstion;
+                    sortExp = commentsSortExpression;
 
                 IList list = Provider.GetComments(itemId, showVisible, sortExp);
                 commentsCount = list.Count;
@@ -1562,7 +1562,7 @@ namespace Telerik.Cms.Engine
             using (new Counter("DAL Operations/Sec"))
             {
                 if (String.IsNullOrEmpty(sortExp))
-                    sortExp = commentsSortExpresstion;
+                    sortExp = commentsSortExpression;
 
                 IList list = Provider.GetComments(itemId, showVisible, sortExp, userName, out unreadComments);
                 commentsCount = list.Count;
@@ -1580,7 +1580,7 @@ namespace Telerik.Cms.Engine
             using (new Counter("DAL Operations/Sec"))
             {
                 if (String.IsNullOrEmpty(sortExp))
-                    sortExp = commentsSortExpresstion;
+                    sortExp = commentsSortExpression;
 
                 // With no filter the unfiltered paged overload runs, which also records the count.
                 if (String.IsNullOrEmpty(filterExp))
@@ -1599,7 +1599,7 @@ namespace Telerik.Cms.Engine
             using (new Counter("DAL Operations/Sec"))
             {
                 if (String.IsNullOrEmpty(sortExp))
-                    sortExp = commentsSortExpresstion;
+                    sortExp = commentsSortExpression;
 
                 IList list = Provider.GetComments(sortExp, startRowIndex, maximumRows);
                 commentsCount = list.Count;
