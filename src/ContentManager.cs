@@ -259,7 +259,7 @@ namespace Telerik.Cms.Engine
                             Dictionary<string, ISecured> roots = new Dictionary<string, ISecured>(Providers.Count);
                             foreach (ContentProviderBase provider in Providers.Values)
                                 if (provider.Visible) //Hidden provider doesn't appear in administration
-                                    roots.Add(provider.Name, (ISecured)provider.Permissions);
+                                    roots.Add(provider.Name, provider.Permissions);
                             Thread.MemoryBarrier();
                             securityRoots = roots;
                         }
