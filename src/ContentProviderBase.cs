@@ -626,7 +626,7 @@ namespace Telerik.Cms.Engine
 		private bool allowWorkflow;
 		private bool allowLocalization;
 		private Telerik.Cms.Engine.Security.GlobalPermissions secRoot;
-		private VersionManager versionManger;
+		private VersionManager versionManager;
 		private Regex replaceReservedSymbols;
         private IStreamingContentProvider streamingProvider;
         private bool streamingIsEnabled;
@@ -766,9 +766,9 @@ namespace Telerik.Cms.Engine
 		{
 			get
 			{
-				if (versionManger == null)
-					versionManger = new Telerik.Versioning.VersionManager(VersioningProviderName);
-				return versionManger;
+				if (versionManager == null)
+					versionManager = new Telerik.Versioning.VersionManager(VersioningProviderName);
+				return versionManager;
 			}
 		}
 		#endregion
@@ -1638,14 +1638,14 @@ namespace Telerik.Cms.Engine
                     new DataColumn[] { thumbnails.Columns["ParentID"], thumbnails.Columns["Culture"] }, false);
                 dataSet.Relations.Add(defThumbnailsRelation);
 
-                foreach (DataRow content in contentItems.Rows)
+                foreach (DataRow itemRow in contentItems.Rows)
                 {
                     // The exported ID is passed on, so the imported item keeps the same identity.
-                    IContent item = CreateContent((string)content["MimeType"], (System.Guid)content["ID"]);
-                    if (content["ParentID"] != DBNull.Value) 
-                        item.ParentID = (System.Guid)content["ParentID"];
+                    IContent item = CreateContent((string)itemRow["MimeType"], (System.Guid)itemRow["ID"]);
+                    if (itemRow["ParentID"] != DBNull.Value) 
+                        item.ParentID = (System.Guid)itemRow["ParentID"];
 
-                    DataRow[] itemRows = content.GetChildRows(defContentRelation);
+                    DataRow[] itemRows = itemRow.GetChildRows(defContentRelation);
                     foreach (DataRow contentRow in itemRows)
                     {
                         CultureInfo culture = CultureInfo.GetCultureInfo((int)contentRow["Culture"]);
@@ -1902,19 +1902,19 @@ namespace Telerik.Cms.Engine
 			object obj = item.GetMetaData(key);
 			// This starts empty, so a missing meta value yields an empty part instead of reaching
 			// the null check below.
-			string temp = string.Empty;
+			string part = string.Empty;
 			if (obj != null)
 			{
 				if (obj is DateTime)
 				{
 					// Dates use the configured UrlDateTimeFormat, so every URL formats dates the
 					// same way. A null format falls back to the default DateTime string.
-					temp = ((DateTime)obj).ToString(UrlDateTimeFormat);
+					part = ((DateTime)obj).ToString(UrlDateTimeFormat);
 				}
 				else
-					temp = obj.ToString();
+					part = obj.ToString();
 			}
-			return ReplaceReservedSymbols(temp);
+			return ReplaceReservedSymbols(part);
 		}
 
 		/// <summary>
