@@ -1719,9 +1719,9 @@ namespace Telerik.Cms.Engine
                 // Text is stored in TextContent and bytes in BinaryContent. Any other content type
                 // is reported as not exported.
                 if (contentData is string)
-                    row["TextContent"] = (string)contentData;
+                    row["TextContent"] = contentData;
                 else if (contentData is byte[])
-                    row["BinaryContent"] = (byte[])contentData;
+                    row["BinaryContent"] = contentData;
                 else
                     return false;
                 return true;
