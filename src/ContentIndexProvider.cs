@@ -283,10 +283,9 @@ namespace Telerik.Cms.Engine
 		public virtual void Initialize(IDictionary<string, string> settings)
 		{
 			string providerName;
+			string value;
 			GuidArrayConverter converter;
 
-			// providerName is reused as a scratch variable for later settings, so it holds the
-			// manager's provider name only until CreateManager.
 			if (!settings.TryGetValue("DataProviderName", out providerName))
 			{
 				providerName = GetDefaultContentProvider();
@@ -297,10 +296,10 @@ namespace Telerik.Cms.Engine
 
 			// ParentIDs comes as a string converted by GuidArrayConverter; when absent or empty an
 			// empty array is used.
-			if (settings.TryGetValue("ParentIDs", out providerName) && !string.IsNullOrEmpty(providerName))
+			if (settings.TryGetValue("ParentIDs", out value) && !string.IsNullOrEmpty(value))
 			{
 				converter = new GuidArrayConverter();
-				parentIDs = (Guid[])converter.ConvertFrom(providerName);
+				parentIDs = (Guid[])converter.ConvertFrom(value);
 			}
 			else
 			{
@@ -321,11 +320,11 @@ namespace Telerik.Cms.Engine
 				baseUrl = VirtualPathUtility.AppendTrailingSlash(baseUrl);
 			}
 
-			if (settings.TryGetValue("RetrievalMethod", out providerName))
+			if (settings.TryGetValue("RetrievalMethod", out value))
 			{
 				// Enum.Parse is case-sensitive here and throws for an unknown value; without the
 				// setting, NativeSource is used.
-				retrievalMethod = (RetrievalMethod)Enum.Parse(typeof(RetrievalMethod), providerName);
+				retrievalMethod = (RetrievalMethod)Enum.Parse(typeof(RetrievalMethod), value);
 			}
 			else
 			{
