@@ -101,16 +101,14 @@ namespace Telerik.Cms.Engine
 				response.Buffer = false;
 				if (response.IsClientConnected)
 				{
-					int length = 0;
-					int num2;
-					while ((num2 = ms.Read(buffer, 0, buffer.Length)) > 0)
+					int read;
+					while ((read = ms.Read(buffer, 0, buffer.Length)) > 0)
 					{
-						length = num2;
-						if (length != buffer.Length)
+						if (read != buffer.Length)
 						{
-							byte[] buffer2 = new byte[length];
-							Array.Copy(buffer, buffer2, buffer2.Length);
-							buffer = buffer2;
+							byte[] lastChunk = new byte[read];
+							Array.Copy(buffer, lastChunk, lastChunk.Length);
+							buffer = lastChunk;
 						}
 						if (response.IsClientConnected)
 						{
@@ -135,21 +133,21 @@ namespace Telerik.Cms.Engine
 			if ( contentSettings == null ) {
 				return;
 			}
-			DateTime userLastMofidied = DateTime.MaxValue;
+			DateTime userLastModified = DateTime.MaxValue;
 			DateTime contentLastModified = DateTime.MaxValue;
 			string userAgentLM = request.Headers[ "If-Modified-Since" ];
 			if ( !string.IsNullOrEmpty( userAgentLM ) ) {
 				try {
-					userLastMofidied = DateTime.Parse( userAgentLM );
+					userLastModified = DateTime.Parse( userAgentLM );
 				}
 				catch {
-					userLastMofidied = DateTime.MinValue;
+					userLastModified = DateTime.MinValue;
 				}
 				contentLastModified = contentSettings.LastModified;
 			}
 			response.Clear();
 			SetCacheability( response.Cache, contentSettings.CacheSettings, contentSettings.LastModified );
-			if ( contentSettings.LastModified != DateTime.MinValue && userLastMofidied != DateTime.MaxValue && contentLastModified != DateTime.MaxValue && contentLastModified.AddSeconds( -1 ) <= userLastMofidied ) {
+			if ( contentSettings.LastModified != DateTime.MinValue && userLastModified != DateTime.MaxValue && contentLastModified != DateTime.MaxValue && contentLastModified.AddSeconds( -1 ) <= userLastModified ) {
 				response.StatusCode = 304;
 				response.StatusDescription = "Not Modified";
 			}
@@ -292,9 +290,9 @@ namespace Telerik.Cms.Engine
 
 		private void StreamingResponseWriter( HttpResponse response, object data ) {
 			object[] content = ( object[] )data;
-			IStreamableContent io = ( IStreamableContent )content[ 0 ];
+			IStreamableContent streamable = ( IStreamableContent )content[ 0 ];
 			IStreamingContentProvider p = ( IStreamingContentProvider )content[ 1 ];
-			using ( DownloadStream ds = p.GetDownloadStream( io ) ) {
+			using ( DownloadStream ds = p.GetDownloadStream( streamable ) ) {
 				response.AddHeader("Content-Length", ds.Length.ToString());
 				if (unmanagedPermission.IsUnrestricted())
 				{
