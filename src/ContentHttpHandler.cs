@@ -277,8 +277,7 @@ namespace Telerik.Cms.Engine
 				}
 				newImage = ImagesHelper.GenerateThumbnail( width, height, sourceImage, proportional, decreaseOnly );
 				ImagesHelper.SaveImageToStream( newImage, ms, mimeType );
-				byte[] data = ms.ToArray();
-				return data;
+				return ms.ToArray();
 			}
 			finally {
 				if ( newImage != null && newImage != sourceImage ) {
