@@ -133,28 +133,28 @@ namespace Telerik.Cms.Engine.Design
                 bool changed = false;
                 // Only the types present in this list are collected, and the cached type set only
                 // ever grows by merging them in.
-                Type[] t = GetSettingTypes(settings);
-                Type[] st = HttpContext.Current.Cache.Get("SettingsSerializedTypes") as Type[];
-                Type[] types = t;
+                Type[] listTypes = GetSettingTypes(settings);
+                Type[] cachedTypes = HttpContext.Current.Cache.Get("SettingsSerializedTypes") as Type[];
+                Type[] types = listTypes;
                 // With no cached set yet, this list's types become the set, and changed forces a
                 // new serializer.
-                if (st == null)
+                if (cachedTypes == null)
                 {
                     changed = true;
-                    HttpContext.Current.Cache["SettingsSerializedTypes"] = t;
+                    HttpContext.Current.Cache["SettingsSerializedTypes"] = listTypes;
                 }
                 else
                 {
                     // Types not already cached are appended, so the order of earlier types is kept
                     // and no type is added twice.
-                    List<Type> l = new List<Type>(st);
-                    types = st;
-                    foreach (Type n in t)
+                    List<Type> mergedTypes = new List<Type>(cachedTypes);
+                    types = cachedTypes;
+                    foreach (Type type in listTypes)
                     {
                         bool found = false;
-                        foreach (Type tFound in st)
+                        foreach (Type tFound in cachedTypes)
                         {
-                            if (n.Equals(tFound))
+                            if (type.Equals(tFound))
                             {
                                 found = true;
                                 break;
@@ -163,14 +163,14 @@ namespace Telerik.Cms.Engine.Design
                         if (!found)
                         {
                             changed = true;
-                            l.Add(n);
+                            mergedTypes.Add(type);
                         }
                     }
 
                     if (changed == true)
                     {
-                        HttpContext.Current.Cache["SettingsSerializedTypes"] = l.ToArray();
-                        types = l.ToArray();
+                        HttpContext.Current.Cache["SettingsSerializedTypes"] = mergedTypes.ToArray();
+                        types = mergedTypes.ToArray();
                     }
                 }
                 
@@ -235,24 +235,24 @@ namespace Telerik.Cms.Engine.Design
                 bool changed = false;
                 // The type names are read from the XML text itself, so types never seen in this
                 // process can still be deserialized.
-                Type[] t = GetSettingTypes(settingsCollection);
-                Type[] st = HttpContext.Current.Cache.Get("SettingsSerializedTypes") as Type[];
-                Type[] types = t;
-                if (st == null)
+                Type[] listTypes = GetSettingTypes(settingsCollection);
+                Type[] cachedTypes = HttpContext.Current.Cache.Get("SettingsSerializedTypes") as Type[];
+                Type[] types = listTypes;
+                if (cachedTypes == null)
                 {
                     changed = true;
-                    HttpContext.Current.Cache["SettingsSerializedTypes"] = t;
+                    HttpContext.Current.Cache["SettingsSerializedTypes"] = listTypes;
                 }
                 else
                 {
-                    List<Type> l = new List<Type>(st);
-                    types = st;
-                    foreach (Type n in t)
+                    List<Type> mergedTypes = new List<Type>(cachedTypes);
+                    types = cachedTypes;
+                    foreach (Type type in listTypes)
                     {
                         bool found = false;
-                        foreach (Type tFound in st)
+                        foreach (Type tFound in cachedTypes)
                         {
-                            if (n.Equals(tFound))
+                            if (type.Equals(tFound))
                             {
                                 found = true;
                                 break;
@@ -261,14 +261,14 @@ namespace Telerik.Cms.Engine.Design
                         if (!found)
                         {
                             changed = true;
-                            l.Add(n);
+                            mergedTypes.Add(type);
                         }
                     }
 
                     if (changed == true)
                     {
-                        HttpContext.Current.Cache["SettingsSerializedTypes"] = l.ToArray();
-                        types = l.ToArray();
+                        HttpContext.Current.Cache["SettingsSerializedTypes"] = mergedTypes.ToArray();
+                        types = mergedTypes.ToArray();
                     }
                 }
 
@@ -317,12 +317,12 @@ namespace Telerik.Cms.Engine.Design
         /// <summary>
         /// Strings to UTF8 byte array.
         /// </summary>
-        /// <param name="pXmlString">The p XML string.</param>
+        /// <param name="xmlString">The XML string.</param>
         /// <returns>The encoded bytes.</returns>
-        byte[] StringToUTF8ByteArray(string pXmlString)
+        byte[] StringToUTF8ByteArray(string xmlString)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            byte[] byteArray = encoding.GetBytes(pXmlString);
+            byte[] byteArray = encoding.GetBytes(xmlString);
             return byteArray;
         }
 
@@ -362,15 +362,15 @@ namespace Telerik.Cms.Engine.Design
 
             // XML that is not well formed makes Read throw XmlException, which the caller does not
             // catch.
-            XmlReader ex = XmlReader.Create(new StringReader(serializedSettings.Trim()), settings);
+            XmlReader reader = XmlReader.Create(new StringReader(serializedSettings.Trim()), settings);
                 
-            while (ex.Read())
+            while (reader.Read())
             {
                 // Every element named SettingTypeName is read as a type name, at any depth in the
                 // document.
-                if (ex.Name == "SettingTypeName")
+                if (reader.Name == "SettingTypeName")
                 {
-                    string typeName = ex.ReadElementContentAsString();
+                    string typeName = reader.ReadElementContentAsString();
                     // Names that cannot be resolved give null and are skipped, not treated as an
                     // error.
                     Type type = Type.GetType(typeName);
