@@ -77,9 +77,7 @@ namespace Telerik.Cms.Engine.Design
             // string to settings
             if (value is string)
             {
-                List<BaseSettingValue> newSettings = DeserializeDesignerSettings(value.ToString());
-              
-                return newSettings;
+                return DeserializeDesignerSettings(value.ToString());
             }
             
             return base.ConvertFrom(context, culture, value);
@@ -310,8 +308,7 @@ namespace Telerik.Cms.Engine.Design
         {
 
             UTF8Encoding encoding = new UTF8Encoding();
-            string constructedString = encoding.GetString(characters);
-            return (constructedString);
+            return encoding.GetString(characters);
         }
 
         /// <summary>
@@ -322,8 +319,7 @@ namespace Telerik.Cms.Engine.Design
         byte[] StringToUTF8ByteArray(string xmlString)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            byte[] byteArray = encoding.GetBytes(xmlString);
-            return byteArray;
+            return encoding.GetBytes(xmlString);
         }
 
         /// <summary>
