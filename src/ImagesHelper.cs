@@ -106,17 +106,17 @@ namespace Telerik.Cms.Engine
                 thumb = new Bitmap(actualWidth, actualHeight, image.PixelFormat);
 
                 SectionHandler handler = ConfigHelper.Handler;
-                using (Graphics thumbnail = Graphics.FromImage(thumb))
+                using (Graphics graphics = Graphics.FromImage(thumb))
                 {
                     // The quality modes are enum names read from configuration; an invalid name
                     // throws here and also leads to the fallback.
-                    thumbnail.CompositingQuality = (System.Drawing.Drawing2D.CompositingQuality)Enum.Parse(typeof(System.Drawing.Drawing2D.CompositingQuality), handler.ThumbnailResizeSettings.CompositingQualityThumbnail);
-                    thumbnail.SmoothingMode = (System.Drawing.Drawing2D.SmoothingMode)Enum.Parse(typeof(System.Drawing.Drawing2D.SmoothingMode), handler.ThumbnailResizeSettings.SmoothingModeThumbnail);
-                    thumbnail.InterpolationMode = (System.Drawing.Drawing2D.InterpolationMode)Enum.Parse(typeof(System.Drawing.Drawing2D.InterpolationMode), handler.ThumbnailResizeSettings.InterpolationModeThumbnail);
+                    graphics.CompositingQuality = (System.Drawing.Drawing2D.CompositingQuality)Enum.Parse(typeof(System.Drawing.Drawing2D.CompositingQuality), handler.ThumbnailResizeSettings.CompositingQualityThumbnail);
+                    graphics.SmoothingMode = (System.Drawing.Drawing2D.SmoothingMode)Enum.Parse(typeof(System.Drawing.Drawing2D.SmoothingMode), handler.ThumbnailResizeSettings.SmoothingModeThumbnail);
+                    graphics.InterpolationMode = (System.Drawing.Drawing2D.InterpolationMode)Enum.Parse(typeof(System.Drawing.Drawing2D.InterpolationMode), handler.ThumbnailResizeSettings.InterpolationModeThumbnail);
                     // White fill shows through transparent source pixels instead of an undefined
                     // background.
-                    thumbnail.FillRectangle(Brushes.White, 0, 0, actualWidth, actualHeight);
-                    thumbnail.DrawImage(image,
+                    graphics.FillRectangle(Brushes.White, 0, 0, actualWidth, actualHeight);
+                    graphics.DrawImage(image,
                                         0,
                                         0,
                                         actualWidth,
