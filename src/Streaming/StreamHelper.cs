@@ -176,8 +176,8 @@ namespace Telerik.Cms.Engine.Streaming
             if (!(content is IStreamableContent))
                 return false;  // not a compatible content
 
-            IStreamableContent cons = (IStreamableContent)content;
-            ContentProviderBase p = ContentManager.Providers[cons.ProviderName];
+            IStreamableContent streamable = (IStreamableContent)content;
+            ContentProviderBase p = ContentManager.Providers[streamable.ProviderName];
 
             // A disabled provider only rejects the content when respectSettings is true; otherwise
             // checks continue.
@@ -189,8 +189,8 @@ namespace Telerik.Cms.Engine.Streaming
 
             // if content is loaded then we know if the provider is using
             // streaming or the legacy implementation
-            if (cons.Content != null &&
-                cons.Content.GetType() == typeof(byte[]))
+            if (streamable.Content != null &&
+                streamable.Content.GetType() == typeof(byte[]))
             {
                 return false; // yes, just forget it
             }
@@ -202,7 +202,7 @@ namespace Telerik.Cms.Engine.Streaming
                 return false;
             }
 
-            if (String.IsNullOrEmpty(cons.StreamingProviderName))
+            if (String.IsNullOrEmpty(streamable.StreamingProviderName))
             {
                 return false;
             }
@@ -210,7 +210,7 @@ namespace Telerik.Cms.Engine.Streaming
             // doesn't check if the provider is initialized. by design
 
             // we have everything thus far.
-            if (!p.AvailableStreamingProviders.TryGetValue(cons.StreamingProviderName, out streamingProvider))
+            if (!p.AvailableStreamingProviders.TryGetValue(streamable.StreamingProviderName, out streamingProvider))
             {
                 return false;
             }
