@@ -138,8 +138,7 @@ namespace Telerik.Cms.Engine.Streaming
             using (MemoryStream ms = new MemoryStream())
             {
                 StreamHelper.CopyStream(source, ms, resetSource);
-                byte[] buffer = ms.ToArray();
-                return buffer;
+                return ms.ToArray();
             }
         }
         /// <summary>
