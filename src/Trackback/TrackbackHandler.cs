@@ -103,7 +103,7 @@ namespace Telerik.Cms.Engine.Trackback
 							cManager.SaveComment(comment);
 						}
 					}
-					TrackbackReponse(context, string.Empty, false);
+					TrackbackResponse(context, string.Empty, false);
 				}
 				catch
 				{
@@ -112,11 +112,11 @@ namespace Telerik.Cms.Engine.Trackback
 			}
 			catch (Exception e)
 			{
-				TrackbackReponse(context, e.Message, true);
+				TrackbackResponse(context, e.Message, true);
 			}
 		}
 
-		private void TrackbackReponse(HttpContext context, string message, bool error)
+		private void TrackbackResponse(HttpContext context, string message, bool error)
 		{
 			context.Response.Clear();
 			context.Response.ContentType = "text/xml";
