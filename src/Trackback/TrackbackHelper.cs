@@ -28,13 +28,13 @@ namespace Telerik.Cms.Engine.Trackback
 				data = "<html>" + data + "</html>";
 				data = HttpUtility.HtmlDecode(data);
 
-				MatchCollection nl = Regex.Matches(data, "<a\\s[^>]*?href\\s*=\\s*[\"']([^\"']*)[\"']", RegexOptions.IgnoreCase);
+				MatchCollection links = Regex.Matches(data, "<a\\s[^>]*?href\\s*=\\s*[\"']([^\"']*)[\"']", RegexOptions.IgnoreCase);
 
-				foreach (Match node in nl)
+				foreach (Match link in links)
 				{
-					if (node.Success)
+					if (link.Success)
 					{
-						String href = node.Groups[1].Value;
+						String href = link.Groups[1].Value;
 						if (href.IndexOf('?') > 0)
 						{
 							href = href.Split(new char[] { '?' }, StringSplitOptions.RemoveEmptyEntries)[0];
