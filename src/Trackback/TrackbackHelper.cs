@@ -124,8 +124,7 @@ namespace Telerik.Cms.Engine.Trackback
 					Match pingMatch = pingRegex.Match(element);
 					if (pingMatch.Success)
 					{
-						String result = pingMatch.Result("$1");
-						return result;
+						return pingMatch.Result("$1");
 					}
 				}
 			}
