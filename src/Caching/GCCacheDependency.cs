@@ -17,10 +17,10 @@ namespace Telerik.Cms.Engine.Caching
 		/// </summary>
 		static GCCacheDependency()
 		{
-			CacheDependencyHandler.Current.RegisterCacheDependacy(typeof(IContent), new EventHashDelegate(GetDependancyKey));
+			CacheDependencyHandler.Current.RegisterCacheDependacy(typeof(IContent), new EventHashDelegate(GetDependencyKey));
 		}
 
-		static int GetDependancyKey(System.Configuration.Provider.ProviderBase sender, Telerik.ExecutedEventArgs args)
+		static int GetDependencyKey(System.Configuration.Provider.ProviderBase sender, Telerik.ExecutedEventArgs args)
 		{
 			// Must hash the same way as providerName.GetHashCode() in the constructor, otherwise
 			// events never reach the subscribed dependencies.

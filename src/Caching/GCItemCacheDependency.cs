@@ -17,10 +17,10 @@ namespace Telerik.Cms.Engine.Caching
 		/// </summary>
 		static GCItemCacheDependency()
 		{
-			CacheDependencyHandler.Current.RegisterCacheDependacy(typeof(IContent), new EventHashDelegate(GetDependancyKey));
+			CacheDependencyHandler.Current.RegisterCacheDependacy(typeof(IContent), new EventHashDelegate(GetDependencyKey));
 		}
 
-		static int GetDependancyKey(System.Configuration.Provider.ProviderBase sender, Telerik.ExecutedEventArgs args)
+		static int GetDependencyKey(System.Configuration.Provider.ProviderBase sender, Telerik.ExecutedEventArgs args)
 		{
 			// Must match contentId.GetHashCode() in the constructor so a change to one item
 			// invalidates only dependencies on that item.
