@@ -45,12 +45,12 @@ namespace Telerik.Cms.Engine
 						IContent content = ContentManager.Providers[this.ProviderName].GetContent((Guid)this.Data);
 						if (content != null)
 						{
-							string content_title = (string)content.GetMetaData(meta.Key);
+							string title = (string)content.GetMetaData(meta.Key);
 							// Empty titles give no node, because the title is both the node key
 							// and its label.
-							if (!string.IsNullOrEmpty(content_title))
+							if (!string.IsNullOrEmpty(title))
 							{
-								SiteMapNode node = new SiteMapNode(siteMapProvider, content_title, string.Empty, content_title);
+								SiteMapNode node = new SiteMapNode(siteMapProvider, title, string.Empty, title);
 								return node;
 							}
 						}
