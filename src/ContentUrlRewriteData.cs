@@ -50,8 +50,7 @@ namespace Telerik.Cms.Engine
 							// and its label.
 							if (!string.IsNullOrEmpty(title))
 							{
-								SiteMapNode node = new SiteMapNode(siteMapProvider, title, string.Empty, title);
-								return node;
+								return new SiteMapNode(siteMapProvider, title, string.Empty, title);
 							}
 						}
 
