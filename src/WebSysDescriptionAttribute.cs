@@ -44,8 +44,8 @@ namespace Telerik.Cms.Engine
 	[AttributeUsage(AttributeTargets.Property)]
 	internal class WebSysTemplate : Telerik.Web.EmbeddedTemplateAttribute
 	{
-		public WebSysTemplate(string resourceName, string description, string defaultExtPaht, bool isFrontEnd, string lastModified)
-			: base(resourceName, description, defaultExtPaht, isFrontEnd, lastModified)
+		public WebSysTemplate(string resourceName, string description, string defaultExtPath, bool isFrontEnd, string lastModified)
+			: base(resourceName, description, defaultExtPath, isFrontEnd, lastModified)
 		{
 		}
 
