@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Telerik.Cms.Engine;
 using Telerik.Security;
 using Telerik.Web;
-using Resources = Telerik.Cms.Engine.Resources.Messages;
 using Telerik.Workflow;
 
 namespace Telerik.Cms.Engine
