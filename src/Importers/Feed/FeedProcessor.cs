@@ -537,8 +537,7 @@ namespace Telerik.Cms.Engine.Importers.Feed
             {
                 byte[] hashInput = System.Text.Encoding.UTF8.GetBytes(item.Title);
                 byte[] hashOutput = _md5.ComputeHash(hashInput);
-                string retVal = System.Convert.ToBase64String(hashOutput);
-                item.Guid = retVal;
+                item.Guid = System.Convert.ToBase64String(hashOutput);
             }
 
 
@@ -671,8 +670,7 @@ namespace Telerik.Cms.Engine.Importers.Feed
                             // Strips the quotes and the "src=" prefix. A value written with spaces
                             // around "=" keeps them up to this Trim.
                             string trimmedImgSrc = match.Value.Replace("'", "").Replace("\"", "").Replace("src=", "").Trim();
-                            string decodedImg = HttpUtility.HtmlDecode(trimmedImgSrc);
-                            return decodedImg;
+                            return HttpUtility.HtmlDecode(trimmedImgSrc);
 
                         }
                         else
