@@ -266,8 +266,7 @@ namespace Telerik.Cms.Engine.Services
             switch (selectorTarget)
             {
                 case "Categories":
-                    int categoriesCount = this.GetCategoriesCount(providerName);
-                    return categoriesCount.ToString();
+                    return this.GetCategoriesCount(providerName).ToString();
                 case "Tags":
                     return this.GetTagsCount(providerName).ToString();
                 default:
