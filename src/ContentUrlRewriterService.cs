@@ -55,8 +55,7 @@ namespace Telerik.Cms.Engine
                 return;
             }
 
-            string message = Messages.OneInstanceAllowed;
-            throw new InvalidOperationException(message);
+            throw new InvalidOperationException(Messages.OneInstanceAllowed);
         }
 
         private void ContentManager_Executed(object sender, ExecutedEventArgs e)
