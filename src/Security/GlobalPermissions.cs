@@ -143,8 +143,8 @@ namespace Telerik.Cms.Engine.Security
 			// The rights set depends on the provider: workflow rights when workflow is enabled,
 			// otherwise plain CRUD rights.
 			rights = provider.AllowWorkflow ?
-				(Rights)WorkflowRights.Instance :
-				(Rights)CrudRights.Instance;
+				WorkflowRights.Instance :
+				CrudRights.Instance;
 
 			securityManager = new SecurityManager(provider.SecurityProviderName);
 		}
