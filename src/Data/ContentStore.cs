@@ -94,7 +94,7 @@ namespace Telerik.Cms.Engine.Data
 				ContentData data;
 				if (!Contents.TryGetValue((Guid)row["ContentID"], out data))
 					continue;
-				object value = row["Binary"] != DBNull.Value ? row["Binary"] : (object)Text(row, "Text");
+				object value = row["Binary"] != DBNull.Value ? row["Binary"] : Text(row, "Text");
 				data.Contents[Text(row, "Culture") ?? string.Empty] = value;
 			}
 
