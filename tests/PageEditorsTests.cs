@@ -62,6 +62,10 @@ namespace Telerik.Cms.Engine.Tests
         {
             SiteClient admin = site.Open("admin", "admin");
             admin.Get("Default.aspx?cmsEdit=sharedContent&cmsProperty=ContentID");
+            // A provider picked in the list brings its items, under the one list.
+            foreach (string provider in new[] { "News", "Generic_Content" })
+                admin.PostBack(new Dictionary<string, string> { { admin.FieldName("providersList"), provider } }, admin.FieldName("providersList"));
+            Assert.Single(Regex.Matches(admin.Html, "<select[^>]*providersList\""));
             PageEditingTests.Submit(admin, new Dictionary<string, string> { { "__EVENTARGUMENT", "Select$" + PageEditingTests.Row(admin.Html, "itemsGrid", site.Tide) } },
                 PageEditingTests.Target(admin.Html, "itemsGrid"));
             Assert.Equal("<p>High tide at noon.</p>", PageEditingTests.Block(site.Open().Get("Default.aspx"), "shared"));
