@@ -65,17 +65,25 @@ namespace Telerik.Cms.Engine
             if (e.Data is IContent)
             {
                 IContent content = (IContent)e.Data;
-                string key = this.ItemKey;
-                ContentProviderBase provider = null;
-                if (!String.IsNullOrEmpty(content.ProviderName)
-                    && ContentManager.Providers.TryGetValue(content.ProviderName, out provider)
-                    && !String.IsNullOrEmpty(provider.ContentItemKey))
-                {
-                    key = provider.ContentItemKey;
-                }
-                UrlRewriteData data = new ContentUrlRewriteData(key, content.ID);
+                UrlRewriteData data = new ContentUrlRewriteData(this.GetItemKey(content), content.ID);
                 this.RemoveUrlData(data);
             }
+        }
+
+        /// <summary>
+        /// The query key of the item's provider, or this service's own key when the provider has
+        /// none; the shared key itself is left as it is.
+        /// </summary>
+        private string GetItemKey(IContent content)
+        {
+            ContentProviderBase provider;
+            if (!String.IsNullOrEmpty(content.ProviderName)
+                && ContentManager.Providers.TryGetValue(content.ProviderName, out provider)
+                && !String.IsNullOrEmpty(provider.ContentItemKey))
+            {
+                return provider.ContentItemKey;
+            }
+            return this.ItemKey;
         }
 
         /// <summary>  
@@ -177,17 +185,7 @@ namespace Telerik.Cms.Engine
             IContent content = this.GetContentItemImpl(request);
             if (content != null)
             {
-                ContentProviderBase provider = null;
-                string key = this.ItemKey;
-                //get the correct itemKey
-                if (ContentManager.Providers.TryGetValue(content.ProviderName, out provider))
-                {
-                    // Uses the provider's item key for this lookup only.
-                    if (!String.IsNullOrEmpty(provider.ContentItemKey))
-                        key = provider.ContentItemKey;
-                }
-
-                retVal = new ContentUrlRewriteData(key, content.ID, content.ProviderName);
+                retVal = new ContentUrlRewriteData(this.GetItemKey(content), content.ID, content.ProviderName);
                 // Caches only hits; a URL with no item is searched again on each request.
                 this.Cache(itemUrl, retVal);
             }
