@@ -428,7 +428,7 @@ namespace Telerik.Cms.Engine.WebControls.Categories
 
 			//Normalized loop
 			int normalizedCount = manCategories.Count;
-			List<string> skippedCategoryIds = new List<string>();
+			HashSet<Guid> skippedCategoryIds = new HashSet<Guid>();
 			bool isCompleted = this.CategoriesTreeView.GetAllNodes().Count == manCategories.Count;
 			
 			// Each pass rescans all nodes; the loop only ends once the node count reaches
@@ -457,11 +457,8 @@ namespace Telerik.Cms.Engine.WebControls.Categories
 								{
 									// A skipped child lowers the target count once, by its whole
 									// subtree, so the loop can still finish.
-									if (!skippedCategoryIds.Contains(manCategory.ID.ToString()))
-									{
-										skippedCategoryIds.Add(manCategory.ID.ToString());
+									if (skippedCategoryIds.Add(manCategory.ID))
 										normalizedCount -= this.Manager.GetCategoriesTree(manCategory).Count;
-									}
 								}
 								
 								int allNodesCount = this.CategoriesTreeView.GetAllNodes().Count;
