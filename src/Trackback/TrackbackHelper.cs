@@ -25,22 +25,18 @@ namespace Telerik.Cms.Engine.Trackback
 		{
 			try
 			{
-				data = "<html>" + data + "</html>";
 				data = HttpUtility.HtmlDecode(data);
 
 				MatchCollection links = Regex.Matches(data, "<a\\s[^>]*?href\\s*=\\s*[\"']([^\"']*)[\"']", RegexOptions.IgnoreCase);
 
 				foreach (Match link in links)
 				{
-					if (link.Success)
+					String href = link.Groups[1].Value;
+					if (href.IndexOf('?') > 0)
 					{
-						String href = link.Groups[1].Value;
-						if (href.IndexOf('?') > 0)
-						{
-							href = href.Split(new char[] { '?' }, StringSplitOptions.RemoveEmptyEntries)[0];
-						}
-						SendTrackbackPing_Begin(href, title, url, excerpt, siteName);
+						href = href.Split(new char[] { '?' }, StringSplitOptions.RemoveEmptyEntries)[0];
 					}
+					SendTrackbackPing_Begin(href, title, url, excerpt, siteName);
 				}
 			}
 			catch
