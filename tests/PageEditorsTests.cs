@@ -121,7 +121,19 @@ namespace Telerik.Cms.Engine.Tests
             });
             Assert.Contains(">" + name + "</a>", PageEditingTests.Block(site.Open().Get("News.aspx?CntCatID=" + site.PiersId), "items"));
 
+            // The editor, without the Modify right, changes the shared text and saves: the block keeps the item, and the
+            // item is not left locked by him.
+            SiteClient editor = site.Open("editor", "editor");
+            editor.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
+            Assert.Contains(Resources.Messages.InsufficientPermissions, editor.Html);
+            PageEditingTests.Submit(editor, new Dictionary<string, string>
+            {
+                { editor.FieldName("RadEditor1"), "<p>The office never opens.</p>" },
+                { "propertyEditor$save", "Save" }
+            });
+            Assert.Equal("<p>The office opens at eleven.</p>", PageEditingTests.Block(site.Open().Get("Default.aspx"), "notice"));
             admin.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
+            Assert.DoesNotContain("being edited by editor", admin.Html);
             PageEditingTests.Submit(admin, new Dictionary<string, string>(), PageEditingTests.Target(admin.Html, "ShareContent"));
             Assert.Contains(Resources.Messages.ShareContent, admin.Html);
             PageEditingTests.Submit(admin, new Dictionary<string, string>

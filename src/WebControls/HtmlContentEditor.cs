@@ -633,7 +633,13 @@ namespace Telerik.Cms.Engine.WebControls
         private void radEditor_TextChanged(object sender, EventArgs e)
         {
             string newVal;
-            if (this.contId != Guid.Empty)
+            if (this.contId != Guid.Empty && !this.canModify)
+            {
+                // Without modify rights the change is not saved, so no staged copy is opened; the
+                // property keeps the item ID.
+                newVal = this.contId.ToString();
+            }
+            else if (this.contId != Guid.Empty)
             {
                 // The staged copy is refetched on each change and edited in memory; it is
                 // persisted only in Host_Saving.
