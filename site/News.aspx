@@ -93,7 +93,7 @@
         </asp:PlaceHolder>
         <div id="archiveTree"><sfGc:ContentArchive ID="archiveTree" runat="server" ControlTitle="Archive" DisplayContentCount="true" IsExpandedList="false" /></div>
         <div id="archiveList"><sfGc:ContentArchive ID="archiveList" runat="server" ArchiveMode="DropDownList" DisplayContentCount="true" /></div>
-        <div id="oldArchive"><sfGc:ArchiveBase ID="oldArchive" runat="server" DisplayContentCount="true" ArchivePageUrl="News.aspx" /></div>
+        <div id="oldArchive"><sfGc:ArchiveBase ID="oldArchive" runat="server" DisplayContentCount="true" /></div>
         <div id="tagsList"><sfTags:TagsList ID="tagsList" runat="server" ControlTitle="Tags" DefaultDisplayMode="List" TaggedContentUrl="~/News.aspx" /></div>
         <div id="tagsCloud"><sfTags:TagsList ID="tagsCloud" runat="server" DefaultDisplayMode="Cloud" TaggedContentUrl="~/News.aspx" /></div>
         <div id="categoriesTree"><sfCat:CategoriesTree ID="categoriesTree" runat="server" Title="Categories" CategoryContentUrl="~/News.aspx" /></div>

@@ -189,10 +189,12 @@ namespace Telerik.Cms.Engine.Tests
         public void TheOlderArchiveCountsThePublishedItemsOfEveryMonth()
         {
             SiteClient visitor = site.Open();
-            visitor.Get("News.aspx");
-
-            Assert.Equal(new[] { "March 2024 (2)", "January 2024 (1)", "December 2023 (3)" },
-                Texts(Block(visitor.Html, "oldArchive"), "<li><a href=\"News.aspx\\?Year=\\d+&amp;Month=\\d+&amp;Provider=\">(?<text>[^<]*)</a></li>"));
+            foreach (string page in new[] { "News.aspx", "News.aspx?Year=2024&Month=3" })
+            {
+                visitor.Get(page);
+                Assert.Equal(new[] { "March 2024 (2)", "January 2024 (1)", "December 2023 (3)" },
+                    Texts(Block(visitor.Html, "oldArchive"), "<li><a href=\"/News.aspx\\?Year=\\d+&amp;Month=\\d+&amp;Provider=\">(?<text>[^<]*)</a></li>"));
+            }
         }
 
         [Fact]

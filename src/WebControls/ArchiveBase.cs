@@ -348,12 +348,12 @@ namespace Telerik.Cms.Engine.WebControls
 			if (!string.IsNullOrEmpty(this.ArchivePageUrl))
 			{
 				// The query carries year, month and provider so the target page can filter; with
-				// no archive page URL the current raw URL is used instead.
+				// no archive page URL the current raw URL without its query is used instead.
 				return (this.ArchivePageUrl + "?Year=" + year + "&Month=" + month + "&Provider=" + providerName);
 			}
 			else if (this.Page != null)
 			{
-				value = this.Page.Request.RawUrl + "?Year=" + year + "&Month=" + month + "&Provider=" + providerName;
+				value = this.Page.Request.RawUrl.Split('?')[0] + "?Year=" + year + "&Month=" + month + "&Provider=" + providerName;
 			}
 			
 			return value;
