@@ -2121,7 +2121,8 @@ namespace Telerik.Cms.Engine
 
             urlRewriteFormat = config["urlRewriteFormat"];
             urlDateTimeFormat = config["urlDateTimeFormat"];
-            urlWhitespaceChar = config["urlWhitespaceChar"];
+            // An unset setting gives "-".
+            urlWhitespaceChar = config["urlWhitespaceChar"] ?? "-";
             urlReplaceSymbolsRegEx = config["urlReplaceSymbolsRegEx"];
             // An unset or empty setting falls back to the built-in pattern of whitespace and
             // punctuation symbols.
