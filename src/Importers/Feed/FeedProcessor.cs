@@ -452,9 +452,8 @@ namespace Telerik.Cms.Engine.Importers.Feed
                         {
                             // alternate links always trump self referencing ones.
                             string relAttr = reader.GetAttribute("rel", "");
-                            // Only a rel value of "alternative" (any case) replaces an existing
-                            // link. An Atom "alternate" link keeps the first link found.
-                            if (relAttr != null && relAttr.ToLower() == "alternative")
+                            // Only a rel value of "alternate" (any case) replaces an existing link.
+                            if (relAttr != null && relAttr.ToLower() == "alternate")
                                 item.Link = uri;
                         }
 
