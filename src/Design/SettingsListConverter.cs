@@ -292,9 +292,9 @@ namespace Telerik.Cms.Engine.Design
 
                 return new List<BaseSettingValue>();
             }
-            catch (InvalidOperationException)
+            catch (InvalidOperationException ex)
             {
-                 return new List<BaseSettingValue>();
+                 throw new NotSupportedException(ex.Message, ex);
             }
 
         }
