@@ -29,10 +29,17 @@ namespace Telerik.Cms.Engine.Tests
             Assert.Equal(new DateTime(2009, 3, 3, 10, 30, 0), channel.Feeds[0].PublishDate);
             Assert.Contains("Trade", channel.Feeds[1].Categories);
 
-            // A feed written without whitespace between its elements.
-            string compact = "<rss version=\"2.0\"><channel><title>T</title><item><title>A</title><category>Trade</category><category>Fish</category></item></channel></rss>";
+            // A feed written without whitespace between its elements, with an item whose permalink guid is its only link and
+            // an item with a description alone.
+            string compact = "<rss version=\"2.0\"><channel><title>T</title><item><title>A</title><guid isPermaLink=\"true\">http://news.example/fish</guid>"
+                + "<category>Trade</category><category>Fish</category></item><item><description>Short note</description></item></channel></rss>";
             using (Stream stream = new MemoryStream(Encoding.UTF8.GetBytes(compact)))
-                Assert.Equal(new[] { "Trade", "Fish" }, new FeedQuery(stream).Parse().Feeds[0].Categories);
+            {
+                FeedChannel parsed = new FeedQuery(stream).Parse();
+                Assert.Equal(new[] { "Trade", "Fish" }, parsed.Feeds[0].Categories);
+                Assert.Equal("http://news.example/fish", parsed.Feeds[0].Link);
+                Assert.Equal("Short note", parsed.Feeds[1].Description);
+            }
         }
 
         [Fact]

@@ -402,7 +402,7 @@ namespace Telerik.Cms.Engine.Importers.Feed
                         item.Guid = ReadString(reader);
                         // A permalink guid fills the link only when no link has been seen yet, so
                         // an earlier link element wins.
-                        if (isPermaLinkValue != null && isPermaLinkValue.ToLower() == "true" && item.Link.Length == 0) // Don't override the existing one!
+                        if (isPermaLinkValue != null && isPermaLinkValue.ToLower() == "true" && string.IsNullOrEmpty(item.Link)) // Don't override the existing one!
                             item.Link = item.Guid;
                         xmlWriter.WriteString(item.Guid);
                     }
@@ -530,11 +530,11 @@ namespace Telerik.Cms.Engine.Importers.Feed
             item.XML = result.ToString();
 
 
-            // With no guid, the title's MD5 becomes the guid, so items with equal titles get equal
-            // guids. The 16 hash bytes encode to a 24-character Base64 string.
+            // With no guid, the title's MD5 becomes the guid, so items with equal titles (or none)
+            // get equal guids. The 16 hash bytes encode to a 24-character Base64 string.
             if (string.IsNullOrEmpty(item.Guid))
             {
-                byte[] hashInput = System.Text.Encoding.UTF8.GetBytes(item.Title);
+                byte[] hashInput = System.Text.Encoding.UTF8.GetBytes(item.Title ?? string.Empty);
                 byte[] hashOutput = _md5.ComputeHash(hashInput);
                 item.Guid = System.Convert.ToBase64String(hashOutput);
             }
