@@ -98,10 +98,11 @@ namespace Telerik.Cms.Engine.Tests
             admin.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
             PageEditingTests.Submit(admin, new Dictionary<string, string>
             {
-                { admin.FieldName("RadEditor1"), "<p>The office opens at ten.</p>" },
+                { admin.FieldName("RadEditor1"), "<p>The office opens at ten. <a href=\"[Generic_Content]6b1f4c2e-8d3a-4e5b-9c70-1a2b3c4d5e01\">Hours</a></p>" },
                 { "propertyEditor$save", "Save" }
             });
-            Assert.Equal("<p>The office opens at ten.</p>", PageEditingTests.Block(site.Open().Get("Default.aspx"), "notice"));
+            string tenWithLink = "<p>The office opens at ten. <a href=\"/Harbour-opening-hours.aspx\">Hours</a></p>";
+            Assert.Equal(tenWithLink, PageEditingTests.Block(site.Open().Get("Default.aspx"), "notice"));
 
             string name = "Office hours " + Guid.NewGuid().ToString("N").Substring(0, 8);
             admin.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
@@ -114,6 +115,10 @@ namespace Telerik.Cms.Engine.Tests
             });
             Assert.Contains(Resources.Messages.BranchContent, admin.Html);
             Assert.DoesNotContain(Resources.Messages.InsufficientPermissions, admin.Html);
+            // The shared item keeps the link to the item as a dynamic link.
+            PageEditingTests.Submit(admin, new Dictionary<string, string> { { "propertyEditor$save", "Save" } });
+            Assert.Equal(tenWithLink, PageEditingTests.Block(site.Open().Get("Default.aspx"), "notice"));
+            admin.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
             PageEditingTests.Submit(admin, new Dictionary<string, string>
             {
                 { admin.FieldName("RadEditor1"), "<p>The office opens at eleven.</p>" },
@@ -121,8 +126,9 @@ namespace Telerik.Cms.Engine.Tests
             });
             Assert.Contains(">" + name + "</a>", PageEditingTests.Block(site.Open().Get("News.aspx?CntCatID=" + site.PiersId), "items"));
 
-            // The editor, without the Modify right, changes the shared text and saves: the block keeps the item, and the
-            // item is not left locked by him.
+            // The editor, with the View right alone, changes the shared text and saves: the block keeps the item, and the
+            // item is not left locked by him. He can look at another shared item, one without versions.
+            BackEndTests.SetEditorRights(admin, "Sitefinity/Admin/Modules.aspx?module=generic_content&DataProvider=Generic_Content", "g_editors_View");
             SiteClient editor = site.Open("editor", "editor");
             editor.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
             Assert.Contains(Resources.Messages.InsufficientPermissions, editor.Html);
@@ -134,6 +140,12 @@ namespace Telerik.Cms.Engine.Tests
             Assert.Equal("<p>The office opens at eleven.</p>", PageEditingTests.Block(site.Open().Get("Default.aspx"), "notice"));
             admin.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
             Assert.DoesNotContain("being edited by editor", admin.Html);
+            editor.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
+            PageEditingTests.Submit(editor, new Dictionary<string, string>(), PageEditingTests.Target(editor.Html, "SelectContent"));
+            PageEditingTests.Submit(editor, new Dictionary<string, string> { { "__EVENTARGUMENT", "Select$" + PageEditingTests.Row(editor.Html, "contentList", site.Tide) } },
+                PageEditingTests.Target(editor.Html, "contentList"));
+            Assert.Contains("&lt;p&gt;High tide at noon.&lt;/p&gt;", editor.Html);
+            Assert.Contains(Resources.Messages.InsufficientPermissions, editor.Html);
             PageEditingTests.Submit(admin, new Dictionary<string, string>(), PageEditingTests.Target(admin.Html, "ShareContent"));
             Assert.Contains(Resources.Messages.ShareContent, admin.Html);
             PageEditingTests.Submit(admin, new Dictionary<string, string>

@@ -438,9 +438,9 @@ namespace Telerik.Cms.Engine.WebControls
                 {
                     StagedContent stagedContent = this.Manager.GetCurrentState(this.contId);
                     Control locker = (Control)this.LockedWarning;
-                    // Shown only when another user holds the lock; the current user's own lock is
-                    // ignored, with names compared case-insensitively.
-                    locker.Visible = stagedContent.Locked && !SecurityManager.GetCurrentUserName().Equals(stagedContent.Modifier, StringComparison.OrdinalIgnoreCase);
+                    // Shown only when another user holds the lock (an item without versions has none);
+                    // the current user's own lock is ignored, with names compared case-insensitively.
+                    locker.Visible = stagedContent != null && stagedContent.Locked && !SecurityManager.GetCurrentUserName().Equals(stagedContent.Modifier, StringComparison.OrdinalIgnoreCase);
                     if (locker.Visible)
                     {
                         string warning = this.LockedWarning.Text;
@@ -571,7 +571,7 @@ namespace Telerik.Cms.Engine.WebControls
             //select content type. here we have only html content
 
             IContent item = this.Manager.CreateContent("text/html");
-            item.Content = this.Editor.Content;
+            item.Content = LinkParser.UnresolveLinks(this.Editor.Content);
 
             ContentMetaFields metaFields = (ContentMetaFields)sender;
             // The dialog's meta fields are written onto the new item before the item itself is
