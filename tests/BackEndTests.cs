@@ -16,7 +16,7 @@ namespace Telerik.Cms.Engine.Tests
     /// </summary>
     public class BackEndTests : IClassFixture<BackEndTests.AdminSite>
     {
-        private const string Panel = "Sitefinity/Admin/Modules.aspx?module=generic_content&DataProvider=Generic_Content";
+        internal const string Panel = "Sitefinity/Admin/Modules.aspx?module=generic_content&DataProvider=Generic_Content";
         private readonly AdminSite site;
 
         public BackEndTests(AdminSite site)

@@ -128,7 +128,7 @@ namespace Telerik.Cms.Engine.Tests
 
             // The editor, with the View right alone, changes the shared text and saves: the block keeps the item, and the
             // item is not left locked by him. He can look at another shared item, one without versions.
-            BackEndTests.SetEditorRights(admin, "Sitefinity/Admin/Modules.aspx?module=generic_content&DataProvider=Generic_Content", "g_editors_View");
+            BackEndTests.SetEditorRights(admin, BackEndTests.Panel, "g_editors_View");
             SiteClient editor = site.Open("editor", "editor");
             editor.Get("Default.aspx?cmsEdit=noticeBlock&cmsProperty=Content");
             Assert.Contains(Resources.Messages.InsufficientPermissions, editor.Html);
